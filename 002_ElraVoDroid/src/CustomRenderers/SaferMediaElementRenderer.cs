@@ -1,0 +1,32 @@
+using System;
+using Android.Content;
+using Android.Runtime;
+using Xamarin.CommunityToolkit.UI.Views;
+using AView = Android.Views.View;
+
+namespace ElraVo.Droid.CustomRenderers
+{
+    public class SaferMediaElementRenderer : MediaElementRenderer
+    {
+        public SaferMediaElementRenderer(Context context)
+            : base(context)
+        {
+        }
+
+		/// <summary>
+		/// Updating layout on a player that has already been closed throws ObjectDisposedException;
+		/// that one case is ignored and any other exception still propagates.
+		/// </summary>
+		protected override void UpdateLayoutParameters()
+		{
+			try
+			{
+                base.UpdateLayoutParameters();
+			}
+            catch(ObjectDisposedException)
+			{
+
+			}
+		}
+    }
+}
