@@ -22,6 +22,8 @@ namespace ElraVo
             ClearStack(page);
         }
         
+        public Page Peek() => CurrentPage;
+
         public async Task ShowPageWithBackButton(Page page)
         {
             await Navigation.PushAsync(page);

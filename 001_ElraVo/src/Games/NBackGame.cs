@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Akavache;
+using ElraVo.Utils;
 
 namespace ElraVo.Games
 {

@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Akavache;
 using ElraVo.Api;
-using ElraVo.Date;
 using ElraVo.Headset;
 using ElraVo.Models;
 using ElraVo.Pages;

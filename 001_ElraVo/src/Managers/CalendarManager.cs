@@ -3,7 +3,6 @@ using ElraVo.Models;
 using System;
 using System.Threading.Tasks;
 using ElraVo.Api.V2;
-using ElraVo.Date;
 using Plugin.Calendars;
 using Plugin.Calendars.Abstractions;
 

@@ -1,5 +1,4 @@
 using ElraVo.Api;
-using ElraVo.Date;
 using ElraVo.Models;
 using ElraVo.SessionControllers;
 using Microsoft.AppCenter.Analytics;
@@ -71,7 +70,7 @@ namespace ElraVo.Managers
 
         public async Task<ChatSessionController> CreateSession(string timezoneName, string sessionId)
         {
-            TreatmentSessionResponseModel sessionResponse = await this.mainApiClient.CreateTreatmentSession(timezoneName, language: language, sessionId: sessionId);
+            TreatmentSessionResponseModel sessionResponse = await this.mainApiClient.CreateTreatmentSession(timezoneName, lang: language, sessionId: sessionId);
             return this.InitCurrentSession(sessionResponse);
         }
     }

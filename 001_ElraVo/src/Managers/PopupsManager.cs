@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using ElraVo.Api;
 using ElraVo.Api.V2;
-using ElraVo.Managers.Analytics;
 using ElraVo.Models;
 using Xamarin.Forms;
 

@@ -2,11 +2,8 @@ using System;
 using System.Threading.Tasks;
 using ElraVo.Api;
 using ElraVo.Api.V2;
-using ElraVo.ComponentModel;
-using ElraVo.Converters;
 using ElraVo.Extensions;
 using ElraVo.Models;
-using ElraVo.Models.Accounts;
 using Xamarin.Forms;
 
 namespace ElraVo.Managers

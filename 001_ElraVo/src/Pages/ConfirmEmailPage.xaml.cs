@@ -17,7 +17,7 @@ namespace ElraVo.Pages
         {
             InitializeComponent();
 
-            NavigationPage.SetHasBackButton(this, false);
+            Xamarin.Forms.NavigationPage.SetHasBackButton(this, false);
             // With no current user the e-mail placeholder is filled with null.
             DescriptionLabel.Text = string.Format(PageConfirmEmail.Confirmation_Email_Page_description, App.AppManager.UserManager.CurrentUser?.Email);
 

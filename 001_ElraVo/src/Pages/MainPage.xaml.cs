@@ -19,6 +19,7 @@ using ElraVo.Views;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using static System.Environment;
 using Device = Xamarin.Forms.Device;

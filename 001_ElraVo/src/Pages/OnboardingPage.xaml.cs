@@ -1,5 +1,6 @@
 using System;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using ElraVo.Localization;
 using ElraVo.ViewModels;
 using FFImageLoading.Svg.Forms;

@@ -132,7 +132,7 @@ namespace ElraVo.SessionControllers
                     selectedOptions = responseOptionKeys.ToArray();
                 } 
 
-                var response = await MainApiClient.RespondToChatSessionMessage(UserSession.Id, messageId: message.Id, selectedResponseOptions: selectedOptions, responseValue: message.ResponseValue);
+                var response = await MainApiClient.RespondToChatSessionMessage(UserSession.Id, userMessageId: message.Id, optionKeys: selectedOptions, responseValue: message.ResponseValue);
 
                 // An empty or null message list from the server means the session is over.
                 HasMoreMessages = response.Messages != null && response.Messages.Count > 0;

@@ -169,7 +169,7 @@ namespace ElraVo.SubPages
             }
         }
 
-        private void TabView_OnPositionChanged(object sender, PositionChangedEventArgs e)
+        private void TabView_OnPositionChanged(object sender, Xam.Plugin.TabView.PositionChangedEventArgs e)
         {
             // Index 0 is the sessions tab and index 1 is the videos tab. Any other index leaves
             // the colours unchanged.

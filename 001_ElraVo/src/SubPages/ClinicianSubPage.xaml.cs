@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 using ElraVo.Views;
 using ElraVo.Localization;
 using ElraVo.Headset;
-using ElraVo.SubPages.Base;
 
 namespace ElraVo.SubPages
 {

@@ -51,7 +51,7 @@ namespace ElraVo.SubPages
             // the error path.
             DeleteButton.IsActivityIndicatorVisible = false;
 
-            if (result != DeleteUserResult.Ok)
+            if (result != DeleteUserResult.Success)
             {
                 ShowErrorMessage(result);
                 return;

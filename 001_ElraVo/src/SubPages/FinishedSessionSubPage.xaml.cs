@@ -1,7 +1,4 @@
 using System;
-using ElraVo.CustomControls;
-using ElraVo.Enums;
-using ElraVo.UserDialog;
 using ElraVo.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,7 +1,4 @@
-using ElraVo.DataServices;
 using ElraVo.Models;
-using ElraVo.Resources;
-using ElraVo.Services;
 using ElraVo.Views;
 using System;
 using System.Collections.Generic;

@@ -261,7 +261,7 @@ namespace ElraVo.SubPages
             await LoadScheduleFromServer();
         }
 
-        private void TabView_OnPositionChanged(object sender, PositionChangedEventArgs e)
+        private void TabView_OnPositionChanged(object sender, Xam.Plugin.TabView.PositionChangedEventArgs e)
         {
             ScheduleTabItem.HeaderTextColor = TabView.SelectedTabIndex == 0 ? Color.Black : Color.Gray;
             GuideTabItem.HeaderTextColor = TabView.SelectedTabIndex == 0 ? Color.Gray : Color.Black;

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using ElraVo.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

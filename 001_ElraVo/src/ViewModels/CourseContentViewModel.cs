@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using ElraVo.Models;
-using ElraVo.Cells;
 using Xamarin.Forms;
 
 namespace ElraVo.ViewModels

@@ -1,4 +1,3 @@
-using ElraVo.Cells;
 
 namespace ElraVo.ViewModels
 {

@@ -203,8 +203,8 @@ namespace ElraVo.ViewModels
             madrsLine.GeometryStroke = new SolidColorPaint(strokeColor) { StrokeThickness = DOT_OUTLINE_THICKNESS };
 
             // Set tooltip text (tooltip = popup that displays for example name of line in chart)
-            madrsLine.TooltipLabelFormatter =
-                (point) => $"total score: {point.PrimaryValue:N0} ";
+            madrsLine.YToolTipLabelFormatter =
+                (point) => $"total score: {point.Coordinate.PrimaryValue:N0} ";
         }
 
         private void SetXAxisStyle()

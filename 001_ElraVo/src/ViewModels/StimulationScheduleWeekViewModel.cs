@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ElraVo.Analytics;
 using ElraVo.Localization;
 using ElraVo.Models;
 using ElraVo.Pages;

@@ -93,7 +93,7 @@ namespace ElraVo.Views
 
         private void AnimateCollapse()
         {
-            var animation = new Animation(height => Body.HeightRequest = height, bodyHeight, 0);
+            var animation = new Xamarin.Forms.Animation(height => Body.HeightRequest = height, bodyHeight, 0);
 
             // With 16 ms frames over 200 ms this runs about 12 steps.
             animation.Commit(this, "CollapsibleItemAnimation", rate: 16, length: animationTime,
@@ -116,7 +116,7 @@ namespace ElraVo.Views
 
             // First we set the height to 0, then animate to the placeholder height.
             Body.HeightRequest = 0;
-            var animation = new Animation(height => Body.HeightRequest = height, 0, bodyHeight);
+            var animation = new Xamarin.Forms.Animation(height => Body.HeightRequest = height, 0, bodyHeight);
 
             animation.Commit(this, "CollapsibleItemAnimation", rate: 16, length: animationTime, easing: Easing.SinOut,
                 finished: (d, b) =>

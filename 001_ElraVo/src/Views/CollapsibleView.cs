@@ -75,7 +75,7 @@ namespace ElraVo.Views
 
         void AnimateCollapse()
         {
-            new Animation(d => { this.BodyInternal.HeightRequest = d; }, this.bodyHeight, 0)
+            new Xamarin.Forms.Animation(d => { this.BodyInternal.HeightRequest = d; }, this.bodyHeight, 0)
                 .Commit(this, "CollapsibleItemAnimation", 16, CollapsibleView.animationTime, Easing.SinOut, (d, b) =>
                 {
                     BodyInternal.HeightRequest = 0;
@@ -92,7 +92,7 @@ namespace ElraVo.Views
             this.Expanding?.Invoke(this.BodyInternal, this.bodyHeight, animationTime);
             this.BodyInternal.HeightRequest = 0;
 
-            new Animation(d => { this.BodyInternal.HeightRequest = d; }, 0, this.bodyHeight)
+            new Xamarin.Forms.Animation(d => { this.BodyInternal.HeightRequest = d; }, 0, this.bodyHeight)
                 .Commit(this, "CollapsibleItemAnimation", 16, CollapsibleView.animationTime, Easing.SinOut, (d, b) =>
                 {
                     this.Expanded?.Invoke(this.BodyInternal);

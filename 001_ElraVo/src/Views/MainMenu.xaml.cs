@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using ElraVo.Controls;
 using ElraVo.Localization;
 using ElraVo.Models;
 using ElraVo.Pages.DebugPage;

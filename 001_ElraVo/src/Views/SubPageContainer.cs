@@ -394,7 +394,7 @@ namespace ElraVo.Views
 			// The hide animation starts one 50 ms LayoutTo to the same target per tick, over 300
 			// ms, and removes the toast once it finishes; the method returns without waiting for
 			// the hide.
-			var hideAnim = new Animation(d => toastView.LayoutTo(layout, 50), 0, 1, Easing.Linear);
+			var hideAnim = new Xamarin.Forms.Animation(d => toastView.LayoutTo(layout, 50), 0, 1, Easing.Linear);
 			hideAnim.Commit(this, "toastClose", 16, ToastSlideTime, Easing.Linear, (value, canceled) =>
 			{
 				Children.Remove(toastView);

@@ -50,7 +50,7 @@ namespace ElraVo.Views
             // The fade starts from whatever colour the resource holds now, so a fade interrupted
             // by a fast page change carries on from the partly blended colour.
             Color fromColor = (Color)Application.Current.Resources["StatusBarColor"];
-            Animation animation = new Animation(t => Application.Current.Resources["StatusBarColor"] = GetTransitionColor(fromColor, toColor, t), 0d, 1d);
+            Xamarin.Forms.Animation animation = new Xamarin.Forms.Animation(t => Application.Current.Resources["StatusBarColor"] = GetTransitionColor(fromColor, toColor, t), 0d, 1d);
             // Committing again under the same name on this toolbar replaces a fade still running.
             animation.Commit(this, "ToolbarColorFade", fadeInterval, duration);
         }

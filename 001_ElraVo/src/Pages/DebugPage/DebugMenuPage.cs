@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using ElraVo.Analytics;
 using ElraVo.Headset;
 using ElraVo.Localization;
 using ElraVo.Utils;

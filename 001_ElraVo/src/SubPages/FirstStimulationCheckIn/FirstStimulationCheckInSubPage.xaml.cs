@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using ElraVo.Api;
-using ElraVo.Api.Features;
-using ElraVo.Helpers;
 using ElraVo.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -2,10 +2,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using ElraVo.Base;
-using ElraVo.Helpers;
 using ElraVo.Localization;
-using ElraVo.Tabs;
 using ElraVo.Views;
 
 namespace ElraVo.SubPages.Flownauts

@@ -5,8 +5,6 @@ using ElraVo.Api.V2;
 using ElraVo.Headset;
 using ElraVo.Localization;
 using ElraVo.Models;
-using ElraVo.Persistence;
-using ElraVo.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -1,7 +1,6 @@
 using ElraVo.Headset;
 using ElraVo.Localization;
 using ElraVo.Models;
-using ElraVo.ViewModels.Headset;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,9 +1,7 @@
 using ElraVo.Api;
 using ElraVo.Api.V2;
-using ElraVo.HelperServices;
 using ElraVo.Localization;
 using ElraVo.Models;
-using ElraVo.Resources;
 using ElraVo.Utils;
 using ElraVo.ViewModels;
 using ElraVo.Views;

@@ -1,6 +1,5 @@
 using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
-using ElraVo.Services;
 using ElraVo.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

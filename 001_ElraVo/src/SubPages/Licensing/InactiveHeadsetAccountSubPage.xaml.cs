@@ -10,9 +10,6 @@ using FFImageLoading.Forms;
 using Acr.UserDialogs;
 using ElraVo.SubPages.Headset;
 using System.Reactive.Linq;
-using ElraVo.Storage;
-using ElraVo.Api.V1;
-using Static = ElraVo.Views.StaticResources;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -51,7 +51,7 @@ namespace ElraVo.SubPages.Licensing
         // someone else goes by that member's e-mail.
         if (this.member.IsCaller)
         {
-          await App.AppManager.MainApiClient.RespondToLicenseMemberInvitation(this.ownerEmail, watch: false, accept: false);
+          await App.AppManager.MainApiClient.RespondToLicenseMemberInvitation(this.ownerEmail, isAccepted: false, isSwitchingPlans: false);
         }
         else
         {

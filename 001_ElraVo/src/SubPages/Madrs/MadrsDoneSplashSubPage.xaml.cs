@@ -1,4 +1,3 @@
-using ElraVo.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

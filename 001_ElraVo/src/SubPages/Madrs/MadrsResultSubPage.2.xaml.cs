@@ -1,9 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using FFImageLoading.Svg.Forms;
-using ElraVo.Helpers;
 using ElraVo.ViewModels;
-using ElraVo.ViewModels.Questionnaires;
 using ElraVo.Views;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;

@@ -1,5 +1,3 @@
-using ElraVo.Models.Madrs;
-using ElraVo.Services.Repository;
 using ElraVo.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

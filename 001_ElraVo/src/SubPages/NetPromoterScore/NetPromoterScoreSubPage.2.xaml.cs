@@ -10,11 +10,9 @@ using Xamarin.Forms.Xaml;
 using Newtonsoft.Json;
 
 using ElraVo.Extensions;
-using ElraVo.DataModels;
 
 using ElraVo.Views;
 
-using analytics = ElraVo.Services.AnalyticsService;
 
 namespace ElraVo.SubPages.NetPromoterScore
 {

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ElraVo.SubPages.Headset;
-using ElraVo.Resx;
 using ElraVo.SubPages.ChatActivitySubPages;
 using ElraVo.Views;
 
