@@ -109,7 +109,7 @@ namespace Android.Host
 
 		public static Activity CurrentActivity => activities.LastOrDefault();
 
-		/// <summary>The page on top: the top modal page, or the application's main page.</summary>
+		/// <summary>The page a person sees: the top modal page or the main page, through the navigation, tabbed and flyout pages it holds.</summary>
 		public static Page ShownPage => FormsScreen.Current?.ShownPage;
 
 		/// <summary>The open DisplayAlert and DisplayActionSheet dialogs, the newest last.</summary>

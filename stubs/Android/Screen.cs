@@ -27,6 +27,7 @@ namespace Xamarin.Forms.Platform.Android
 		readonly List<Page> modals = new List<Page>();
 		readonly ConditionalWeakTable<Element, object> rendered = new ConditionalWeakTable<Element, object>();
 		Page mainPage;
+		Page topPage;
 		bool refreshPending;
 
 		FormsScreen(AContext context, Application application)
@@ -82,11 +83,13 @@ namespace Xamarin.Forms.Platform.Android
 			});
 		}
 
-		internal static void Close(FormsDialog dialog)
+		internal static bool Close(FormsDialog dialog)
 		{
 			lock (dialogs)
-				dialogs.Remove(dialog);
+				if (!dialogs.Remove(dialog))
+					return false;
 			AndroidHost.OnScreenChanged();
+			return true;
 		}
 
 		internal static bool CancelDialog()
@@ -137,15 +140,28 @@ namespace Xamarin.Forms.Platform.Android
 				var top = modals.LastOrDefault() ?? mainPage;
 				if (top != null)
 					Enable(top, null);
-				if (top != ShownPage) {
-					ShownPage?.SendDisappearing();
-					ShownPage = top;
+				var shown = Shown(top);
+				if (top != topPage) {
+					topPage?.SendDisappearing();
+					topPage = top;
 					top?.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
 					top?.SendAppearing();
 				}
+				else if (shown != ShownPage) {
+					ShownPage?.SendDisappearing();
+					shown?.SendAppearing();
+				}
+				ShownPage = shown;
 				AndroidHost.OnScreenChanged();
 			});
 		}
+
+		// The page a person sees: the current page of the navigation, tabbed or flyout pages it is in.
+		static Page Shown(Page page) => page switch {
+			IPageContainer<Page> container when container.CurrentPage != null => Shown(container.CurrentPage),
+			FlyoutPage flyout => Shown(flyout.Detail),
+			_ => page
+		};
 
 		void Enable(Element element, AListView list)
 		{
@@ -295,7 +311,8 @@ namespace Android.Host
 			if (!Buttons.Contains(button))
 				throw new ArgumentException($"The dialog has no button '{button}'", nameof(button));
 			AndroidHost.Post(() => {
-				FormsScreen.Close(this);
+				if (!FormsScreen.Close(this))
+					return;
 				if (alert != null)
 					alert.SetResult(button == alert.Accept);
 				else
