@@ -162,7 +162,7 @@ namespace ElraVo.Droid
 			catch (Java.Lang.IllegalStateException exc)
 			{
 				System.Console.WriteLine(exc.Message);
-                Forms.App.AppManager.TrackingManager.TrackError(exc, true);
+                App.AppManager.TrackingManager.TrackError(exc, true);
             }
 		}
 
@@ -208,7 +208,7 @@ namespace ElraVo.Droid
 			catch (Java.Lang.IllegalStateException exc)
 			{
 				System.Console.WriteLine(exc.Message);
-				Forms.App.AppManager.TrackingManager.TrackError(exc, true);
+				App.AppManager.TrackingManager.TrackError(exc, true);
 			}
 		}
 

@@ -5,6 +5,7 @@ using ElraVo.Views;
 
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CameraView), typeof(ElraVo.Droid.CameraViewServiceRenderer))]
 namespace ElraVo.Droid
 {
 	/// <summary>

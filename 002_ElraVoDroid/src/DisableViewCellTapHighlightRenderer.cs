@@ -12,7 +12,9 @@ using Xamarin.Forms.Platform.Android;
 using Android.Views;
 using Android.Widget;
 using Android.Graphics;
+using ElraVo.Views;
 
+[assembly: ExportRenderer(typeof(NoSelectListViewCell), typeof(ElraVo.Droid.DisableViewCellTapHighlightRenderer))]
 namespace ElraVo.Droid
 {
 	public class DisableViewCellTapHighlightRenderer : ViewCellRenderer

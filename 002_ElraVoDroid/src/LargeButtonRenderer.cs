@@ -4,7 +4,9 @@ using ElraVo.Droid;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using ElraVo.Views;
 
+[assembly: ExportRenderer(typeof(LargeButton), typeof(ElraVo.Droid.LargeButtonRenderer))]
 namespace ElraVo.Droid
 {
 	public class LargeButtonRenderer : ButtonRenderer

@@ -21,9 +21,10 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using AndroidX.Annotations;
 using Acr.UserDialogs;
-using ElraVo.App.Infrastructure.StimulationSession;
 using ElraVo.Headset;
 using Android;
+using Android.Runtime;
+using RelativeLayout = Android.Widget.RelativeLayout;
 
 namespace ElraVo.Droid
 {

@@ -3,6 +3,7 @@ using Android.Content;
 using Android.Database;
 using ElraVo;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ElraVo.Droid.NativeCalendar))]
 namespace ElraVo.Droid
 {
     public class NativeCalendar : INativeCalendar

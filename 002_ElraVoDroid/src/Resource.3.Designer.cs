@@ -2,7 +2,6 @@
 
 namespace ElraVo.Droid
 {
-	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.0.93")]
 	public partial class Resource
 	{
 

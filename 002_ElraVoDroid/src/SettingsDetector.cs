@@ -13,6 +13,7 @@ using Xamarin.Essentials;
 using static Xamarin.Essentials.Permissions;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(ElraVo.Droid.SettingsDetector))]
 namespace ElraVo.Droid
 {
     public class SettingsDetector: ISettingsDetector

@@ -4,6 +4,7 @@ using Android.Runtime;
 using Xamarin.CommunityToolkit.UI.Views;
 using AView = Android.Views.View;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SaferMediaElement), typeof(ElraVo.Droid.CustomRenderers.SaferMediaElementRenderer))]
 namespace ElraVo.Droid.CustomRenderers
 {
     public class SaferMediaElementRenderer : MediaElementRenderer

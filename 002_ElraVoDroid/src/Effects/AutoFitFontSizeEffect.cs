@@ -10,6 +10,8 @@ using Acr.UserDialogs;
 using Java.Lang;
 using Xamarin.Forms;
 
+[assembly: ResolutionGroupName("ElraVo")]
+[assembly: ExportEffect(typeof(ElraVo.Droid.Effects.AutoFitFontSizeEffect), "AutoFitFontSizeEffect")]
 namespace ElraVo.Droid.Effects
 {
     [Android.Runtime.Preserve(AllMembers = true)]

@@ -5,6 +5,7 @@ using SkiaSharp;
 
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(ElraVo.Droid.Utils.AssetHelper))]
 namespace ElraVo.Droid.Utils
 {
 	public class AssetHelper : IAssetHelper
