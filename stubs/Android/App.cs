@@ -116,8 +116,6 @@ namespace Android.App
 
 		public Intent Intent { get; internal set; }
 
-		internal bool IsFinished { get; private set; }
-
 		internal PictureInPictureParams PictureInPictureParams { get; private set; }
 
 		protected virtual void OnCreate(Bundle savedInstanceState)
@@ -168,11 +166,7 @@ namespace Android.App
 		internal void NewIntent(Intent intent) => OnNewIntent(intent);
 		internal void UserLeaveHint() => OnUserLeaveHint();
 
-		internal void Finish()
-		{
-			IsFinished = true;
-			AndroidHost.Finish(this);
-		}
+		internal void Finish() => AndroidHost.Finish(this);
 
 		internal void SetContentView(View view)
 		{

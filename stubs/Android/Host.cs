@@ -16,10 +16,11 @@ using Page = Xamarin.Forms.Page;
 namespace Android.Host
 {
 	/// <summary>
-	/// What a host program drives: the app's main thread (Run/Start, Post, InvokeAsync, Stop), the launcher
-	/// (Launch), the phone's keys (Back, Home, ReturnToApp), what is shown (CurrentActivity, ShownPage, Dialogs,
-	/// Notifications, the picture-in-picture window) and ScreenChanged, raised on the main thread after each change.
-	/// Everything but Post, InvokeAsync, Stop and the lists' reads must run on the main thread.
+	/// What a host program drives: the app's main thread (Run or Start, Post, InvokeAsync, Stop), the launcher
+	/// (Launch), the phone's keys (Back, Home, ReturnToApp), a push message (ReceivePush), what is shown
+	/// (CurrentActivity, ShownPage, Dialogs, Notifications, the picture-in-picture window) and ScreenChanged,
+	/// raised on the main thread after each change. Every call may come from any thread: the actions run on the
+	/// main thread once it is free; the reads are best made on it (InvokeAsync).
 	/// </summary>
 	public static class AndroidHost
 	{
@@ -116,7 +117,13 @@ namespace Android.Host
 		public static IReadOnlyList<FormsDialog> Dialogs => FormsScreen.Dialogs;
 
 		/// <summary>The notification shade, the newest last.</summary>
-		public static IReadOnlyList<PostedNotification> Notifications => notifications.ToList();
+		public static IReadOnlyList<PostedNotification> Notifications
+		{
+			get {
+				lock (notifications)
+					return notifications.ToList();
+			}
+		}
 
 		public static bool IsInPictureInPicture => CurrentActivity?.IsInPictureInPictureMode ?? false;
 
@@ -126,15 +133,13 @@ namespace Android.Host
 				.Select(a => new PictureInPictureAction(a.Title, a.ActionIntent)).ToList();
 
 		/// <summary>The back key: closes the top dialog, or goes back in the activity.</summary>
-		public static void Back()
-		{
+		public static void Back() => Post(() => {
 			if (!FormsScreen.CancelDialog())
 				CurrentActivity?.OnBackPressed();
-		}
+		});
 
 		/// <summary>The home key: the activity may go into picture-in-picture; otherwise the app is stopped (sent to sleep).</summary>
-		public static void Home()
-		{
+		public static void Home() => Post(() => {
 			var activity = CurrentActivity;
 			if (activity == null)
 				return;
@@ -143,11 +148,10 @@ namespace Android.Host
 				if (!activity.IsInPictureInPictureMode)
 					activity.Stop();
 			});
-		}
+		});
 
 		/// <summary>Opens the app again from home or from the picture-in-picture window.</summary>
-		public static void ReturnToApp()
-		{
+		public static void ReturnToApp() => Post(() => {
 			var activity = CurrentActivity;
 			if (activity == null)
 				return;
@@ -160,7 +164,7 @@ namespace Android.Host
 				activity.Resume();
 			}
 			OnScreenChanged();
-		}
+		});
 
 		/// <summary>A push message as the push service delivers it, on a background thread.</summary>
 		public static void ReceivePush(string title, string body, IDictionary<string, string> data)
@@ -238,18 +242,20 @@ namespace Android.Host
 
 		internal static void Notify(int id, Notification notification)
 		{
-			notifications.RemoveAll(n => n.Id == id);
-			notifications.Add(new PostedNotification(id, notification));
+			lock (notifications) {
+				notifications.RemoveAll(n => n.Id == id);
+				notifications.Add(new PostedNotification(id, notification));
+			}
 			OnScreenChanged();
 		}
 
-		internal static void Tap(PostedNotification notification)
-		{
+		internal static void Tap(PostedNotification notification) => Post(() => {
 			if (notification.Notification.AutoCancel)
-				notifications.Remove(notification);
+				lock (notifications)
+					notifications.Remove(notification);
 			notification.Notification.ContentIntent?.Send();
 			OnScreenChanged();
-		}
+		});
 
 		internal static void OnScreenChanged()
 		{
