@@ -1,4 +1,4 @@
-// Stand-in for the Google Play, Firebase, AndroidX and Android-only package members that only 002 calls (Play services, FCM, ANRWatchDog, CurrentActivity, FFImageLoading and SkiaSharp platform parts, XCT's Android MediaElementRenderer, Akavache.Sqlite3).
+// Stand-in for the Google Play, Firebase, AndroidX and Android-only package members that only 002 calls (Play services, FCM, ANRWatchDog, CurrentActivity, FFImageLoading and SkiaSharp platform parts, XCT's Android MediaElementRenderer).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -251,14 +251,6 @@ namespace Plugin.CurrentActivity
 	}
 }
 
-namespace Plugin.LocalNotifications
-{
-	public class LocalNotificationsImplementation
-	{
-		public static int NotificationIconId { get; set; }
-	}
-}
-
 namespace FFImageLoading.Forms.Platform
 {
 	public static class CachedImageRenderer
@@ -270,13 +262,6 @@ namespace FFImageLoading.Forms.Platform
 		public static void InitImageViewHandler()
 		{
 		}
-	}
-}
-
-namespace Akavache.Sqlite3
-{
-	public class SQLitePersistentBlobCache
-	{
 	}
 }
 
