@@ -9,6 +9,8 @@ using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using Plugin.LocalNotification;
+using AndroidOption = Plugin.LocalNotification.AndroidOption;
+using iOSOption = Plugin.LocalNotification.iOSOption;
 using System;
 using System.Linq;
 using System.Text;

@@ -5,6 +5,8 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.LocalNotification;
+using AndroidOption = Plugin.LocalNotification.AndroidOption;
+using iOSOption = Plugin.LocalNotification.iOSOption;
 using System.Text;
 
 namespace ElraVo.Pages.DebugPage {
