@@ -98,14 +98,23 @@ namespace Xamarin.Forms
 				Console.WriteLine("[android] open " + uri);
 			}
 
+			// Each run comes an interval after the last one ended; the running timers are kept from the collector.
 			public void StartTimer(TimeSpan interval, Func<bool> callback)
 			{
 				Timer timer = null;
 				timer = new Timer(_ => AndroidHost.Post(() => {
-					if (!callback())
-						timer.Dispose();
-				}), null, interval, interval);
+					if (callback())
+						timer.Change(interval, Timeout.InfiniteTimeSpan);
+					else
+						lock (Timers)
+							Timers.Remove(timer);
+				}), null, Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
+				lock (Timers)
+					Timers.Add(timer);
+				timer.Change(interval, Timeout.InfiniteTimeSpan);
 			}
+
+			static readonly HashSet<Timer> Timers = new HashSet<Timer>();
 
 			public void QuitApplication()
 			{

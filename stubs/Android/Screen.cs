@@ -177,7 +177,7 @@ namespace Xamarin.Forms.Platform.Android
 					? Enumerable.Range(0, items.Count).SelectMany(i => new[] { items[i] }.Concat(items.GetGroup(i)))
 					: items;
 				foreach (var cell in cells.ToList())
-					Enable(cell, (AListView)renderer);
+					Enable(cell, renderer as AListView);
 			}
 			foreach (var child in ((IElementController)element).LogicalChildren.ToList())
 				Enable(child, list);
