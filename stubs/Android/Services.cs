@@ -1,4 +1,4 @@
-// Stand-in for the Google Play, Firebase, AndroidX and Android-only package members that only 002 calls (Play services, FCM, ANRWatchDog, CurrentActivity, FFImageLoading and SkiaSharp platform parts, XCT's Android MediaElementRenderer).
+// Stand-in for the Google Play, Firebase, AndroidX and Android-only package members that only 002 calls (Play services, FCM, ANRWatchDog, CurrentActivity, SkiaSharp.Views.Android, XCT's Android MediaElementRenderer).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -246,30 +246,6 @@ namespace Plugin.CurrentActivity
 		public static ICurrentActivity Current { get; } = new CrossCurrentActivity();
 
 		public void Init(Activity activity, Android.OS.Bundle bundle)
-		{
-		}
-	}
-}
-
-namespace FFImageLoading.Forms.Platform
-{
-	public static class CachedImageRenderer
-	{
-		public static void Init(bool? enableFastRenderer)
-		{
-		}
-
-		public static void InitImageViewHandler()
-		{
-		}
-	}
-}
-
-namespace Xamarin.CommunityToolkit.Helpers
-{
-	public static class XCT
-	{
-		public static void Init()
 		{
 		}
 	}
