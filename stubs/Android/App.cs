@@ -159,10 +159,26 @@ namespace Android.App
 		{
 		}
 
+		internal bool IsStarted { get; private set; }
+
 		internal void Create() => OnCreate(null);
-		internal void Start() => OnStart();
 		internal void Resume() => OnResume();
-		internal void Stop() => OnStop();
+
+		internal void Start()
+		{
+			if (IsStarted)
+				return;
+			IsStarted = true;
+			OnStart();
+		}
+
+		internal void Stop()
+		{
+			if (!IsStarted)
+				return;
+			IsStarted = false;
+			OnStop();
+		}
 		internal void NewIntent(Intent intent) => OnNewIntent(intent);
 		internal void UserLeaveHint() => OnUserLeaveHint();
 

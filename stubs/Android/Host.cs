@@ -104,7 +104,6 @@ namespace Android.Host
 		/// <summary>Starts an activity as the launcher does, e.g. new Intent(Application.Context, typeof(SplashScreenActivity)) with the extras a tapped notification carries.</summary>
 		public static void Launch(Intent intent)
 		{
-			AppResources.App ??= intent.Component.Assembly;
 			StartActivity(intent);
 		}
 
@@ -166,17 +165,37 @@ namespace Android.Host
 			OnScreenChanged();
 		});
 
-		/// <summary>A push message as the push service delivers it, on a background thread.</summary>
-		public static void ReceivePush(string title, string body, IDictionary<string, string> data)
-		{
-			Task.Run(() => {
-				foreach (var service in Firebase.Messaging.FirebaseMessagingService.Create())
-					service.OnMessageReceived(new Firebase.Messaging.RemoteMessage(title, body, data));
+		/// <summary>
+		/// A push message as the push service delivers it: to the app's messaging service, on a background thread,
+		/// while the app is in front; else as a notification in the shade that opens the launcher activity with the
+		/// data as extras.
+		/// </summary>
+		public static void ReceivePush(string title, string body, IDictionary<string, string> data) => Post(() => {
+			if (CurrentActivity?.IsStarted ?? false) {
+				Task.Run(() => {
+					foreach (var service in Firebase.Messaging.FirebaseMessagingService.Create())
+						service.OnMessageReceived(new Firebase.Messaging.RemoteMessage(title, body, data));
+				});
+				return;
+			}
+			var launcher = AppDomain.CurrentDomain.GetAssemblies().SelectMany(AppResources.TypesOf)
+				.First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher ?? false);
+			var intent = new Intent(Application.Context, launcher);
+			foreach (var entry in data)
+				intent.PutExtra(entry.Key, entry.Value);
+			Notify(--trayNotificationId, new Notification {
+				Title = title,
+				Text = body,
+				AutoCancel = true,
+				ContentIntent = PendingIntent.GetActivity(Application.Context, 0, intent, PendingIntentFlags.Immutable)
 			});
-		}
+		});
+
+		static int trayNotificationId;
 
 		internal static void StartActivity(Intent intent)
 		{
+			AppResources.App ??= intent.Component.Assembly;
 			Post(() => {
 				var top = CurrentActivity;
 				var running = activities.FirstOrDefault(a => a.GetType() == intent.Component);
@@ -184,6 +203,7 @@ namespace Android.Host
 					foreach (var above in activities.SkipWhile(a => a != running).Skip(1).ToList())
 						above.Finish();
 					running.NewIntent(intent);
+					running.Start();
 					running.Resume();
 				}
 				else {
