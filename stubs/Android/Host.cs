@@ -31,7 +31,7 @@ namespace Android.Host
 		static Thread mainThread;
 		static bool running;
 
-		public static string DataFolder
+		internal static string DataFolder
 		{
 			get {
 				var folder = Environment.GetEnvironmentVariable("ELRAVO_DATA");
