@@ -1,11 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using FFImageLoading.Svg.Forms;
-using ElraVo.Helpers;
 using ElraVo.ViewModels;
-using ElraVo.ViewModels.Questionnaires;
 using ElraVo.Views;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
