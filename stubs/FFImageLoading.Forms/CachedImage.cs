@@ -43,6 +43,7 @@ namespace FFImageLoading.Forms
         [TypeConverter(typeof(ImageSourceConverter))]
         public ImageSource ErrorPlaceholder { get; set; }
 
+        // Drawing options, kept only: the Forms Image draws the picture as it is.
         public bool DownsampleToViewSize { get; set; }
 
         public bool FadeAnimationEnabled { get; set; }

@@ -9,7 +9,7 @@ namespace Xam.Plugin.TabView
             BindableProperty.Create(nameof(HeaderText), typeof(string), typeof(TabItem));
 
         public static readonly BindableProperty HeaderTabTextFontSizeProperty =
-            BindableProperty.Create(nameof(HeaderTabTextFontSize), typeof(double), typeof(TabItem), Device.GetNamedSize(NamedSize.Default, typeof(Label)));
+            BindableProperty.Create(nameof(HeaderTabTextFontSize), typeof(double), typeof(TabItem), -1d);
 
         public static readonly BindableProperty HeaderTabTextFontFamilyProperty =
             BindableProperty.Create(nameof(HeaderTabTextFontFamily), typeof(string), typeof(TabItem));

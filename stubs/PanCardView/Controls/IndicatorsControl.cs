@@ -20,6 +20,7 @@ namespace PanCardView.Controls
         // Milliseconds after a change until the indicators fade out; 0 keeps them shown.
         public int ToFadeDuration { get; set; }
 
+        // The app only switches it off; the indicators take no taps.
         public bool IsTapToNavigateEnabled { get; set; }
 
         public Style SelectedIndicatorStyle { get; set; }
