@@ -98,8 +98,14 @@ namespace PanCardView
                 SetLayoutFlags(view, AbsoluteLayoutFlags.All);
                 // Below the other children, such as the indicators.
                 Children.Insert(0, view);
-                ItemAppearing?.Invoke(this, new ItemAppearingEventArgs());
-                ItemAppeared?.Invoke(this, new ItemAppearedEventArgs());
+                // Raised once the caller is done, as a card appears after its move; a newer card raises its own.
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    if (CurrentView != view)
+                        return;
+                    ItemAppearing?.Invoke(this, new ItemAppearingEventArgs());
+                    ItemAppeared?.Invoke(this, new ItemAppearedEventArgs());
+                });
             }
             OnPropertyChanged(nameof(SelectedIndex));
         }
