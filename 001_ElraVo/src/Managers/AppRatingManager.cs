@@ -1,5 +1,4 @@
 using ElraVo.Api;
-using ElraVo.Extensions;
 using System;
 using System.Threading.Tasks;
 using Plugin.StoreReview;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using ElraVo.Api.V2;
-using ElraVo.Extensions;
 using ElraVo.Models;
 using Newtonsoft.Json;
 using Plugin.LocalNotification;

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using ElraVo.Api;
 using ElraVo.Api.V2;
-using ElraVo.Extensions;
 using ElraVo.Models;
 using Xamarin.Forms;
 
