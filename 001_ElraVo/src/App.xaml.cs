@@ -18,7 +18,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ElraVo {
-	[XamlFilePath("App.xaml")]
 	public partial class App : Application {
 		public const string AndroidNotificationsChannelId = "flow-app-channel";
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using ElraVo.Gui;
 using ElraVo.SubPages;
 using ElraVo.Utils;
 
@@ -371,7 +370,8 @@ namespace ElraVo.Views
 
 		public async Task ShowToast(View toastView, int duration = DefaultToastDuration)
 		{
-			var yPos = ThemeService.Current.Theme.NavigationBarSize.Height;
+			// The height of the navigation bar: the toolbar row of MainPage.xaml.
+			var yPos = 50d;
 			var toastWidth = 300;
 			// A HeightRequest of 0 or less (unset) falls back to 52.
 			var toastHeight = toastView.HeightRequest <= 0 ? 52 : toastView.HeightRequest;
