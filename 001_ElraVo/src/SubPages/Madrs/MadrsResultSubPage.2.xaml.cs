@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using FFImageLoading.Svg.Forms;
 using ElraVo.ViewModels;
 using ElraVo.Views;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
