@@ -32,9 +32,9 @@ namespace ElraVo.SubPages
             if (!orderUrl.HasValue())
                 return;
 
-            // The browser call is passed to the exit warning, which closes this page but keeps the
-            // app running.
-            await ExitWarning.ExecuteWithExitWarning(() => BrowserUtils.OpenAsync(orderUrl), closeApp: false, closeCurrentPage: true);
+            // The browser call is passed to the exit warning; once the browser has opened, this page
+            // closes, and the app keeps running.
+            await ExitWarning.ExecuteWithExitWarning(async () => { await BrowserUtils.OpenAsync(orderUrl); await Dismiss(); });
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace ElraVo.SubPages
             if (!cancellationUrl.HasValue())
                 return;
 
-            await ExitWarning.ExecuteWithExitWarning(() => BrowserUtils.OpenAsync(cancellationUrl), closeApp: false, closeCurrentPage: true);
+            await ExitWarning.ExecuteWithExitWarning(async () => { await BrowserUtils.OpenAsync(cancellationUrl); await Dismiss(); });
         }
     }
 }

@@ -157,8 +157,7 @@ namespace ElraVo.SubPages
         {
             var url = $"{Config.ContactUsUrl.Value}?utm_source=flow_app&utm_medium=app&utm_campaign=App_ProfilePage";
 
-            // Only the support link asks the exit warning to show the feedback link.
-            ExitWarning.ExecuteWithExitWarning(() => BrowserUtils.OpenAsync(url), showFeedBackLink: true);
+            ExitWarning.ExecuteWithExitWarning(() => BrowserUtils.OpenAsync(url));
         }
 
         private void ReadingSpeedSlider_ValueChanged(object sender, ValueChangedEventArgs e)

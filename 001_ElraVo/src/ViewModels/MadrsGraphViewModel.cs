@@ -153,6 +153,43 @@ namespace ElraVo.ViewModels
         }
 
         /// <summary>
+        /// Without results the graph is empty and shows the placeholder text; without a container
+        /// Help does nothing.
+        /// </summary>
+        public MadrsGraphViewModel() : this(new List<MadrsResultModel>(), null)
+        {
+        }
+
+        /// <summary>
+        /// Builds the line and both axes and starts with every result in view.
+        /// </summary>
+        public MadrsGraphViewModel(IList<MadrsResultModel> madrsResults, ElraVo.Views.SubPageContainer subPageContainer)
+        {
+            this.subPageContainer = subPageContainer;
+            See1Month = new Command(ShowOneMonth);
+            See3Months = new Command(ShowThreeMonths);
+            See6Months = new Command(ShowSixMonths);
+            SeeAll = new Command(ShowAll);
+            Help = new Command(ShowHelp);
+
+            madrsLine = CreateGraphLine(madrsResults);
+            SetLineStyle();
+            SetXAxisStyle();
+            SetYAxisStyle();
+            Series = new ISeries[] { madrsLine };
+            XAxis = new List<Axis> { xAxis };
+            YAxis = new List<Axis> { yAxis };
+
+            ShowPlaceholderText = madrsResults.Count == 0;
+            if (!ShowPlaceholderText)
+            {
+                firstDate = madrsResults.Min(m => m.DatetimeLocal.DateTime);
+                lastDate = madrsResults.Max(m => m.DatetimeLocal.DateTime);
+            }
+            ShowAll();
+        }
+
+        /// <summary>
         /// Creates one point per result, in input order. An empty list gives an empty series.
         /// </summary>
         private static LineSeries<DateTimePoint> CreateGraphLine(IList<MadrsResultModel> madrsResults)

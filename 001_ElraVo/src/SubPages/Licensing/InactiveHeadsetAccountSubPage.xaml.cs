@@ -161,7 +161,7 @@ namespace ElraVo.SubPages.Licensing
             if (ParentContainer == null)
                 return;
             string url = Lang.WebsiteProductUrl + "/?utm_source=flow_app&utm_medium=app&utm_campaign=App_InactiveHeadsetAccountPage";
-            await ExitWarning.ExecuteWithExitWarning(() => BrowserUtils.OpenAsync(url), showAutosaveWarning: false);
+            await ExitWarning.ExecuteWithExitWarning(() => BrowserUtils.OpenAsync(url));
         }
     }
 }
