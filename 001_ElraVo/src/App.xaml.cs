@@ -18,6 +18,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ElraVo {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
 	[XamlFilePath("App.xaml")]
 	public partial class App : Application {
 		public const string AndroidNotificationsChannelId = "flow-app-channel";
@@ -29,6 +30,8 @@ namespace ElraVo {
 		public App() {
 			Instance = this;
 
+            // Loads the resources declared in App.xaml; BulletList resolves its styles from them
+            // by key.
 			InitializeComponent();
 
 			// Init language

@@ -26,6 +26,25 @@ namespace ElraVo.SubPages
         private FasterObservableCollection<BaseStimulationScheduleViewModel> scheduleViewModels
              = new FasterObservableCollection<BaseStimulationScheduleViewModel>();
 
+        private TabViewControl TabView;
+        private TabItem ScheduleTabItem;
+        private CollectionView ScheduleCollectionView;
+        private Grid SpinnerPane;
+        private TabItem GuideTabItem;
+        private ScrollView GuideScrollView;
+        private StackLayout StimulationGuide_Information;
+        private StackLayout StimulationGuide_Information_CustomSchedule;
+        private Label StimulationGuide_CustomSchedule_StartDateLabel;
+        private Label StimulationGuide_CustomSchedule_ActivationLabel;
+        private Label StimulationGuide_CustomSchedule_StrengtheningLabel;
+        private StackLayout StimulationGuide_ResetSchedule;
+        private Label StimulationGuide_ResetSchedule_Label_01;
+        private Label StimulationGuide_ResetSchedule_Label_02;
+        private LargeButton ResetScheduleButton;
+        private CollapsibleItem FaqItem_12;
+        private CollapsibleItem FaqItem_09;
+        private CollapsibleItem FaqItem_10;
+
         public StimulationScheduleSubPage()
         {
             InitializeComponent();
@@ -301,6 +320,156 @@ namespace ElraVo.SubPages
                     await Alert.ShowFromException(ex);
                 }
             }
+        }
+
+        /// <summary>
+        /// Builds the layout of the sub page: a schedule tab and a guide tab.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            BackgroundColor = Color.White;
+
+            TabView = new TabViewControl
+            {
+                HeaderSelectionUnderlineColor = Color.White,
+                HeaderBackgroundColor = Color.White,
+                Padding = new Thickness(0, 20, 0, 0)
+            };
+            TabView.PositionChanged += TabView_OnPositionChanged;
+
+            // Schedule tab
+            ScheduleCollectionView = new CollectionView
+            {
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                SelectionMode = SelectionMode.None,
+                ItemsLayout = new LinearItemsLayout(ItemsLayoutOrientation.Vertical) { ItemSpacing = 0 },
+                Header = new Frame { Padding = new Thickness(12), HasShadow = false }
+            };
+
+            SpinnerPane = new Grid { IsVisible = false };
+            SpinnerPane.Children.Add(new BoxView { BackgroundColor = Color.White });
+            SpinnerPane.Children.Add(new ActivityIndicator
+            {
+                IsRunning = true,
+                WidthRequest = 30,
+                HeightRequest = 30,
+                VerticalOptions = LayoutOptions.Center
+            });
+
+            var scheduleGrid = new Grid();
+            scheduleGrid.Children.Add(ScheduleCollectionView);
+            scheduleGrid.Children.Add(SpinnerPane);
+
+            ScheduleTabItem = new TabItem
+            {
+                HeaderText = Lang.StimulationSchedule_ScheduleTitle,
+                HeaderTabTextFontSize = 16,
+                HeaderTabTextFontFamily = (string)Application.Current.Resources["TitleFont"],
+                HeaderTextColor = (Color)Application.Current.Resources["FlowDefaultDarkTextColor"],
+                Content = scheduleGrid
+            };
+
+            // Guide tab
+            StimulationGuide_Information = new StackLayout();
+            StimulationGuide_Information.Children.Add(new Label { Text = Lang.StimulationGuide_Heading_01, Style = GetStyle("TitleLabelBlack"), Margin = new Thickness(0, 10, 0, 0) });
+            StimulationGuide_Information.Children.Add(new Label { Text = Lang.StimulationGuide_Text_01, Style = GetStyle("TextLabelBlack") });
+            StimulationGuide_Information.Children.Add(new Label { Text = Lang.StimulationGuide_Heading_02, Style = GetStyle("TitleLabelBlack"), Margin = new Thickness(0, 15, 0, 0) });
+            StimulationGuide_Information.Children.Add(new Label { Text = Lang.StimulationGuide_Text_02_01, Style = GetStyle("TextLabelBlack") });
+            StimulationGuide_Information.Children.Add(new Label { Text = Lang.StimulationGuide_Text_02_02, Style = GetStyle("TextLabelBlack") });
+            StimulationGuide_Information.Children.Add(new Label { Text = Lang.StimulationGuide_Text_02_03, Style = GetStyle("TextLabelBlack") });
+            StimulationGuide_Information.Children.Add(new Label { Text = Lang.StimulationGuide_Heading_03, Style = GetStyle("TitleLabelBlack"), Margin = new Thickness(0, 15, 0, 0) });
+            StimulationGuide_Information.Children.Add(new Label { Text = Lang.StimulationGuide_Text_03_01, Style = GetStyle("TextLabelBlack") });
+            StimulationGuide_Information.Children.Add(new Label { Text = Lang.StimulationGuide_Text_03_02, Style = GetStyle("TextLabelBlack") });
+
+            StimulationGuide_CustomSchedule_StartDateLabel = new Label { Style = GetStyle("TextLabelBlack") };
+            StimulationGuide_CustomSchedule_ActivationLabel = new Label { Style = GetStyle("TextLabelBlack") };
+            StimulationGuide_CustomSchedule_StrengtheningLabel = new Label { Style = GetStyle("TextLabelBlack") };
+
+            StimulationGuide_Information_CustomSchedule = new StackLayout { IsVisible = false };
+            StimulationGuide_Information_CustomSchedule.Children.Add(new Label { Text = Lang.StimulationGuide_CustomSchedule_Heading_01, Style = GetStyle("TitleLabelBlack"), Margin = new Thickness(0, 10, 0, 0) });
+            StimulationGuide_Information_CustomSchedule.Children.Add(StimulationGuide_CustomSchedule_StartDateLabel);
+            StimulationGuide_Information_CustomSchedule.Children.Add(StimulationGuide_CustomSchedule_ActivationLabel);
+            StimulationGuide_Information_CustomSchedule.Children.Add(StimulationGuide_CustomSchedule_StrengtheningLabel);
+
+            StimulationGuide_ResetSchedule_Label_01 = new Label { Text = Lang.StimulationGuide_ResetSchedule_Text_01, Style = GetStyle("TextLabelBlack") };
+            StimulationGuide_ResetSchedule_Label_02 = new Label { Text = Lang.StimulationGuide_ResetSchedule_Text_02, Style = GetStyle("TextLabelBlack") };
+
+            ResetScheduleButton = new LargeButton
+            {
+                Text = Lang.StimulationGuide_ResetSchedule_Button,
+                Margin = new Thickness(0, 15, 0, 0),
+                WidthRequest = 200,
+                HorizontalOptions = LayoutOptions.Center
+            };
+            ResetScheduleButton.Clicked += ResetScheduleButton_Clicked;
+
+            StimulationGuide_ResetSchedule = new StackLayout();
+            StimulationGuide_ResetSchedule.Children.Add(new Label { Text = Lang.StimulationGuide_ResetSchedule_Heading, Style = GetStyle("TitleLabelBlack"), Margin = new Thickness(0, 15, 0, 0) });
+            StimulationGuide_ResetSchedule.Children.Add(StimulationGuide_ResetSchedule_Label_01);
+            StimulationGuide_ResetSchedule.Children.Add(StimulationGuide_ResetSchedule_Label_02);
+            StimulationGuide_ResetSchedule.Children.Add(ResetScheduleButton);
+
+            FaqItem_12 = new CollapsibleItem
+            {
+                Heading = Lang.StimulationGuide_Faq_Heading_12,
+                Body1 = Lang.StimulationGuide_Faq_Heading_Body_12_01,
+                Body2 = Lang.StimulationGuide_Faq_Heading_Body_12_02
+            };
+            FaqItem_09 = new CollapsibleItem
+            {
+                Heading = Lang.StimulationGuide_Faq_Heading_09,
+                Body1 = Lang.StimulationGuide_Faq_Heading_Body_09
+            };
+            FaqItem_10 = new CollapsibleItem
+            {
+                Heading = Lang.StimulationGuide_Faq_Heading_10,
+                Body1 = Lang.StimulationGuide_Faq_Heading_Body_10
+            };
+
+            var guideLayout = new StackLayout { Padding = new Thickness(15, 0, 15, 25), Spacing = 10 };
+            guideLayout.Children.Add(StimulationGuide_Information);
+            guideLayout.Children.Add(StimulationGuide_Information_CustomSchedule);
+            guideLayout.Children.Add(StimulationGuide_ResetSchedule);
+            guideLayout.Children.Add(new Label { Text = Lang.StimulationGuide_Heading_Faq, Style = GetStyle("TitleLabelBlack"), Margin = new Thickness(0, 15, 0, 0) });
+            guideLayout.Children.Add(new CollapsibleItem { Heading = Lang.StimulationGuide_Faq_Heading_01, Body1 = Lang.StimulationGuide_Faq_Heading_Body_01 });
+            guideLayout.Children.Add(new CollapsibleItem { Heading = Lang.StimulationGuide_Faq_Heading_11, Body1 = Lang.StimulationGuide_Faq_Heading_Body_11 });
+            guideLayout.Children.Add(new CollapsibleItem { Heading = Lang.StimulationGuide_Faq_Heading_02, Body1 = Lang.StimulationGuide_Faq_Heading_Body_02 });
+            guideLayout.Children.Add(FaqItem_12);
+            guideLayout.Children.Add(new CollapsibleItem { Heading = Lang.StimulationGuide_Faq_Heading_03, Body1 = Lang.StimulationGuide_Faq_Heading_Body_03_01, Body2 = Lang.StimulationGuide_Faq_Heading_Body_03_02 });
+            guideLayout.Children.Add(new CollapsibleItem { Heading = Lang.StimulationGuide_Faq_Heading_04, Body1 = Lang.StimulationGuide_Faq_Heading_Body_04 });
+            guideLayout.Children.Add(new CollapsibleItem { Heading = Lang.StimulationGuide_Faq_Heading_05, Body1 = Lang.StimulationGuide_Faq_Heading_Body_05_01, Body2 = Lang.StimulationGuide_Faq_Heading_Body_05_02 });
+            guideLayout.Children.Add(new CollapsibleItem { Heading = Lang.StimulationGuide_Faq_Heading_06, Body1 = Lang.StimulationGuide_Faq_Heading_Body_06 });
+            guideLayout.Children.Add(new CollapsibleItem { Heading = Lang.StimulationGuide_Faq_Heading_07, Body1 = Lang.StimulationGuide_Faq_Heading_Body_07 });
+            guideLayout.Children.Add(new CollapsibleItem { Heading = Lang.StimulationGuide_Faq_Heading_08, Body1 = Lang.StimulationGuide_Faq_Heading_Body_08 });
+            guideLayout.Children.Add(FaqItem_09);
+            guideLayout.Children.Add(FaqItem_10);
+
+            GuideScrollView = new ScrollView { Content = guideLayout };
+
+            GuideTabItem = new TabItem
+            {
+                HeaderText = Lang.StimulationSchedule_GuideTitle,
+                HeaderTabTextFontSize = 16,
+                HeaderTabTextFontFamily = (string)Application.Current.Resources["TitleFont"],
+                HeaderTextColor = Color.Gray,
+                Content = GuideScrollView
+            };
+
+            TabView.ItemSource.Add(ScheduleTabItem);
+            TabView.ItemSource.Add(GuideTabItem);
+
+            Content = TabView;
+        }
+
+        /// <summary>
+        /// Looks up a style from the application resources.
+        /// </summary>
+        /// <param name="key">Resource key of the style</param>
+        /// <returns>The style</returns>
+        private static Style GetStyle(string key)
+        {
+            // The cast throws if the key is missing or if its value is not a Style.
+            return (Style)Application.Current.Resources[key];
         }
     }
 }

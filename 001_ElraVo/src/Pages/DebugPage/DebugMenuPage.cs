@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ElraVo.Pages.DebugPage
 {
-    [XamlFilePath("Pages/DebugPage/DebugMenuPage.xaml")]
     public partial class DebugMenuPage : BasePage
     {
         public DebugMenuPage()

@@ -5,6 +5,7 @@ using ElraVo.Models;
 using ElraVo.Utils;
 using ElraVo.ViewModels;
 using ElraVo.Views;
+using FFImageLoading.Forms;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +24,11 @@ namespace ElraVo.SubPages.Licensing
         /// </summary>
         private ElraVo.Api.V2.MainLicenseResponseModel mainLicense = null;
         private const int TOAST_DELAY = 500; // This is to make sure that all modal pages have finished closing before the toast shows.
+
+        private Frame SubscriptionPausedFrame, TooManyMembersFrame, ActivationCodeFrame, PlanFrame, MembersFrame, OrderPadsFrame;
+        private Label ActivationCodeLabel, PlanLabel, ManagePaymentMethodLabel;
+        private StackLayout MembersList;
+        private LargeButton AddMemberButton;
 
         public HeadsetAccountSubPage()
         {
@@ -292,6 +298,469 @@ namespace ElraVo.SubPages.Licensing
 
             var url = Lang.WebsitePadsUrl + "/?utm_source=flow_app&utm_medium=app&utm_campaign=App_HeadsetAccountPage";
             await ExitWarning.ExecuteWithExitWarning(() => BrowserUtils.OpenAsync(url), false, true);
+        }
+
+        private void InitializeComponent()
+        {
+            var scrollView = new ScrollView();
+            var contentLayout = new StackLayout { Margin = new Thickness(20, 15, 20, 30) };
+
+            BackgroundColor = StaticResource<Color>("DefaultBackgroundColorDark");
+
+            SubscriptionPausedFrame = new Frame
+            {
+                Margin = new Thickness(0, 30, 0, 0),
+                IsVisible = false,
+                Padding = new Thickness(20),
+                HasShadow = false,
+                CornerRadius = 12,
+                BackgroundColor = StaticResource<Color>("ErrorFrameBackground"),
+                Content = new StackLayout
+                {
+                    Children =
+                    {
+                        new Label
+                        {
+                            Text = TranslateText("HeadsetAccountPage_SubscriptionPausedTitle"),
+                            Style = StaticResource<Style>("TextLabelBlackBold")
+                        },
+                        new Label
+                        {
+                            Margin = new Thickness(0, 10, 0, 0),
+                            Text = TranslateText("HeadsetAccountPage_SubscriptionPausedDescription1"),
+                            Style = StaticResource<Style>("TextLabelBlack")
+                        },
+                        new Label
+                        {
+                            Margin = new Thickness(0, 10, 0, 0),
+                            Text = TranslateText("HeadsetAccountPage_SubscriptionPausedDescription2"),
+                            Style = StaticResource<Style>("TextLabelBlack")
+                        }
+                    }
+                }
+            };
+            contentLayout.Children.Add(SubscriptionPausedFrame);
+
+            TooManyMembersFrame = new Frame
+            {
+                Margin = new Thickness(0, 30, 0, 0),
+                IsVisible = false,
+                Padding = new Thickness(20),
+                HasShadow = false,
+                CornerRadius = 12,
+                BackgroundColor = StaticResource<Color>("ErrorFrameBackground"),
+                Content = new StackLayout
+                {
+                    Children =
+                    {
+                        new Label
+                        {
+                            Text = TranslateText("HeadsetAccountPage_TooManyMembers1"),
+                            Style = StaticResource<Style>("TextLabelBlack")
+                        },
+                        new Label
+                        {
+                            Margin = new Thickness(0, 10, 0, 0),
+                            Text = TranslateText("HeadsetAccountPage_TooManyMembers2"),
+                            Style = StaticResource<Style>("TextLabelBlack")
+                        },
+                        new Label
+                        {
+                            Margin = new Thickness(0, 10, 0, 0),
+                            Text = TranslateText("HeadsetAccountPage_TooManyMembers3"),
+                            Style = StaticResource<Style>("TextLabelBlack")
+                        }
+                    }
+                }
+            };
+            contentLayout.Children.Add(TooManyMembersFrame);
+
+            ActivationCodeLabel = new Label
+            {
+                Margin = new Thickness(20, 10, 20, 0),
+                Style = StaticResource<Style>("TextLabelBlack")
+            };
+            ActivationCodeFrame = new Frame
+            {
+                Margin = new Thickness(0, 15, 0, 0),
+                Padding = new Thickness(0),
+                CornerRadius = 12,
+                HasShadow = false,
+                BackgroundColor = Color.White,
+                Content = new StackLayout
+                {
+                    Margin = new Thickness(0, 20, 0, 20),
+                    Children =
+                    {
+                        new Label
+                        {
+                            Margin = new Thickness(20, 0, 20, 0),
+                            Text = TranslateText("HeadsetAccountPage_ActivationCode"),
+                            Style = StaticResource<Style>("TextLabelBlackBold")
+                        },
+                        new BoxView
+                        {
+                            Margin = new Thickness(0, 10, 0, 0),
+                            HeightRequest = 1,
+                            Color = StaticResource<Color>("DefaultBackgroundColorDark")
+                        },
+                        ActivationCodeLabel
+                    }
+                }
+            };
+            contentLayout.Children.Add(ActivationCodeFrame);
+
+            PlanLabel = new Label
+            {
+                Margin = new Thickness(20, 10, 20, 0),
+                Style = StaticResource<Style>("TextLabelBlack")
+            };
+            var managePaymentMethodTap = new TapGestureRecognizer();
+            managePaymentMethodTap.Tapped += ManagePaymentMethodLabel_Tapped;
+            ManagePaymentMethodLabel = new Label
+            {
+                Margin = new Thickness(20, 10, 20, 0),
+                Style = StaticResource<Style>("TextLabelBlackBold"),
+                TextDecorations = TextDecorations.Underline,
+                TextColor = StaticResource<Color>("FlowGreenDarkColor")
+            };
+            ManagePaymentMethodLabel.GestureRecognizers.Add(managePaymentMethodTap);
+            PlanFrame = new Frame
+            {
+                Margin = new Thickness(0, 15, 0, 0),
+                Padding = new Thickness(0),
+                CornerRadius = 12,
+                HasShadow = false,
+                BackgroundColor = Color.White,
+                Content = new StackLayout
+                {
+                    Margin = new Thickness(0, 20, 0, 20),
+                    Children =
+                    {
+                        new Label
+                        {
+                            Margin = new Thickness(20, 0, 20, 0),
+                            Text = TranslateText("HeadsetAccountPage_Plan"),
+                            Style = StaticResource<Style>("TextLabelBlackBold")
+                        },
+                        new BoxView
+                        {
+                            Margin = new Thickness(0, 10, 0, 0),
+                            HeightRequest = 1,
+                            Color = StaticResource<Color>("DefaultBackgroundColorDark")
+                        },
+                        PlanLabel,
+                        ManagePaymentMethodLabel
+                    }
+                }
+            };
+            contentLayout.Children.Add(PlanFrame);
+
+            var membersLayout = new StackLayout
+            {
+                Margin = new Thickness(0, 20, 0, 5),
+                Spacing = 0
+            };
+            MembersFrame = new Frame
+            {
+                Margin = new Thickness(0, 15, 0, 0),
+                Padding = new Thickness(0),
+                CornerRadius = 12,
+                HasShadow = false
+            };
+            membersLayout.Children.Add(new Label
+            {
+                Margin = new Thickness(20, 0, 20, 0),
+                Text = TranslateText("HeadsetAccountPage_PlanMembers"),
+                Style = StaticResource<Style>("TextLabelBlackBold")
+            });
+            membersLayout.Children.Add(new BoxView
+            {
+                Margin = new Thickness(0, 20, 0, 0),
+                HeightRequest = 1,
+                Color = StaticResource<Color>("DefaultBackgroundColorDark")
+            });
+            MembersList = new StackLayout
+            {
+                Margin = new Thickness(0, 0, 0, 0),
+                Spacing = 0
+            };
+            var memberTemplate = new DataTemplate(LoadDataTemplate);
+            BindableLayout.SetItemTemplate(MembersList, memberTemplate);
+            membersLayout.Children.Add(MembersList);
+            AddMemberButton = new LargeButton
+            {
+                Margin = new Thickness(18, 20, 18, 15),
+                IsExtraLarge = true,
+                Text = TranslateText("HeadsetAccountPage_AddMemberButton"),
+                VerticalOptions = LayoutOptions.EndAndExpand,
+                HorizontalOptions = LayoutOptions.Fill
+            };
+            AddMemberButton.Clicked += AddMemberButton_Clicked;
+            membersLayout.Children.Add(AddMemberButton);
+            MembersFrame.Content = membersLayout;
+            contentLayout.Children.Add(MembersFrame);
+
+            var orderPadsTap = new TapGestureRecognizer();
+            orderPadsTap.Tapped += OrderPadsLabel_Tapped;
+            var orderPadsLinkLabel = new Label
+            {
+                Margin = new Thickness(0, 10, 0, 0),
+                VerticalOptions = LayoutOptions.EndAndExpand,
+                Text = TranslateText("HeadsetAccountPage_OrderPadsLink"),
+                Style = StaticResource<Style>("TextLabelBlackBold"),
+                TextColor = StaticResource<Color>("FlowGreenDarkColor")
+            };
+            orderPadsLinkLabel.GestureRecognizers.Add(orderPadsTap);
+            OrderPadsFrame = new Frame
+            {
+                Padding = new Thickness(0, 15, 0, 0),
+                HasShadow = false,
+                BackgroundColor = StaticResource<Color>("DefaultBackgroundColorDark"),
+                Content = new Frame
+                {
+                    Margin = new Thickness(0, 0, 0, 0),
+                    Padding = new Thickness(0),
+                    HasShadow = false,
+                    IsClippedToBounds = true,
+                    CornerRadius = 12,
+                    Content = new StackLayout
+                    {
+                        Orientation = StackOrientation.Horizontal,
+                        Children =
+                        {
+                            new StackLayout
+                            {
+                                HorizontalOptions = LayoutOptions.StartAndExpand,
+                                Padding = new Thickness(20, 20, 0, 20),
+                                Children =
+                                {
+                                    new Label
+                                    {
+                                        Text = TranslateText("HeadsetAccountPage_OrderPadsTitle"),
+                                        Style = StaticResource<Style>("TextLabelBlackBold")
+                                    },
+                                    new Label
+                                    {
+                                        Text = TranslateText("HeadsetAccountPage_OrderPadsDescription"),
+                                        Style = StaticResource<Style>("TextLabelBlack")
+                                    },
+                                    orderPadsLinkLabel
+                                }
+                            },
+                            new CachedImage
+                            {
+                                Margin = new Thickness(0, -75, -70, -85),
+                                HorizontalOptions = LayoutOptions.End,
+                                WidthRequest = 200,
+                                Aspect = Aspect.AspectFit,
+                                Source = (ImageSource)new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("resource://ElraVo.Resources.pad_box_masked.png")
+                            }
+                        }
+                    }
+                }
+            };
+            contentLayout.Children.Add(OrderPadsFrame);
+
+            contentLayout.Children.Add(new Frame
+            {
+                Margin = new Thickness(0, 15, 0, 50),
+                BackgroundColor = Color.White,
+                HasShadow = false,
+                Padding = new Thickness(0),
+                CornerRadius = 12,
+                Content = new StackLayout
+                {
+                    Margin = new Thickness(0),
+                    Padding = new Thickness(20),
+                    Spacing = 0,
+                    Children =
+                    {
+                        new Label
+                        {
+                            Text = TranslateText("ActivateHeadsetPage_TroubleCodeHeading"),
+                            Style = StaticResource<Style>("TextLabelBlackBold")
+                        },
+                        new Label
+                        {
+                            Text = TranslateText("ActivateHeadsetPage_ContactSupport"),
+                            Style = StaticResource<Style>("TextLabelBlack"),
+                            HorizontalTextAlignment = TextAlignment.Start
+                        }
+                    }
+                }
+            });
+
+            scrollView.Content = contentLayout;
+            Content = scrollView;
+        }
+
+        private static string TranslateText(string key)
+        {
+            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+        }
+
+        private T StaticResource<T>(string key)
+        {
+            // Page resources win over application resources with the same key; a key missing from
+            // both makes the application dictionary lookup throw.
+            if (Resources != null && Resources.TryGetValue(key, out var value))
+            {
+                // A stored value of another type throws InvalidCastException here.
+                return (T)value;
+            }
+
+            return (T)Application.Current.Resources[key];
+        }
+
+        /// <summary>
+        /// Builds one member row. Bindings set no Source, so they resolve against the grid's
+        /// BindingContext, which is expected to be a LicenseMemberViewModel.
+        /// </summary>
+        private object LoadDataTemplate()
+        {
+            // Rows are 12 top padding, content, 12 bottom padding and a 1-unit divider row. Columns
+            // are a 70-wide icon, the text, and a 40-wide menu area.
+            var layout =
+                new Grid
+                {
+                    ColumnSpacing = 0d, RowSpacing = 0d,
+                    RowDefinitions =
+                    {
+                        new RowDefinition
+                            { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("12") },
+                        new RowDefinition
+                            { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") },
+                        new RowDefinition
+                            { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("12") },
+                        new RowDefinition
+                            { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("1") }
+                    },
+                    ColumnDefinitions =
+                    {
+                        new ColumnDefinition
+                            { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("70") },
+                        new ColumnDefinition
+                            { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") },
+                        new ColumnDefinition
+                            { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("40") }
+                    }
+                };
+
+            // Create Tap elements
+            var itemTapGestureRecognizer = new TapGestureRecognizer();
+            // A tap anywhere on the row, apart from the menu box, runs ItemTappedCommand.
+            itemTapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandProperty,
+                new Binding(nameof(LicenseMemberViewModel.ItemTappedCommand)));
+            layout.GestureRecognizers.Add(itemTapGestureRecognizer);
+
+            // Member icon
+            var headsetPhotoImage =
+                new FFImageLoading.Svg.Forms.SvgCachedImage
+                {
+                    HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center,
+                    HeightRequest = 42d,
+                    WidthRequest = 42d
+                };
+            Grid.SetRow(headsetPhotoImage, 1);
+            Grid.SetColumn(headsetPhotoImage, 0);
+            headsetPhotoImage.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty,
+                new Binding(nameof(LicenseMemberViewModel.Icon)));
+            
+            layout.Children.Add(headsetPhotoImage);
+
+            // Create a new stack for our content
+            var
+                infoGridContainer
+                    =
+                    new StackLayout
+                    {
+                        HorizontalOptions = LayoutOptions.FillAndExpand,
+                        VerticalOptions = LayoutOptions.Center
+                    };
+            Grid.SetRow(infoGridContainer, 1);
+            Grid.SetColumn(infoGridContainer, 1);
+
+            var
+                memberTitleLabel =
+                    new Xamarin.Forms.Label
+                    {
+                        Margin = new Thickness(0d, 0d),
+                        Style = (Style)Application.Current.Resources["TextLabelBlack"]
+                    };
+            memberTitleLabel.SetBinding(Xamarin.Forms.Label.TextProperty, new Binding(nameof(LicenseMemberViewModel.Title)));
+            infoGridContainer.Children.Add(memberTitleLabel);
+
+            var
+                memberDescriptionLabel =
+                    new Xamarin.Forms.Label
+                    {
+                        Margin = new Thickness(0d, -5d, 0d, 0d),
+                        Style = (Style)Application.Current.Resources["TextLabelBlack"],
+                        TextColor = (Color)Application.Current.Resources["TwilightGreyColor"]
+                    };
+            memberDescriptionLabel.SetBinding(Xamarin.Forms.Label.TextProperty, new Binding(nameof(LicenseMemberViewModel.Description)));
+            infoGridContainer.Children.Add(memberDescriptionLabel);
+
+            layout.Children.Add(infoGridContainer);
+
+            // More Button
+            string
+                moreButtonUrl = "resource://ElraVo.Resources.more_icon_vertical.svg";
+            var
+                moreButtonImage =
+                    new FFImageLoading.Svg.Forms.SvgCachedImage
+                    {
+                        HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center,
+                        HeightRequest = 24d,
+                        WidthRequest = 24d
+                    };
+            Grid.SetRow(moreButtonImage, 1);
+            Grid.SetColumn(moreButtonImage, 2);
+            moreButtonImage.SetBinding(VisualElement.IsVisibleProperty,
+                new Binding(nameof(LicenseMemberViewModel.IsMenuButtonVisible)));
+            // The icon is fixed for every row, so its source is set once rather than bound.
+            moreButtonImage.Source = (ImageSource)new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString(moreButtonUrl);
+            layout.Children.Add(moreButtonImage);
+
+            // This transparent box shares the menu icon's cell and is added after it, so it sits on
+            // top and takes the menu taps. These taps go to ShowMenuCommand instead of the row's
+            // ItemTappedCommand.
+            View
+                moreButton =
+                    new BoxView
+                    {
+                        BackgroundColor = Color.Transparent
+                    };
+            Grid.SetRow(moreButton, 1);
+            Grid.SetColumn(moreButton, 2);
+            // Enabled state follows the same flag as the icon's visibility, so menu taps are only
+            // accepted while the icon shows.
+            moreButton.SetBinding(VisualElement.IsEnabledProperty,
+                new Binding(nameof(LicenseMemberViewModel.IsMenuButtonVisible)));
+            var moreButtonTapGestureRecognizer = new TapGestureRecognizer();
+            moreButtonTapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandProperty,
+                new Binding(nameof(LicenseMemberViewModel.ShowMenuCommand)));
+            moreButton.GestureRecognizers.Add(moreButtonTapGestureRecognizer);
+            layout.Children.Add(moreButton);
+
+            var
+                footerDividerBoxView =
+                    new BoxView
+                    {
+                        HeightRequest = 1d, Color = (Color)Application.Current.Resources["DefaultBackgroundColorDark"]
+                    };
+            // The divider sits in the 1-unit fourth row and spans all three columns, so it runs under
+            // the whole row.
+            Grid.SetRow(footerDividerBoxView, 3);
+            Grid.SetColumn(footerDividerBoxView, 0);
+            Grid.SetColumnSpan(footerDividerBoxView, 3);
+            // IsDividerVisible lets the view model hide the divider for some rows.
+            footerDividerBoxView.SetBinding(VisualElement.IsVisibleProperty,
+                new Binding(nameof(LicenseMemberViewModel.IsDividerVisible)));
+            layout.Children.Add(footerDividerBoxView);
+
+            return layout;
         }
     }
 }

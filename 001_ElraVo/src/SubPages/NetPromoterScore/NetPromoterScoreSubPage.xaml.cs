@@ -1,5 +1,7 @@
 using ElraVo.Views;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Xaml;
 using ElraVo.Localization;
 using System;
 using System.Threading.Tasks;
@@ -7,6 +9,7 @@ using ElraVo.Api;
 
 namespace ElraVo.SubPages.NetPromoterScore
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NetPromoterScoreSubPage : BaseSubPage
     {
         private const int DONE_SPLASH_PAGE_DURATION = 2000;
@@ -18,6 +21,14 @@ namespace ElraVo.SubPages.NetPromoterScore
         /// so clearing just resets box 0.
         /// </summary>
         private int previousScore = -1;
+
+        private Grid Grid;
+        private BoxView Score0, Score1, Score2, Score3, Score4, Score5, Score6, Score7, Score8, Score9, Score10;
+        private Label Label0, Label1, Label2, Label3, Label4, Label5, Label6, Label7, Label8, Label9, Label10;
+        private Label FeedbackQuestion;
+        private PlainTextEditor FeedbackTextInput;
+        private Frame FeedbackInput;
+        private LargeButton SendFeedbackButton;
 
         public NetPromoterScoreSubPage()
         {
@@ -160,5 +171,225 @@ namespace ElraVo.SubPages.NetPromoterScore
                 }, SubPageTransition.SlideHorizontal);
             }
         }
+
+		#region Layout
+
+		private void InitializeComponent()
+		{
+			INameScope nameScope = new NameScope();
+			NameScope.SetNameScope(this, nameScope);
+
+			BackgroundColor = Color.White;
+
+			var contentStack = new StackLayout
+			{
+				VerticalOptions = LayoutOptions.FillAndExpand,
+				Padding = new Thickness(0, 15)
+			};
+
+			contentStack.Children.Add(new Label
+			{
+				Text = Translate("NetPromoterScoreScreen_Question_1"),
+				Margin = new Thickness(15, 30, 15, 30),
+				Style = GetStyle("TitleBrandonDark")
+			});
+
+			// score grid: 11 score cells separated by 1px divider columns
+			Grid = new Grid
+			{
+				Margin = new Thickness(15, 0),
+				Padding = new Thickness(1),
+				HorizontalOptions = LayoutOptions.FillAndExpand,
+				BackgroundColor = Color.White,
+				ColumnSpacing = 0,
+				RowSpacing = 10
+			};
+			nameScope.RegisterName("Grid", Grid);
+
+			Grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(50) });
+			Grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(50) });
+
+			Grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1.1, GridUnitType.Star) });
+
+			for (var column = 1; column < 20; column++)
+			{
+				Grid.ColumnDefinitions.Add(new ColumnDefinition
+				{
+					Width = column % 2 == 1 ? new GridLength(1) : GridLength.Star
+				});
+			}
+
+			Grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1.1, GridUnitType.Star) });
+
+			var border = new Frame
+			{
+				Margin = new Thickness(-1),
+				CornerRadius = 4,
+				HasShadow = false,
+				BorderColor = GetColor("InputLines"),
+				HorizontalOptions = LayoutOptions.FillAndExpand
+			};
+			Xamarin.Forms.Grid.SetColumnSpan(border, 21);
+			Grid.Children.Add(border, 0, 0);
+
+			for (var column = 1; column < 20; column += 2)
+			{
+				Grid.Children.Add(new BoxView { Color = GetColor("InputLines") }, column, 0);
+			}
+
+			Score0 = AddScore(nameScope, 0);
+			Score0.CornerRadius = new CornerRadius(4, 0, 4, 0);
+
+			Score1 = AddScore(nameScope, 1);
+			Score2 = AddScore(nameScope, 2);
+			Score3 = AddScore(nameScope, 3);
+			Score4 = AddScore(nameScope, 4);
+			Score5 = AddScore(nameScope, 5);
+			Score6 = AddScore(nameScope, 6);
+			Score7 = AddScore(nameScope, 7);
+			Score8 = AddScore(nameScope, 8);
+			Score9 = AddScore(nameScope, 9);
+
+			Score10 = AddScore(nameScope, 10);
+			Score10.BackgroundColor = Color.White;
+			Score10.CornerRadius = new CornerRadius(0, 4, 0, 4);
+
+			Label0 = AddScoreText(nameScope, "Label0", "NetPromoterScoreScreen_Very_Bad", 0, 7, TextAlignment.Start);
+			Label1 = AddScoreText(nameScope, "Label1", "NetPromoterScoreScreen_Mostly_Bad", 2, 7, TextAlignment.Start);
+			Label2 = AddScoreText(nameScope, "Label2", "NetPromoterScoreScreen_Mostly_Bad", 4, 7, TextAlignment.Start);
+			Label3 = AddScoreText(nameScope, "Label3", "NetPromoterScoreScreen_Somewhat_Bad", 6, 7, TextAlignment.Start);
+			Label4 = AddScoreText(nameScope, "Label4", "NetPromoterScoreScreen_Somewhat_Bad", 8, 7, TextAlignment.Start);
+			Label5 = AddScoreText(nameScope, "Label5", "NetPromoterScoreScreen_Neutral", 10, 7, TextAlignment.Start);
+			Label6 = AddScoreText(nameScope, "Label6", "NetPromoterScoreScreen_Somewhat_Good", 12, 7, TextAlignment.Start);
+			Label7 = AddScoreText(nameScope, "Label7", "NetPromoterScoreScreen_Somewhat_Good", 14, 7, TextAlignment.Start);
+			Label8 = AddScoreText(nameScope, "Label8", "NetPromoterScoreScreen_Moderately_Good", 12, 5, TextAlignment.End);
+			Label9 = AddScoreText(nameScope, "Label9", "NetPromoterScoreScreen_Mostly_Good", 14, 5, TextAlignment.End);
+			Label10 = AddScoreText(nameScope, "Label10", "NetPromoterScoreScreen_Very_Good", 16, 5, TextAlignment.End);
+
+			contentStack.Children.Add(Grid);
+
+			FeedbackQuestion = new Label
+			{
+				Opacity = 0,
+				Text = Translate("NetPromoterScoreScreen_Question_2"),
+				Margin = new Thickness(15, 5, 15, 10),
+				Style = GetStyle("SubtitleLabelDark")
+			};
+			nameScope.RegisterName("FeedbackQuestion", FeedbackQuestion);
+			contentStack.Children.Add(FeedbackQuestion);
+
+			FeedbackTextInput = new PlainTextEditor
+			{
+				Keyboard = Keyboard.Chat,
+				TextTransform = TextTransform.Default,
+				Placeholder = Translate("NetPromoterScoreScreen_Feedback_Placeholder"),
+				BackgroundColor = Color.White,
+				IsTextPredictionEnabled = false,
+				Style = GetStyle("TextLabelDark"),
+				PlaceholderColor = GetColor("TwilightGreyColor"),
+				TextColor = GetColor("FlowDefaultDarkTextColor"),
+				HeightRequest = 100
+			};
+			FeedbackTextInput.SetBinding(Editor.TextProperty, "EntryText");
+			nameScope.RegisterName("FeedbackTextInput", FeedbackTextInput);
+
+			FeedbackInput = new Frame
+			{
+				Opacity = 0,
+				Margin = new Thickness(15, 0),
+				Padding = new Thickness(10),
+				CornerRadius = 4,
+				BorderColor = GetColor("InputLines"),
+				HasShadow = false,
+				Content = FeedbackTextInput
+			};
+			nameScope.RegisterName("FeedbackInput", FeedbackInput);
+			contentStack.Children.Add(FeedbackInput);
+
+			SendFeedbackButton = new LargeButton
+			{
+				IsExtraLarge = true,
+				Text = Translate("NetPromoterScoreScreen_Button"),
+				Margin = new Thickness(15, 30, 15, 15),
+				VerticalOptions = LayoutOptions.EndAndExpand,
+				HorizontalOptions = LayoutOptions.Fill,
+				NormalBackgroundColor = GetColor("ActiveCheckBox"),
+				TextColor = GetColor("DefaultBackgroundColorLight")
+			};
+			SendFeedbackButton.Clicked += SendFeedbackButton_Clicked;
+			nameScope.RegisterName("SendFeedbackButton", SendFeedbackButton);
+			contentStack.Children.Add(SendFeedbackButton);
+
+			Content = new ScrollView { Content = contentStack };
+		}
+
+		/// <summary>
+		/// Add the background box and the tappable number label for a score
+		/// </summary>
+		private BoxView AddScore(INameScope nameScope, int score)
+		{
+			var scoreBackground = new BoxView();
+			// Scores sit in even columns and the 1px dividers sit in odd ones. For example, score
+			// 5 goes in column 10 and score 10 in column 20.
+			Grid.Children.Add(scoreBackground, score * 2, 0);
+			nameScope.RegisterName("Score" + score, scoreBackground);
+
+			var scoreLabel = new Label
+			{
+				ClassId = score.ToString(),
+				Text = score.ToString(),
+				Style = GetStyle("SubtitleLabelDark"),
+				VerticalTextAlignment = TextAlignment.Center,
+				HorizontalTextAlignment = TextAlignment.Center
+			};
+
+			var tapGesture = new TapGestureRecognizer();
+			tapGesture.Tapped += Score_Tapped;
+			scoreLabel.GestureRecognizers.Add(tapGesture);
+
+			Grid.Children.Add(scoreLabel, score * 2, 0);
+
+			return scoreBackground;
+		}
+
+		/// <summary>
+		/// Add a hidden description label below the scores
+		/// </summary>
+		private Label AddScoreText(INameScope nameScope, string name, string textKey, int column, int columnSpan, TextAlignment alignment)
+		{
+			var label = new Label
+			{
+				Text = Translate(textKey),
+				HorizontalTextAlignment = alignment,
+				Style = GetStyle("TextLabelTwilightSmall"),
+				Opacity = 0
+			};
+
+			// Labels span several columns. Start-aligned labels span 7 columns. Labels 8–10 are
+			// end-aligned, span 5 columns, and start at columns 12, 14 and 16, so they stay inside
+			// the 21 columns.
+			Xamarin.Forms.Grid.SetColumnSpan(label, columnSpan);
+			Grid.Children.Add(label, column, 1);
+			nameScope.RegisterName(name, label);
+
+			return label;
+		}
+
+		private static Style GetStyle(string key)
+		{
+			// The cast throws if the key is missing or the resource is not a Style. GetColor
+			// behaves the same way for Color.
+			return (Style)App.Current.Resources[key];
+		}
+
+		private static Color GetColor(string key)
+		{
+			return (Color)App.Current.Resources[key];
+		}
+
+		private static string Translate(string key) =>
+			(string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+
+		#endregion
     }
 }

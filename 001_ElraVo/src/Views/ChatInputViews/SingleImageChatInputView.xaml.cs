@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 namespace ElraVo.Views.ChatInputViews
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views/ChatInputViews/SingleImageChatInputView.xaml")]
     public partial class SingleImageChatInputView : BaseChatInputView
     {
         /// <summary>

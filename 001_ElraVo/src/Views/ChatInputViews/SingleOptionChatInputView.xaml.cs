@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ElraVo.Views.ChatInputViews
 {
-    [XamlFilePath("Views/ChatInputViews/SingleOptionChatInputView.xaml")]
     public partial class SingleOptionChatInputView : BaseChatInputView
     {
         bool enabled = true;
