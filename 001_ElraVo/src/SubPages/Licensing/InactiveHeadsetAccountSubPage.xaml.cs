@@ -14,6 +14,7 @@ using ElraVo.SubPages.Headset;
 using System.Reactive.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using LicenseException = ElraVo.Api.LicenseException;
 
 namespace ElraVo.SubPages.Licensing
 {
