@@ -1,6 +1,7 @@
 using System;
 using Android.Content;
 using Android.Runtime;
+using ElraVo.Views;
 using Xamarin.CommunityToolkit.UI.Views;
 using AView = Android.Views.View;
 
