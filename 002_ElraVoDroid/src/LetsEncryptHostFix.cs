@@ -6,6 +6,7 @@ using Java.Interop;
 using Javax.Net.Ssl;
 using Java.Security.Cert;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ElraVo.Droid.LetsEncryptHostFix))]
 namespace ElraVo.Droid
 {
     public class LetsEncryptHostFix: ILetsEncryptHostFix

@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ElraVo.Utils;
 using Newtonsoft.Json;
+using Xamarin.Forms;
 
 namespace ElraVo.Api
 {
@@ -50,7 +51,22 @@ namespace ElraVo.Api
         {
             this.apiUrl = apiUrl;
             // The timeout is applied per request, so that SetTimeout works after the first request.
-            httpClient = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
+            httpClient = new HttpClient(CreateHttpClientHandler()) { Timeout = Timeout.InfiniteTimeSpan };
+        }
+
+        /// <summary>
+        /// Where the platform's trust store lacks the Let's Encrypt root, the platform supplies a
+        /// handler that trusts it.
+        /// </summary>
+        private static HttpClientHandler CreateHttpClientHandler()
+        {
+            HttpClientHandler handler = null;
+            if (!PlatformUtils.IsNewLetsEncryptHostCertAvailable())
+            {
+                handler = DependencyService.Get<ILetsEncryptHostFix>()?.CreateHttpClientHandler();
+            }
+
+            return handler ?? new HttpClientHandler();
         }
 
         /// <summary>
