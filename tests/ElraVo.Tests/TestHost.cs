@@ -1,0 +1,154 @@
+// Test helpers: the replacement server as a child process, the app started on the Android stand-in as the launcher starts it, a data folder per test, and waits.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.Host;
+using ElraVo.Api.V2;
+using ElraVo.Droid;
+using Xunit;
+
+namespace ElraVo.Tests
+{
+	/// <summary>Tests that share the running app (and the data folder setting) run one after another.</summary>
+	[CollectionDefinition("App")]
+	public class AppCollection
+	{
+	}
+
+	static class TestHost
+	{
+		public const string Password = "Correct-Horse-9";
+		static readonly string root = Path.Combine(Path.GetTempPath(), "elravo-tests-" + Guid.NewGuid().ToString("N")[..8]);
+		static readonly Lazy<Task> started = new Lazy<Task>(StartAsync);
+		static readonly TaskCompletionSource<bool> crashed = new TaskCompletionSource<bool>();
+		static Process server;
+		static int users;
+
+		public static string ApiUrl { get; private set; }
+
+		public static string Timezone => TimeZoneInfo.Local.DisplayName;
+
+		/// <summary>Starts the server and the app once; each call gives the caller a data folder of its own.</summary>
+		public static async Task Start()
+		{
+			await started.Value;
+			Environment.SetEnvironmentVariable("ELRAVO_DATA", NewFolder());
+		}
+
+		static async Task StartAsync()
+		{
+			Environment.SetEnvironmentVariable("ELRAVO_DATA", NewFolder());
+			AppDomain.CurrentDomain.ProcessExit += (sender, e) => {
+				server?.Kill();
+				try {
+					Directory.Delete(root, true);
+				}
+				catch (IOException) {
+				}
+			};
+			ApiUrl = StartServer();
+			Config.MainApiUrl = Config.TicketApiUrl = ApiUrl;
+			AndroidHost.Start(e => crashed.TrySetException(e));
+			AndroidHost.Launch(new Intent(Android.App.Application.Context, typeof(SplashScreenActivity)));
+			await Until(() => App.AppManager != null && App.PageController != null, 60);
+		}
+
+		static string StartServer()
+		{
+			var path = typeof(TestHost).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "ApiServer").Value;
+			var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+			start.ArgumentList.Add(path);
+			start.ArgumentList.Add("--port");
+			start.ArgumentList.Add("0");
+			start.Environment["ELRAVO_DATA"] = NewFolder();
+			server = Process.Start(start);
+			string line;
+			while ((line = server.StandardOutput.ReadLine()) != null) {
+				var url = Regex.Match(line, @"listening on (\S+)");
+				if (url.Success) {
+					_ = server.StandardOutput.ReadToEndAsync();
+					return url.Groups[1].Value;
+				}
+			}
+			throw new InvalidOperationException("The replacement server did not start.");
+		}
+
+		static string NewFolder()
+		{
+			var folder = Path.Combine(root, Guid.NewGuid().ToString("N")[..8]);
+			Directory.CreateDirectory(folder);
+			return folder;
+		}
+
+		/// <summary>A client as AppManager makes one, logged in as the given account when a password is given.</summary>
+		public static async Task<MainApiClient> Client(string email = null, string password = Password)
+		{
+			var client = new MainApiClient(ApiUrl + "api/");
+			if (email != null)
+				await client.Authorize(email, password);
+			return client;
+		}
+
+		/// <summary>A new account on the server: registered and logged in through the app's UserManager.</summary>
+		public static async Task<string> NewUser()
+		{
+			var email = $"user{++users}-{Guid.NewGuid().ToString("N")[..6]}@example.com";
+			var userManager = App.AppManager.UserManager;
+			await OnMain(async () => {
+				userManager.LogoutUser();
+				Assert.Equal(Managers.RegisterUserResult.Success, await userManager.RegisterUser(email, Password));
+				Assert.Equal(Managers.LoginUserResult.Success, await userManager.LoginUser(email, Password));
+			});
+			return email;
+		}
+
+		/// <summary>An address where nothing listens.</summary>
+		public static string ClosedUrl()
+		{
+			var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return $"http://127.0.0.1:{port}/";
+		}
+
+		/// <summary>Runs app code on the app's main thread, where its pages call it.</summary>
+		public static Task OnMain(Func<Task> work) => OnMain(async () => {
+			await work();
+			return true;
+		});
+
+		/// <summary>A crash of the app's main thread, or a call that never ends, fails the waiting test.</summary>
+		public static async Task<T> OnMain<T>(Func<Task<T>> work)
+		{
+			var done = AndroidHost.InvokeAsync(work).Unwrap();
+			await Task.WhenAny(done, crashed.Task, Task.Delay(TimeSpan.FromSeconds(60)));
+			ThrowIfCrashed();
+			if (!done.IsCompleted)
+				throw new TimeoutException("The app's call did not end within 60 s.");
+			return await done;
+		}
+
+		static void ThrowIfCrashed()
+		{
+			if (crashed.Task.IsFaulted)
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw(crashed.Task.Exception.InnerException);
+		}
+
+		public static async Task Until(Func<bool> condition, double seconds)
+		{
+			var clock = Stopwatch.StartNew();
+			while (!condition()) {
+				ThrowIfCrashed();
+				if (clock.Elapsed.TotalSeconds > seconds)
+					throw new TimeoutException($"Still not so after {seconds} s.");
+				await Task.Delay(50);
+			}
+		}
+	}
+}
