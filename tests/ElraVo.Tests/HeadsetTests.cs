@@ -14,8 +14,10 @@ namespace ElraVo.Tests
 		/// <summary>A MockHeadset found by a scan and connected, as HeadsetConnectionHelper does it.</summary>
 		internal static async Task<MockHeadset> Connected(MockHeadset headset = null)
 		{
-			await Start();
-			headset ??= new MockHeadset();
+			if (headset == null) {
+				await Start();
+				headset = new MockHeadset();
+			}
 			await OnMain(async () => {
 				await headset.ScanForPeripherals();
 				Assert.True(await headset.Connect(headset.DiscoveredConnectableDevices[0]));

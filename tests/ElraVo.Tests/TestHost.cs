@@ -97,6 +97,7 @@ namespace ElraVo.Tests
 		/// <summary>A new account on the server: registered and logged in through the app's UserManager.</summary>
 		public static async Task<string> NewUser()
 		{
+			await Start();
 			var email = $"user{++users}-{Guid.NewGuid().ToString("N")[..6]}@example.com";
 			var userManager = App.AppManager.UserManager;
 			await OnMain(async () => {
@@ -140,10 +141,12 @@ namespace ElraVo.Tests
 				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw(crashed.Task.Exception.InnerException);
 		}
 
-		public static async Task Until(Func<bool> condition, double seconds)
+		public static Task Until(Func<bool> condition, double seconds) => Until(() => Task.FromResult(condition()), seconds);
+
+		public static async Task Until(Func<Task<bool>> condition, double seconds)
 		{
 			var clock = Stopwatch.StartNew();
-			while (!condition()) {
+			while (!await condition()) {
 				ThrowIfCrashed();
 				if (clock.Elapsed.TotalSeconds > seconds)
 					throw new TimeoutException($"Still not so after {seconds} s.");

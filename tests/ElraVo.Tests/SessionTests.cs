@@ -1,0 +1,137 @@
+// The stimulation session rules behind the licence gate: the session is made as MainPage makes it before the headset's init, and is begun on a headset the test prepares, never through an init.
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using ElraVo.Headset;
+using ElraVo.Managers;
+using Xunit;
+using static ElraVo.Tests.TestHost;
+using State = ElraVo.StimulationSessionState;
+
+namespace ElraVo.Tests
+{
+	[Collection("App")]
+	public class SessionTests
+	{
+		static AppManager Manager => App.AppManager;
+
+		static UserSettings Settings => Manager.UserManager.CurrentUserSettings;
+
+		/// <summary>A new user with the given seconds stimulated today, the app's headset connected and worn, and a new session.</summary>
+		static async Task<(StimulationSessionController, List<State>)> NewSession(double stimulatedToday = 0)
+		{
+			await Start();
+			var headset = (MockHeadset)Manager.Headset;
+			await OnMain(async () => {
+				Manager.InitNewStimulationSession();
+				await headset.Disconnect();
+			});
+			await NewUser();
+			Settings.LastStimulationDateTime = System.DateTimeOffset.Now;
+			Settings.StimulatedSecondsToday = stimulatedToday;
+			await HeadsetTests.Connected(headset);
+			await HeadsetTests.WalkToUser(headset);
+			await OnMain(async () => Manager.InitNewStimulationSession());
+			var states = new List<State>();
+			Manager.CurrentStimulationSession.StateChanged += (sender, state) => states.Add(state);
+			return (Manager.CurrentStimulationSession, states);
+		}
+
+		static Task<int> ServerStimulatedTime(string email) =>
+			Client(email).ContinueWith(async client => (await client.Result.GetUserProfile()).StimulatedTime).Unwrap();
+
+		[Fact]
+		public async Task Pause_CountsTheSegmentAndSendsItsEvent_ThenANewSessionAbortsTheResumedOne()
+		{
+			var (session, states) = await NewSession();
+			var email = Manager.UserManager.CurrentUser.Email;
+
+			await OnMain(() => session.Start());
+			await Until(() => session.State == State.RampingUp, 3);
+			Assert.NotNull(Settings.CurrentStimulationEventBackup);
+			Assert.Throws<UserIsStimulatingException>(() => Manager.UserManager.LogoutUser());
+			await Task.Delay(3000);
+
+			await OnMain(() => session.PauseStimulation());
+			await Until(() => session.State == State.Paused, BaseHeadset.RAMP_DOWN_TIME + 5);
+			Assert.Equal(new[] { State.RampingUp, State.RampingDown, State.Paused }, states);
+			Assert.InRange(session.SecondsLeft, 1790, 1797);
+			Assert.Equal(0, Manager.Headset.GetStimulationDuration());
+			Assert.Equal(1800 - session.SecondsLeft, Settings.StimulatedSecondsToday, 0.5);
+			await Until(async () => await ServerStimulatedTime(email) >= 3, 5);
+
+			await Until(() => Manager.Headset.StimulationStatus == HeadsetStimulationStatus.UserDetected, 2);
+			await OnMain(() => session.Start());
+			await Until(() => session.State == State.RampingUp, 3);
+			await OnMain(async () => Manager.InitNewStimulationSession());
+			Assert.True(session.IsAborted);
+			await Until(() => !Manager.Headset.IsConnected, 2);
+			Assert.Equal(State.NotStarted, Manager.CurrentStimulationSession.State);
+		}
+
+		[Fact]
+		public async Task NewSession_StartsFromTodaysStimulatedTimeOnly()
+		{
+			await NewUser();
+			Settings.StimulatedSecondsToday = 600;
+			Settings.LastStimulationDateTime = System.DateTimeOffset.Now;
+			await OnMain(async () => Manager.InitNewStimulationSession());
+			Assert.Equal(1200, Manager.CurrentStimulationSession.SecondsLeft);
+
+			Settings.LastStimulationDateTime = System.DateTimeOffset.Now.AddDays(-1);
+			await OnMain(async () => Manager.InitNewStimulationSession());
+			Assert.Equal(1800, Manager.CurrentStimulationSession.SecondsLeft);
+		}
+
+		[Fact]
+		public async Task TimeUp_RampsDownAndFinishesTheSession()
+		{
+			var (session, states) = await NewSession(1797);
+
+			await OnMain(() => session.Start());
+			await Until(() => session.State == State.RampingDown, 6);
+			await Until(() => session.IsFinished, BaseHeadset.RAMP_DOWN_TIME + 5);
+
+			Assert.Equal(new[] { State.RampingUp, State.RampingDown, State.Finished }, states);
+			Assert.True(Settings.StimulatedSecondsToday >= 1800);
+			// Finish looks 1.5 s later whether the headset is still worn.
+			await Task.Delay(2000);
+			Assert.True(Manager.Headset.IsConnected);
+		}
+
+		[Fact]
+		public async Task TimeSafeguard_TracksAndPausesAStimulationPastItsTime()
+		{
+			var (session, _) = await NewSession(1810);
+			var sent = Segment.Analytics.Client.Sent;
+			bool Activated()
+			{
+				lock (sent)
+					return sent.Any(call => call.Name == "stimulation-time-safeguard-activated" && (double)call.Data["session-time-left"] < -5);
+			}
+
+			await OnMain(() => session.Start());
+			await Until(Activated, 5);
+			await Until(() => Manager.Headset.IsRampingDown, 2);
+			await OnMain(async () => Manager.InitNewStimulationSession());
+			await Until(() => !Manager.Headset.IsStimulating, 3);
+		}
+
+		[Fact]
+		public async Task UnsavedStimulation_IsQueuedOnceAndSent()
+		{
+			var email = await NewUser();
+			var events = Manager.StimulationEventsManager;
+			Settings.CurrentStimulationEventBackup = events.CreateStimulationEvent(300);
+
+			await OnMain(() => events.HandleUnsavedStimulation());
+			Assert.Null(Settings.CurrentStimulationEventBackup);
+			await OnMain(() => events.HandleUnsavedStimulation());
+
+			await Until(async () => {
+				events.SyncEvents();
+				return await ServerStimulatedTime(email) == 300;
+			}, 5);
+		}
+	}
+}
