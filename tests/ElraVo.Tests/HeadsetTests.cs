@@ -139,7 +139,7 @@ namespace ElraVo.Tests
 			await Until(() => started == 1, 2);
 
 			await Until(() => headset.StimulationStatus == Status.CurrentHold, BaseHeadset.RAMP_UP_TIME + 5);
-			await Until(() => headset.GetMeasuredCurrentRatio() == 1, 3);
+			await Until(() => System.Math.Abs(headset.GetMeasuredCurrentRatio() - 1) < 1e-6, 3);
 			Assert.InRange(headset.GetStimulationDuration(), BaseHeadset.RAMP_UP_TIME - 1, BaseHeadset.RAMP_UP_TIME + 5);
 
 			await OnMain(() => headset.RampDown());
