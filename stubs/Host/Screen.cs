@@ -167,14 +167,15 @@ namespace ElraVo.Host
 					var cells = list.IsGroupingEnabled
 						? Enumerable.Range(0, templated.Count).SelectMany(i => new[] { templated[i] }.Concat(templated.GetGroup(i)))
 						: templated;
-					return WalkAll(cells.ToList(), items);
+					return WalkAll(Framed(list.Header, cells, list.Footer), items);
 				case ItemsView view:
 					var shown = view.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
 					if (view is CarouselView carousel)
 						shown = shown.Where(i => Equals(i, carousel.CurrentItem)).ToList();
 					if (shown.Count == 0 && view.EmptyView is string empty)
 						Add("Label", empty);
-					return WalkAll(shown.Count == 0 ? new[] { view.EmptyView }.OfType<View>() : shown.Select(i => Realize(view, i)), items);
+					var rows = shown.Count == 0 ? new[] { view.EmptyView } : shown.Select(i => (object)Realize(view, i));
+					return WalkAll(Framed((view as StructuredItemsView)?.Header, rows, (view as StructuredItemsView)?.Footer), items);
 			}
 			var children = ((IElementController)element).LogicalChildren.ToList();
 			object subPage = null;
@@ -203,6 +204,10 @@ namespace ElraVo.Host
 			}
 			return innerSubPage ?? subPage;
 		}
+
+		// A list's rows with its header and footer, where they are views.
+		static IEnumerable<Element> Framed(object header, IEnumerable<object> rows, object footer) =>
+			new[] { header }.Concat(rows).Concat(new[] { footer }).OfType<Element>().ToList();
 
 		object WalkAll(IEnumerable<Element> children, List<Item> items)
 		{
