@@ -412,10 +412,11 @@ namespace ApiServer
 
 		static IResult SetClinicConnection(User user, JsonNode? body)
 		{
-			var connection = user.Clinics.FirstOrDefault(c => c.ClinicId == S(body, "clinic") && c.Status == "pending");
+			// A declined invitation can still be accepted later, from the clinic page.
+			var connection = user.Clinics.FirstOrDefault(c => c.ClinicId == S(body, "clinic") && c.Status is "pending" or "dismissed");
 			if (connection == null)
 			{
-				return Error(404, "not-found", "No pending invitation from this clinic.");
+				return Error(404, "not-found", "No open invitation from this clinic.");
 			}
 			var accept = B(body, "accept") == true;
 			connection.Status = accept ? "active" : "dismissed";
