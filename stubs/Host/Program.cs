@@ -65,8 +65,7 @@ namespace ElraVo.Host
 		// What the phone's launcher does: starts the app's launcher activity.
 		static void Launch()
 		{
-			var launcher = Type.GetType("ElraVo.Droid.SplashScreenActivity, ElraVo.Droid", true);
-			AndroidHost.Launch(new Intent(Android.App.Application.Context, launcher));
+			AndroidHost.Launch(new Intent(Android.App.Application.Context, typeof(Droid.SplashScreenActivity)));
 		}
 
 		// Looks at the screen five times a second and prints it once it has settled (no change for 0.3 s, no spinner):

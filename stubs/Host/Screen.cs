@@ -10,6 +10,8 @@ using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using Acr.UserDialogs;
 using Android.Host;
+using ElraVo.SubPages;
+using ElraVo.Views;
 using Plugin.LocalNotification;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -109,7 +111,7 @@ namespace ElraVo.Host
 		}
 
 		// Adds the visible elements under element to items, in reading order; returns the sub-page shown in it, if any.
-		object Walk(Element element, List<Item> items)
+		BaseSubPage Walk(Element element, List<Item> items)
 		{
 			if (element is VisualElement visual && (!visual.IsVisible || visual.Opacity <= 0))
 				return null;
@@ -178,11 +180,9 @@ namespace ElraVo.Host
 					return WalkAll(Framed((view as StructuredItemsView)?.Header, rows, (view as StructuredItemsView)?.Footer), items);
 			}
 			var children = ((IElementController)element).LogicalChildren.ToList();
-			object subPage = null;
-			if (IsA(element, "ElraVo.Views.SubPageContainer")) {
-				subPage = element.GetType().GetProperty("CurrentSubPage").GetValue(element);
-				children.RemoveAll(c => IsA(c, "ElraVo.SubPages.BaseSubPage") && c != subPage);
-			}
+			var subPage = (element as SubPageContainer)?.CurrentSubPage;
+			if (subPage != null)
+				children.RemoveAll(c => c is BaseSubPage && c != subPage);
 			if (!IsTappable(element))
 				return WalkAll(children, items) ?? subPage;
 			// A tappable view that shows only texts is one line; else its name comes first, then what it holds.
@@ -209,9 +209,9 @@ namespace ElraVo.Host
 		static IEnumerable<Element> Framed(object header, IEnumerable<object> rows, object footer) =>
 			new[] { header }.Concat(rows).Concat(new[] { footer }).OfType<Element>().ToList();
 
-		object WalkAll(IEnumerable<Element> children, List<Item> items)
+		BaseSubPage WalkAll(IEnumerable<Element> children, List<Item> items)
 		{
-			object subPage = null;
+			BaseSubPage subPage = null;
 			foreach (var child in children)
 				subPage = Walk(child, items) ?? subPage;
 			return subPage;
@@ -236,9 +236,6 @@ namespace ElraVo.Host
 			for (; type != null && type.Assembly != typeof(Element).Assembly; type = type.BaseType)
 				yield return type;
 		}
-
-		static bool IsA(object element, string typeName) =>
-			Hierarchy(element.GetType()).Any(t => t.FullName == typeName);
 
 		// A view with a tap recognizer, or a view of the app that raises Tapped or Clicked itself.
 		public static bool IsTappable(Element element) =>
