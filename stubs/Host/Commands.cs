@@ -27,57 +27,64 @@ namespace ElraVo.Host
 
 		public static void Tap(Item item)
 		{
-			var element = (Element)item.Target;
-			if (element is VisualElement { IsEnabled: false })
+			if (item.Target is VisualElement { IsEnabled: false })
 				throw new CommandException("disabled: " + item);
+			var tap = TapOf((Element)item.Target) ?? throw new CommandException("nothing happens on a tap at " + item);
+			tap();
+		}
+
+		/// <summary>Whether a tap on the item does something (so a button goes before a label of the same text).</summary>
+		public static bool CanTap(Item item) => item.Target is Element element && TapOf(element) != null;
+
+		// What a tap on the element does, or null: a control takes it; else the element's own tap recognizers, else
+		// those of what it holds, else up to what holds it: a view with recognizers, the row of a list, the item of a
+		// collection.
+		static Action TapOf(Element element)
+		{
 			switch (element) {
 				case Button button:
-					button.SendPressed();
-					button.SendReleased();
-					button.SendClicked();
-					return;
+					return () => {
+						button.SendPressed();
+						button.SendReleased();
+						button.SendClicked();
+					};
 				case Switch toggle:
-					toggle.IsToggled = !toggle.IsToggled;
-					return;
+					return () => toggle.IsToggled = !toggle.IsToggled;
 				case Xamarin.Forms.CheckBox box:
-					box.IsChecked = !box.IsChecked;
-					return;
+					return () => box.IsChecked = !box.IsChecked;
 				case RadioButton radio:
-					radio.IsChecked = true;
-					return;
+					return () => radio.IsChecked = true;
 				case InputView or DatePicker or TimePicker or Picker:
-					Focus((VisualElement)element);
-					return;
+					return () => Focus((VisualElement)element);
 			}
-			// The tap goes to the element's own tap recognizers, else to those of what it holds, else up to what holds it:
-			// a view with recognizers, the row of a list, the item of a collection.
 			var tapped = Descendants(element).OfType<View>().FirstOrDefault(HasTaps);
 			for (var up = element; tapped == null && up != null; up = up.Parent) {
 				if (up is View view && HasTaps(view))
 					tapped = view;
-				else if (up is Cell cell && cell.Parent is ListView list) {
-					var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-					if (list.IsGroupingEnabled) {
-						var (group, index) = rows.GetGroupAndIndexOfItem(cell.BindingContext);
-						list.NotifyRowTapped(group, index, cell);
-					}
-					else
-						list.NotifyRowTapped(rows.GetGlobalIndexOfItem(cell.BindingContext), cell);
-					return;
-				}
-				else if (Screen.IsItem(up, out var items, out var shown)) {
-					if (items is SelectableItemsView selectable && selectable.SelectionMode == SelectionMode.Single)
-						selectable.SelectedItem = shown;
-					else if (items is SelectableItemsView { SelectionMode: SelectionMode.Multiple } multiple)
-						if (!multiple.SelectedItems.Remove(shown))
-							multiple.SelectedItems.Add(shown);
-					return;
-				}
+				else if (up is Cell cell && cell.Parent is ListView list)
+					return () => {
+						var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+						if (list.IsGroupingEnabled) {
+							var (group, index) = rows.GetGroupAndIndexOfItem(cell.BindingContext);
+							list.NotifyRowTapped(group, index, cell);
+						}
+						else
+							list.NotifyRowTapped(rows.GetGlobalIndexOfItem(cell.BindingContext), cell);
+					};
+				else if (Screen.IsItem(up, out var items, out var shown) && items is SelectableItemsView selectable)
+					return () => {
+						if (selectable.SelectionMode == SelectionMode.Single)
+							selectable.SelectedItem = shown;
+						else if (selectable.SelectionMode == SelectionMode.Multiple && !selectable.SelectedItems.Remove(shown))
+							selectable.SelectedItems.Add(shown);
+					};
 			}
 			if (tapped == null)
-				throw new CommandException("nothing happens on a tap at " + item);
-			foreach (var recognizer in tapped.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.NumberOfTapsRequired <= 1).ToList())
-				recognizer.SendTapped(tapped);
+				return null;
+			return () => {
+				foreach (var recognizer in tapped.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.NumberOfTapsRequired <= 1).ToList())
+					recognizer.SendTapped(tapped);
+			};
 		}
 
 		static bool HasTaps(View view) =>

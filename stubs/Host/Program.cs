@@ -145,7 +145,7 @@ namespace ElraVo.Host
 				case "quit":
 					return false;
 				case "tap":
-					OnScreen(screen => AndroidHost.IsInPictureInPicture ? TapPictureInPicture(rest) : On(screen, rest, null, Commands.Tap),
+					OnScreen(screen => AndroidHost.IsInPictureInPicture ? TapPictureInPicture(rest) : On(screen, rest, null, Commands.Tap, Commands.CanTap),
 						$"nothing to tap: {rest}");
 					break;
 				case "type":
@@ -248,9 +248,9 @@ namespace ElraVo.Host
 			}
 		}
 
-		static bool On(Screen screen, string target, Func<Item, bool> filter, Action<Item> command)
+		static bool On(Screen screen, string target, Func<Item, bool> filter, Action<Item> command, Func<Item, bool> prefer = null)
 		{
-			var item = Find(screen, target, filter);
+			var item = Find(screen, target, filter, prefer);
 			if (item != null)
 				command(item);
 			return item != null;
@@ -266,13 +266,17 @@ namespace ElraVo.Host
 			Screen.AtHome = false;
 		}
 
-		// The element named so, else the first whose text is so, else the first whose text holds it (case aside).
-		static Item Find(Screen screen, string target, Func<Item, bool> filter)
+		// The element named so, else the first whose text is so, else the first whose text holds it (case aside);
+		// among texts, those that prefer picks go first.
+		static Item Find(Screen screen, string target, Func<Item, bool> filter, Func<Item, bool> prefer = null)
 		{
 			var items = screen.Items.Where(filter ?? (i => true)).ToList();
-			return items.FirstOrDefault(i => i.Name == target)
-				?? items.FirstOrDefault(i => string.Equals(i.Text, target, StringComparison.OrdinalIgnoreCase))
-				?? (target == "" ? null : items.FirstOrDefault(i => i.Text.Contains(target, StringComparison.OrdinalIgnoreCase)));
+			var named = items.FirstOrDefault(i => i.Name == target);
+			if (named != null || target == "")
+				return named;
+			Item ByText(Func<Item, bool> match) => items.Where(match).OrderBy(i => prefer != null && !prefer(i)).FirstOrDefault();
+			return ByText(i => string.Equals(i.Text, target, StringComparison.OrdinalIgnoreCase))
+				?? ByText(i => i.Text.Contains(target, StringComparison.OrdinalIgnoreCase));
 		}
 
 		static bool TapPictureInPicture(string title)
