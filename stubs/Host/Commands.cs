@@ -6,7 +6,6 @@ using System.Linq;
 using Acr.UserDialogs;
 using Android.Host;
 using Xamarin.Forms;
-using Xamarin.Forms.Internals;
 
 namespace ElraVo.Host
 {

@@ -1,14 +1,11 @@
 // The start (stand-in for the phone): points the app at its server, launches its launcher activity on the Android stand-in, runs its main thread, prints its screen whenever it changes and does what the typed lines say.
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
-using System.Threading.Tasks;
 using Acr.UserDialogs;
-using Android.App;
 using Android.Content;
 using Android.Host;
 using Plugin.LocalNotification;

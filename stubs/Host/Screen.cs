@@ -1,7 +1,6 @@
 // The start (stand-in for the phone): its text screen, what a person sees of the shown page and sub-page, the dialogs, the notification shade and the picture-in-picture window, with the elements that the typed commands reach.
 using System;
 using System.CodeDom.Compiler;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -14,7 +13,6 @@ using ElraVo.SubPages;
 using ElraVo.Views;
 using Plugin.LocalNotification;
 using Xamarin.Forms;
-using Xamarin.Forms.Internals;
 
 namespace ElraVo.Host
 {
