@@ -828,8 +828,8 @@ namespace ElraVo.Headset {
         }
 
         status = await ReadStimulationStatus();
-        if (status == HeadsetStimulationStatus.Unknown) {
-          // An Unknown status is resolved by a self-diagnostic. The first change is expected to be
+        if (status == HeadsetStimulationStatus.Unknown || status == HeadsetStimulationStatus.Idle) {
+          // An Unknown or Idle status is resolved by a self-diagnostic. The first change is expected to be
           // SelfDiagnostic and the second its outcome, so two status changes are awaited.
           await WriteStimulationStatus(HeadsetStimulationStatus.SelfDiagnostic);
 
