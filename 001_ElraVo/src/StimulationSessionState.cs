@@ -2,8 +2,8 @@ namespace ElraVo
 {
     /// <summary>
     /// States of a StimulationSessionController. NotStarted comes first, so a new controller starts
-    /// in it. Started, Stopped, Inactive and PausedByUser are only read by the Android host's
-    /// picture-in-picture view; the controller never sets them.
+    /// in it. PausedByUser is only read by the Android host's picture-in-picture view; the controller
+    /// never sets it.
     /// </summary>
     public enum StimulationSessionState
     {
@@ -14,9 +14,6 @@ namespace ElraVo
         Paused,
         Finished,
         Aborted,
-        Started,
-        Stopped,
-        Inactive,
         PausedByUser,
     }
 }

@@ -126,12 +126,12 @@ namespace ElraVo.Droid
 
             HandlePushNotification(Intent);
         }
-        // Only Started and Stopped restart the animation, and the first argument is true for
-        // Stopped. Every other state leaves the animation untouched.
+        // Only RampingUp and RampingDown restart the animation, and the first argument is true for
+        // RampingDown. Every other state leaves the animation untouched.
         void UpdatePipAnimation(object sender, StimulationSessionState state)
         {
-            bool shouldStart = state == StimulationSessionState.Started;
-            bool shouldStop = state == StimulationSessionState.Stopped;
+            bool shouldStart = state == StimulationSessionState.RampingUp;
+            bool shouldStop = state == StimulationSessionState.RampingDown;
             if (shouldStart || shouldStop) {
                 pipStimulationAnimation?.StartAnimation(shouldStop, HeadsetRampTimeLeft, MeasuredCurrentRatio);
             }
@@ -251,9 +251,9 @@ namespace ElraVo.Droid
                 RegisterReceiver(receiver, new IntentFilter("media_control"));
                 InflatePipView();
                 // Events raised before the view existed were missed, so the current state is
-                // pushed once here. With no session, Inactive is passed, which UpdatePipAnimation
+                // pushed once here. With no session, NotStarted is passed, which UpdatePipAnimation
                 // ignores.
-                UpdatePipAnimation(null, StimulationSession?.State ?? StimulationSessionState.Inactive);
+                UpdatePipAnimation(null, StimulationSession?.State ?? StimulationSessionState.NotStarted);
                 // The control type travels in the broadcast's control_type extra. The request code
                 // keeps this PendingIntent apart from others.
                 UpdatePictureInPictureActions(Resource.Drawable.ic_fluent_stop_24_filled, "stop", 1, 2);
@@ -272,12 +272,12 @@ namespace ElraVo.Droid
             base.OnUserLeaveHint();
 
             // Picture-in-picture is entered only when it is available, a session exists,
-            // IsTingling is false, and the stimulation status is Tingling or TinglingDone.
+            // IsTingling is false, and the stimulation status is RampUp or CurrentHold.
             if (PlatformUtils.IsPipAvailable()
                 && !App.AppManager.Headset.IsTingling
                 && App.AppManager.CurrentStimulationSession != null) {
-                if (App.AppManager.Headset.StimulationStatus == HeadsetStimulationStatus.Tingling
-                    || App.AppManager.Headset.StimulationStatus == HeadsetStimulationStatus.TinglingDone) {
+                if (App.AppManager.Headset.StimulationStatus == HeadsetStimulationStatus.RampUp
+                    || App.AppManager.Headset.StimulationStatus == HeadsetStimulationStatus.CurrentHold) {
                     try {
                         pipParamsBuilder = new PictureInPictureParams.Builder();
 

@@ -4,8 +4,7 @@ namespace ElraVo.Headset
     /// Stimulation status byte of the StimulationStatus characteristic. The byte values are chosen
     /// (the tree does not give them): Unknown is 0, the state MockHeadset starts in and the one a
     /// failed or absent read stands for; the others follow MockHeadset's walk, SelfDiagnostic to
-    /// UserDetected and RampUp to QuickRampDown. Tingling and TinglingDone are only read by the
-    /// Android host; nothing in the shared app sets them.
+    /// UserDetected and RampUp to QuickRampDown.
     /// </summary>
     public enum HeadsetStimulationStatus : byte
     {
@@ -21,7 +20,5 @@ namespace ElraVo.Headset
         RampDown = 9,
         QuickRampDown = 10,
         Fault = 11,
-        Tingling = 12,
-        TinglingDone = 13,
     }
 }
