@@ -11,6 +11,7 @@ namespace ElraVo.Views
 	public class ChatBubbleView : Frame
 	{
 		readonly Label textLabel;
+		readonly TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
 		bool isResponse;
 		bool selected;
 
@@ -32,7 +33,24 @@ namespace ElraVo.Views
 			}
 		}
 
-		public bool IsTappable { get; set; }
+		/// <summary>
+		/// Only a tappable bubble takes taps; a tap on any other goes to the list row that holds it.
+		/// </summary>
+		public bool IsTappable
+		{
+			get => GestureRecognizers.Contains(tapGestureRecognizer);
+			set
+			{
+				if (!value)
+				{
+					GestureRecognizers.Remove(tapGestureRecognizer);
+				}
+				else if (!IsTappable)
+				{
+					GestureRecognizers.Add(tapGestureRecognizer);
+				}
+			}
+		}
 
 		public bool Selected
 		{
@@ -61,15 +79,13 @@ namespace ElraVo.Views
 			};
 			Content = textLabel;
 
-			var tapGestureRecognizer = new TapGestureRecognizer();
 			tapGestureRecognizer.Tapped += (sender, e) =>
 			{
-				if (IsTappable && Enabled)
+				if (Enabled)
 				{
 					Tapped?.Invoke();
 				}
 			};
-			GestureRecognizers.Add(tapGestureRecognizer);
 
 			UpdateColor();
 		}
