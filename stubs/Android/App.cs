@@ -425,18 +425,31 @@ namespace Android.Content
 		public abstract void OnReceive(Context context, Intent intent);
 	}
 
-	// No content provider is installed here, so every query finds no row.
+	// The phone's calendar provider holds its one calendar, the one the Plugin.Calendars stand-in keeps (_id 1,
+	// primary); no other content provider is installed, so any other query finds no row.
 	public class ContentResolver : Java.Lang.Object
 	{
 		public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder) =>
-			new EmptyCursor();
+			new RowCursor(uri == Android.Provider.CalendarContract.Calendars.ContentUri
+				? new[] { projection.Select(column => column == "_id" || column == "isPrimary" ? "1" : null).ToArray() }
+				: new string[0][]);
 
-		class EmptyCursor : Java.Lang.Object, Android.Database.ICursor
+		class RowCursor : Java.Lang.Object, Android.Database.ICursor
 		{
-			public bool MoveToFirst() => false;
-			public bool MoveToNext() => false;
-			public long GetLong(int columnIndex) => throw new InvalidOperationException("No row");
-			public string GetString(int columnIndex) => throw new InvalidOperationException("No row");
+			readonly string[][] rows;
+			int at = -1;
+
+			public RowCursor(string[][] rows)
+			{
+				this.rows = rows;
+			}
+
+			string[] Row => at >= 0 && at < rows.Length ? rows[at] : throw new InvalidOperationException("No row");
+
+			public bool MoveToFirst() => (at = 0) < rows.Length;
+			public bool MoveToNext() => ++at < rows.Length;
+			public long GetLong(int columnIndex) => long.Parse(Row[columnIndex]);
+			public string GetString(int columnIndex) => Row[columnIndex];
 		}
 	}
 }
