@@ -47,6 +47,7 @@ namespace ElraVo.Host
 		static readonly List<object> dialogOrder = new List<object>();
 		static readonly Dictionary<Type, FieldInfo[]> nameFields = new Dictionary<Type, FieldInfo[]>();
 		static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> realized = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
+		static readonly ConditionalWeakTable<ListView, Dictionary<object, Cell>> recycled = new ConditionalWeakTable<ListView, Dictionary<object, Cell>>();
 		static IReadOnlyList<NotificationRequest> requests = new List<NotificationRequest>();
 
 		readonly Dictionary<Element, string> names = new Dictionary<Element, string>();
@@ -116,6 +117,11 @@ namespace ElraVo.Host
 			AddNames(element);
 			var name = names.TryGetValue(element, out var field) ? field : (element as VisualElement)?.AutomationId;
 			void Add(string kind, string text) => items.Add(new Item(kind, name, text, element));
+			// A picture from the server shows as its address.
+			if (((element as Image)?.Source ?? (element as FFImageLoading.Forms.CachedImage)?.Source) is UriImageSource { Uri.Scheme: "http" or "https" } picture) {
+				Add("Image", picture.Uri.OriginalString);
+				return null;
+			}
 			switch (element) {
 				case Label label:
 					Add("Label", LabelText(label));
@@ -155,7 +161,7 @@ namespace ElraVo.Host
 						Add("Busy", "");
 					return null;
 				case WebView web:
-					Add("WebView", (web.Source as UrlWebViewSource)?.Url ?? (web.Source as HtmlWebViewSource)?.Html);
+					Add("WebView", (web.Source as UrlWebViewSource)?.Url ?? Regex.Replace((web.Source as HtmlWebViewSource)?.Html ?? "", @"\s+", " ").Trim());
 					return null;
 				case TextCell cell:
 					Add("Cell", cell.Text + (string.IsNullOrEmpty(cell.Detail) ? "" : " / " + cell.Detail));
@@ -166,7 +172,8 @@ namespace ElraVo.Host
 					var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
 					var cells = list.IsGroupingEnabled
 						? Enumerable.Range(0, templated.Count).SelectMany(i => new[] { templated[i] }.Concat(templated.GetGroup(i)))
-						: templated;
+						: list.CachingStrategy == ListViewCachingStrategy.RetainElement ? templated
+						: list.ItemsSource?.Cast<object>().Select(i => Recycle(list, i)) ?? Enumerable.Empty<Cell>();
 					return WalkAll(Framed(list.Header, cells, list.Footer), items);
 				case ItemsView view:
 					var shown = view.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
@@ -186,11 +193,13 @@ namespace ElraVo.Host
 			// A tappable view that shows only texts is one line; else its name comes first, then what it holds.
 			var inner = new List<Item>();
 			var innerSubPage = WalkAll(children, inner);
-			if (inner.All(i => i.Kind == "Label")) {
-				var texts = inner.Select(i => i.Text).ToList();
+			// (A picture in it, such as a card's background, is left out of that line, unless the view shows nothing else.)
+			if (inner.All(i => i.Kind == "Label" || i.Kind == "Image")) {
+				var texts = inner.Where(i => i.Kind == "Label").Select(i => i.Text).ToList();
 				if (texts.Count == 0)
 					texts.Add(element.GetType().GetProperty("Header")?.GetValue(element) as string
-						?? element.GetType().GetProperty("Text")?.GetValue(element) as string);
+						?? element.GetType().GetProperty("Text")?.GetValue(element) as string
+						?? inner.FirstOrDefault()?.Text);
 				var text = string.Join(" / ", texts.Where(t => !string.IsNullOrEmpty(t)));
 				if (name != null || text != "")
 					Add(element.GetType().Name, text);
@@ -253,6 +262,21 @@ namespace ElraVo.Host
 				made[item] = shown;
 			}
 			return shown;
+		}
+
+		// A row of a list that recycles its cells (whose rows are made anew on each look): made once and kept, as the
+		// phone keeps the rows it shows.
+		static Cell Recycle(ListView list, object item)
+		{
+			var made = recycled.GetOrCreateValue(list);
+			if (!made.TryGetValue(item, out var cell)) {
+				var template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list.ItemTemplate;
+				cell = template?.CreateContent() as Cell ?? new TextCell { Text = item?.ToString() };
+				cell.BindingContext = item;
+				cell.Parent = list;
+				made[item] = cell;
+			}
+			return cell;
 		}
 
 		/// <summary>The item of a CollectionView that element was made for, if it is one.</summary>
