@@ -1,0 +1,290 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace ElraVo.Tests
+{
+	// Jobs 8 to 11, 13 and 14: chat sessions, course content and archive, the MADRS questionnaire, activity charts,
+	// reminders and calendar entries, notifications; through the start program and the server stand-in.
+	public class ChatJobTests : IClassFixture<Server>
+	{
+		const string Password = "Quiet-River-77";
+		static readonly HttpClient http = new HttpClient();
+		readonly Server server;
+
+		public ChatJobTests(Server server)
+		{
+			this.server = server;
+		}
+
+		// Setup through the server's API: a confirmed account that has agreed to the terms; returns its token.
+		string NewAccount(string email)
+		{
+			Call(null, HttpMethod.Post, "register", new JsonObject { ["email"] = email, ["password"] = Password });
+			server.Get(server.MailLink(email));
+			var token = (string)Call(null, HttpMethod.Post, "auth", new JsonObject { ["username"] = email, ["password"] = Password })["token"];
+			Call(token, HttpMethod.Post, "agreements", new JsonObject { ["privacy"] = true, ["terms_of_use"] = true });
+			return token;
+		}
+
+		// Setup through the server's API: the welcome session answered up to its last question ("Got it"), the next
+		// session planned at the given time; returns the user session's id.
+		string WelcomeAnsweredUpToTheEnd(string token, DateTime planned)
+		{
+			var id = (string)Call(token, HttpMethod.Post, "treatment_session", new JsonObject { ["session_id"] = "ses-intro" })["user_session"]["id"];
+			foreach (var (answer, body) in new[] { ("m02/response/yes", null), ("m04/response/sleep", null),
+				("m05/response", new JsonObject { ["free_text"] = "Fine" }), ("m06/response/sun", null),
+				("m07/response", new JsonObject { ["datetime"] = planned.ToUniversalTime().ToString("O") }) })
+				Call(token, HttpMethod.Put, $"treatment_session/{id}/{answer}", body);
+			return id;
+		}
+
+		JsonNode Call(string token, HttpMethod method, string path, JsonNode body)
+		{
+			var request = new HttpRequestMessage(method, server.Url + "api/v2/" + path) {
+				Content = new StringContent(body?.ToJsonString() ?? "", Encoding.UTF8, "application/json")
+			};
+			if (token != null)
+				request.Headers.Add("Authorization", "Token " + token);
+			var response = http.Send(request);
+			Assert.True(response.IsSuccessStatusCode, $"{path}: {response.StatusCode}");
+			return JsonNode.Parse(response.Content.ReadAsStringAsync().Result);
+		}
+
+		Phone LogIn(string email, Phone phone = null)
+		{
+			phone ??= new Phone(server);
+			phone.See("== Page: StartPage");
+			phone.Do("tap LoginButton", "type EmailEntry " + email, "type PasswordEntry " + Password, "tap LoginButton");
+			phone.See("SubPage: ProgramOverviewSubPage");
+			return phone;
+		}
+
+		// Other items wait until the welcome session is done; then stimulation is announced.
+		Phone LogInAfterWelcome(string email)
+		{
+			var token = NewAccount(email);
+			var id = WelcomeAnsweredUpToTheEnd(token, DateTime.Now.AddDays(1));
+			Call(token, HttpMethod.Put, $"treatment_session/{id}/m10/response/ok", null);
+			var phone = LogIn(email);
+			phone.See("SubPage: StimulationEnabledPopup");
+			phone.Do("tap OK");
+			phone.See("SubPage: ProgramOverviewSubPage", "/ Weekly check-in /");
+			return phone;
+		}
+
+		static JsonNode Kept(Phone phone, string file) => JsonNode.Parse(File.ReadAllText(Path.Combine(phone.DataFolder, file)));
+
+		static string Day(DateTime date) => date.ToString("yyyy-MM-dd");
+
+		[Fact]
+		public void ChatSession_ShowsEveryMessageAndInputType_ResumesWhereItWas_AndResetsAnEarlierAnswer()
+		{
+			NewAccount("chat8@example.com");
+			var tomorrow = DateTime.Today.AddDays(1);
+			string data;
+			using (var phone = LogIn("chat8@example.com")) {
+				data = phone.DataFolder;
+				phone.Do("tap Welcome");
+				phone.See("[ChatBubbleView] Shall we begin, or would you like to hear more first?", "[ChatBubbleView] Tell me more");
+				phone.Do("tap Tell me more");
+				phone.See("[Image] " + server.Url + "media/v1_t.jpg", "[Label InstructionLabel] Select 1 to 3 options", "[Button ConfirmButton] > (disabled)");
+				phone.Do("tap v1_t.jpg");
+				phone.See("SubPage: YouTubeActivitySubPage", "\"videoId\":\"M7lc1UVf-VE\"");
+				// Multiple choice: at most three of the four.
+				phone.Do("back", "tap Sleep", "tap Energy", "tap Mood", "tap Focus");
+				phone.See("SubPage: ChatSubPage", "[Button ConfirmButton] > (disabled)");
+				phone.Do("tap Energy", "tap ConfirmButton");
+				phone.See("[ChatBubbleView] Sleep, Mood, Focus", "[Editor TextInput]");
+				phone.Do("type TextInput Rather tired", "tap SendButton");
+				phone.See("[ChatBubbleView] Rather tired", "media/sun.jpg", "media/rain.jpg");
+				phone.Do("tap cloud.jpg");
+				phone.See("media/cloud_t.jpg", "[DatePicker AndroidDatePicker] " + Day(tomorrow));
+				// A time already past is refused; a coming one is the answer, and the server plans the session then.
+				phone.Do("type AndroidDatePicker " + Day(DateTime.Today), "type AndroidTimePicker 0:00", "tap ConfirmButton");
+				phone.See("== Dialog: Try again");
+				phone.Do("answer 1", "type AndroidDatePicker " + Day(tomorrow), "type AndroidTimePicker 9:30", "tap ConfirmButton");
+				phone.See("[ChatBubbleView] Read about safety", "media/placement_t.jpg", "[ChatBubbleView] Got it");
+				var planned = server.User("chat8@example.com")["schedule"].AsArray().Single();
+				Assert.Equal(tomorrow.AddHours(9.5).ToUniversalTime(), DateTime.Parse((string)planned["date_scheduled"]).ToUniversalTime());
+				phone.Do("tap Read about safety");
+				phone.Line("[browser] https://vendor.example/safety");
+				phone.Do("tap placement_t.jpg");
+				phone.See("SubPage: ImageActivitySubPage", "media/placement.jpg");
+			}
+			using (var phone = new Phone(server, data)) {
+				phone.See("SubPage: ProgramOverviewSubPage");
+				phone.Do("tap Welcome");
+				phone.See("== Sheet: You started this session before.");
+				phone.Do("answer Continue");
+				phone.See("SubPage: ChatSubPage", "[ChatBubbleView] Rather tired", "media/placement_t.jpg", "[ChatBubbleView] Got it");
+				phone.Do("tap Rather tired");
+				phone.See("== Sheet: Do you want to change your answer?");
+				phone.Do("answer Yes, change it");
+				var screen = phone.See("[ChatBubbleView] In a few words, how are you feeling today?", "[Editor TextInput]");
+				Assert.DoesNotContain("Rather tired", screen);
+				Assert.DoesNotContain("Read about safety", screen);
+				var user = server.User("chat8@example.com");
+				Assert.Equal("m05", (string)user["sessions"][0]["messages"].AsArray().Last()["message"]["id"]);
+				Assert.Empty(user["schedule"].AsArray());
+				phone.Do("type TextInput Better now", "tap SendButton");
+				phone.See("[ChatBubbleView] Better now", "media/sun.jpg");
+			}
+		}
+
+		[Fact]
+		public void LeavingAChat_AsksFirst_AndStartingItAgainBeginsANewUserSession()
+		{
+			NewAccount("chat8b@example.com");
+			using var phone = LogIn("chat8b@example.com");
+			phone.Do("tap Welcome");
+			phone.See("[ChatBubbleView] Tell me more");
+			phone.Do("back");
+			phone.See("== Dialog: End session?");
+			phone.Do("answer End");
+			phone.See("SubPage: ProgramOverviewSubPage");
+			Assert.Equal("stopped", (string)server.User("chat8b@example.com")["sessions"][0]["status"]);
+			phone.Do("tap Welcome");
+			phone.See("== Sheet: You started this session before.");
+			phone.Do("answer Start again");
+			phone.See("SubPage: ChatSubPage", "[ChatBubbleView] Tell me more");
+			var sessions = server.User("chat8b@example.com")["sessions"].AsArray();
+			Assert.Equal(2, sessions.Count);
+			Assert.Equal(2, sessions[1]["messages"].AsArray().Count);
+		}
+
+		[Fact]
+		public void CourseContent_StartsTheNextSession_WithItsMadrsActivity_AndTheArchiveReplaysFinishedSessionsAndVideos()
+		{
+			using var phone = LogInAfterWelcome("chat9@example.com");
+			phone.Do("tap Foundations");
+			phone.See("SubPage: CourseContentSubPage", "[Label] Welcome", "[Label] Weekly check-in", "[Button StartButton] Start");
+			phone.Do("tap StartButton");
+			phone.See("[ChatBubbleView] Please answer nine short questions about the past week.", "[ChatBubbleView] Start");
+			// The questionnaire in the chat: its scores are the answer, and the next message shows their sum.
+			phone.Do("tap Start");
+			phone.See("SubPage: MadrsChatActivitySubPage", "How sad or low have you felt this week?");
+			var scores = new[] { 1, 2, 3, 4, 5, 6, 0, 1, 2 };
+			for (var i = 0; i < 9; i++) {
+				phone.See($"{i + 1} / 9");
+				phone.Do("tap " + scores[i]);
+			}
+			phone.See("[ChatBubbleView] Your score: 24", "[ChatBubbleView] Not now");
+			Assert.Equal(scores, server.User("chat9@example.com")["madrs_results"][0]["scores"].AsArray().Select(s => (int)s));
+			phone.Do("tap Not now");
+			phone.See("SubPage: FinishedSessionSubPage", "== Dialog: Add to calendar");
+			phone.Do("answer No, thanks", "tap Close", "tap MenuButton", "tap Settings", "tap Archive");
+			phone.See("SubPage: ArchiveSubPage", "/ Welcome / Get to know the program.", "/ Weekly check-in / How has your week been?");
+			phone.Do("tap Get to know the program.");
+			phone.See("SubPage: ChatSubPage", "[ChatBubbleView] Let's go", "[ChatBubbleView] Fine", "[ChatBubbleView] That's all for today!");
+			phone.Do("back", "tap Videos");
+			phone.See("SubPage: ArchiveSubPage", "How it works", "Living with the headset", "media/v2_t.jpg");
+			phone.Do("tap v2_t.jpg");
+			phone.See("SubPage: YouTubeActivitySubPage", "\"videoId\":\"YE7VzlLtp-4\"");
+		}
+
+		[Fact]
+		public void MadrsQuestionnaire_ShowsTheResultAndGraph_ThenSendsTheNetPromoterScore()
+		{
+			using var phone = LogInAfterWelcome("chat10@example.com");
+			phone.Do("tap Mood check");
+			phone.See("SubPage: MadrsIntroSubPage", "[Button] Start");
+			phone.Do("tap Start");
+			// A sum of 20 is moderate; 4 on the ninth question warns of suicidal thoughts.
+			for (var i = 1; i <= 9; i++) {
+				phone.See($"[Label ToolbarTitleLabel] Question {i} of 9");
+				phone.Do(i < 9 ? "tap 2" : "tap 4");
+			}
+			phone.See("SubPage: MadrsResultSubPage", "[Label] 20\n[Label] /\n[Label] 54",
+				"Your score shows moderate symptoms of depression.", "You answered that you have thoughts of ending your life.",
+				"[Label] Treatment progress", "[Label] " + DateTime.Today.ToString("MMM yyyy"));
+			var result = server.User("chat10@example.com")["madrs_results"].AsArray().Single();
+			Assert.Equal(20, (int)result["total_score"]);
+			phone.Do("tap Close");
+			phone.See("SubPage: NetPromoterScoreSubPage", "[Button] Send (disabled)");
+			phone.Do("tap 9", "type optional Easy to follow", "tap Send");
+			var screen = phone.See("SubPage: ProgramOverviewSubPage");
+			Assert.DoesNotContain("Mood check", screen);
+			var promoter = server.User("chat10@example.com")["promoter_scores"].AsArray().Single();
+			Assert.Equal(9, (int)promoter["score"]);
+			Assert.Equal("Easy to follow", (string)promoter["feedback"]);
+		}
+
+		[Fact]
+		public void ActivityCharts_KeepMoodAndMasteryPerDay_OnThePhone()
+		{
+			NewAccount("chat11@example.com");
+			const string row = "[Label] 09:00\n[Entry]\n[Label] {0}\n[Label] {1}\n";
+			string data;
+			using (var phone = LogIn("chat11@example.com")) {
+				data = phone.DataFolder;
+				phone.Do("tap MenuButton", "tap Activity charts");
+				phone.See("SubPage: ActivityChartsSubPageAndroid", "[Label CurrentDateLabel] Today", string.Format(row, 0, 0));
+				// A slider stops on whole steps.
+				phone.Do("tap 09:00", "type DepressionValueSlider 6.6", "type MasteryValueSlider 3.4");
+				phone.See(string.Format(row, 7, 3), "[Slider DepressionValueSlider] 7", "[Slider MasteryValueSlider] 3");
+			}
+			using (var phone = new Phone(server, data)) {
+				phone.See("SubPage: ProgramOverviewSubPage");
+				phone.Do("tap MenuButton", "tap Activity charts");
+				phone.See("SubPage: ActivityChartsSubPageAndroid", string.Format(row, 7, 3));
+			}
+		}
+
+		[Fact]
+		public void FinishingASession_SchedulesTheReminder_AndAddsTheCalendarEntry()
+		{
+			var token = NewAccount("chat13@example.com");
+			var planned = DateTime.Now.AddSeconds(50);
+			planned = planned.AddTicks(-(planned.Ticks % TimeSpan.TicksPerSecond));
+			WelcomeAnsweredUpToTheEnd(token, planned);
+			using var phone = LogIn("chat13@example.com");
+			phone.Do("tap Welcome");
+			phone.See("== Sheet: You started this session before.");
+			phone.Do("answer Continue");
+			phone.See("SubPage: ChatSubPage", "[ChatBubbleView] Got it");
+			phone.Do("tap Got it");
+			phone.See("== Dialog: Add to calendar");
+			phone.Do("answer Yes, add them");
+			phone.See("SubPage: FinishedSessionSubPage");
+			var reminder = Kept(phone, "localnotifications.json").AsArray().Single();
+			Assert.Equal("Time for your next session", (string)reminder["Title"]);
+			Assert.Equal(planned, DateTime.Parse((string)reminder["Schedule"]["NotifyTime"]));
+			var entry = Kept(phone, "calendars.json")["Events"]["1"].AsArray().Single();
+			Assert.Equal("Your next chat session is waiting for you.", (string)entry["Description"]);
+			Assert.Equal(planned.AddMinutes(30), DateTime.Parse((string)entry["End"]));
+			phone.See(90, $"== Local notification {(int)reminder["NotificationId"]}: Time for your next session / Your next chat session is waiting for you.");
+		}
+
+		[Fact]
+		public void TappedNotifications_OpenTheAdherenceAlert_ThePaymentFailedPage_AndTheApp()
+		{
+			NewAccount("chat14@example.com");
+			using var phone = LogIn("chat14@example.com");
+			string Tap(string push, string title)
+			{
+				phone.Do("push " + push);
+				var id = Regex.Match(phone.See($": {title} / "), $@"== Notification (-?\d+): {title} /").Groups[1].Value;
+				phone.Do("notify tap " + id);
+				return id;
+			}
+			Tap("Keep going|You missed some stimulations|overview_item={\"type\":\"adherence-alert\"}", "Keep going");
+			phone.See("SubPage: AdherenceAlertSubPage");
+			phone.Do("home");
+			Tap("Payment failed|Please update your card|overview_item={\"type\":\"subscription-payment-failed\","
+				+ "\"meta\":{\"order_url\":\"https://shop.example/order/7\",\"cancellation_url\":\"https://shop.example/cancel/7\"}}", "Payment failed");
+			phone.See("SubPage: PaymentFailedSubPage", "[Button] Update payment details");
+			phone.Do("tap Update payment details");
+			phone.Line("[browser] https://shop.example/order/7");
+			phone.Do("home");
+			Tap("Mood check|Time for your weekly questions|overview_item={\"type\":\"madrs-questionnaire\"}", "Mood check");
+			var screen = phone.See("== Page: MainPage");
+			Assert.DoesNotContain("== Notification", screen);
+		}
+	}
+}
