@@ -202,6 +202,8 @@ namespace Xamarin.Forms.Platform.Android
 				((INotifyCollectionChanged)((ITemplatedItemsView<Cell>)listView).TemplatedItems).CollectionChanged += (sender, e) => Refresh();
 				return new AListView(context);
 			}
+			if (element is WebView web)
+				return new FormsWebView(web);
 			if (element.Effects.Count > 0)
 				element.EffectControlProvider = new PlainEffectProvider(element switch {
 					Button => new AButton(context),
