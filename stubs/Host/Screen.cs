@@ -61,8 +61,9 @@ namespace ElraVo.Host
 
 		public string Key => string.Join("\n", head);
 
-		/// <summary>A spinner runs: the screen is still on its way.</summary>
-		public bool Busy => Items.Any(i => i.Kind == "Busy" || i.Text.EndsWith(" (busy)")) || Dialogs.Any(d => d is OpenDialog { Kind: "loading" });
+		/// <summary>A spinner runs: the screen is still on its way (unless a dialog in front of it waits for an answer).</summary>
+		public bool Busy => Dialogs.LastOrDefault() is not (FormsDialog or OpenDialog { Buttons.Count: > 0 })
+			&& (Items.Any(i => i.Kind == "Busy" || i.Text.EndsWith(" (busy)")) || Dialogs.Any(d => d is OpenDialog { Kind: "loading" }));
 
 		public string Text => string.Join("\n", head.Take(1).Concat(Items.Select(i => i.ToString())).Concat(head.Skip(1)));
 
