@@ -123,11 +123,14 @@ namespace ElraVo.Tests
 		public string DataFolder { get; }
 		readonly HttpClient http = new HttpClient();
 
-		public Server() : this(Paths.NewDataFolder())
+		public Server() : this(Paths.NewDataFolder(), "")
 		{
 		}
 
-		Server(string dataFolder) : base(Paths.Program("ApiServer", "ApiServer.dll"), "--port 0", dataFolder)
+		/// <summary>A server started with more arguments after "--port 0" (such as "--latest-build 5").</summary>
+		public static Server With(string arguments) => new Server(Paths.NewDataFolder(), arguments);
+
+		Server(string dataFolder, string arguments) : base(Paths.Program("ApiServer", "ApiServer.dll"), "--port 0 " + arguments, dataFolder)
 		{
 			DataFolder = dataFolder;
 			var line = WaitLine(l => l.StartsWith("[apiserver] listening on "), 60, "the server to listen");
