@@ -4,26 +4,24 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json.Nodes;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace ElraVo.Tests
 {
-	// Jobs 8 to 11, 13 and 14: chat sessions, course content and archive, the MADRS questionnaire, activity charts,
-	// reminders and calendar entries, notifications; through the start program and the server stand-in.
-	public class ChatJobTests : IClassFixture<Server>
+	// What the chat and schedule job tests set up: accounts through the server's API, a log-in through the screens.
+	public abstract class AccountSetup
 	{
-		const string Password = "Quiet-River-77";
+		protected const string Password = "Quiet-River-77";
 		static readonly HttpClient http = new HttpClient();
-		readonly Server server;
+		protected readonly Server server;
 
-		public ChatJobTests(Server server)
+		protected AccountSetup(Server server)
 		{
 			this.server = server;
 		}
 
 		// Setup through the server's API: a confirmed account that has agreed to the terms; returns its token.
-		string NewAccount(string email)
+		protected string NewAccount(string email)
 		{
 			Call(null, HttpMethod.Post, "register", new JsonObject { ["email"] = email, ["password"] = Password });
 			server.Get(server.MailLink(email));
@@ -34,7 +32,7 @@ namespace ElraVo.Tests
 
 		// Setup through the server's API: the welcome session answered up to its last question ("Got it"), the next
 		// session planned at the given time; returns the user session's id.
-		string WelcomeAnsweredUpToTheEnd(string token, DateTime planned)
+		protected string WelcomeAnsweredUpToTheEnd(string token, DateTime planned)
 		{
 			var id = (string)Call(token, HttpMethod.Post, "treatment_session", new JsonObject { ["session_id"] = "ses-intro" })["user_session"]["id"];
 			foreach (var (answer, body) in new[] { ("m02/response/yes", null), ("m04/response/sleep", null),
@@ -44,7 +42,7 @@ namespace ElraVo.Tests
 			return id;
 		}
 
-		JsonNode Call(string token, HttpMethod method, string path, JsonNode body)
+		protected JsonNode Call(string token, HttpMethod method, string path, JsonNode body)
 		{
 			var request = new HttpRequestMessage(method, server.Url + "api/v2/" + path) {
 				Content = new StringContent(body?.ToJsonString() ?? "", Encoding.UTF8, "application/json")
@@ -56,7 +54,7 @@ namespace ElraVo.Tests
 			return JsonNode.Parse(response.Content.ReadAsStringAsync().Result);
 		}
 
-		Phone LogIn(string email, Phone phone = null)
+		protected Phone LogIn(string email, Phone phone = null)
 		{
 			phone ??= new Phone(server);
 			phone.See("== Page: StartPage");
@@ -66,7 +64,7 @@ namespace ElraVo.Tests
 		}
 
 		// Other items wait until the welcome session is done; then stimulation is announced.
-		Phone LogInAfterWelcome(string email)
+		protected Phone LogInAfterWelcome(string email)
 		{
 			var token = NewAccount(email);
 			var id = WelcomeAnsweredUpToTheEnd(token, DateTime.Now.AddDays(1));
@@ -78,9 +76,18 @@ namespace ElraVo.Tests
 			return phone;
 		}
 
-		static JsonNode Kept(Phone phone, string file) => JsonNode.Parse(File.ReadAllText(Path.Combine(phone.DataFolder, file)));
+		protected static JsonNode Kept(Phone phone, string file) => JsonNode.Parse(File.ReadAllText(Path.Combine(phone.DataFolder, file)));
 
-		static string Day(DateTime date) => date.ToString("yyyy-MM-dd");
+		protected static string Day(DateTime date) => date.ToString("yyyy-MM-dd");
+	}
+
+	// Jobs 8 to 10: chat sessions, course content and archive, the MADRS questionnaire; through the start program and
+	// the server stand-in.
+	public class ChatJobTests : AccountSetup, IClassFixture<Server>
+	{
+		public ChatJobTests(Server server) : base(server)
+		{
+		}
 
 		[Fact]
 		public void ChatSession_ShowsEveryMessageAndInputType_ResumesWhereItWas_AndResetsAnEarlierAnswer()
@@ -158,6 +165,23 @@ namespace ElraVo.Tests
 			Assert.Equal(2, sessions[1]["messages"].AsArray().Count);
 		}
 
+		// An answer that cannot reach the server is kept on the screen with the network message and a retry.
+		[Fact]
+		public void ChatAnswer_WithTheServerGone_ShowsTheNetworkMessage_AndARetryThatSendsItAgain()
+		{
+			using var gone = new Server();
+			using var phone = new Phone(gone);
+			phone.See("== Page: StartPage");
+			phone.Do("tap LoginButton", "type EmailEntry demo@example.com", "type PasswordEntry Blue-Harbor-42", "tap LoginButton", "tap Welcome");
+			phone.See("[ChatBubbleView] Tell me more");
+			gone.Dispose();
+			phone.Do("tap Tell me more");
+			const string failed = "[ChatBubbleView] I couldn't reach the server. Please check your internet connection.\n";
+			phone.See(failed, "[ChatBubbleView] Try again");
+			phone.Do("tap Try again");
+			phone.See("[ChatBubbleView] Tell me more\n" + failed + "[ChatBubbleView] Try again\n" + failed);
+		}
+
 		[Fact]
 		public void CourseContent_StartsTheNextSession_WithItsMadrsActivity_AndTheArchiveReplaysFinishedSessionsAndVideos()
 		{
@@ -213,78 +237,6 @@ namespace ElraVo.Tests
 			var promoter = server.User("chat10@example.com")["promoter_scores"].AsArray().Single();
 			Assert.Equal(9, (int)promoter["score"]);
 			Assert.Equal("Easy to follow", (string)promoter["feedback"]);
-		}
-
-		[Fact]
-		public void ActivityCharts_KeepMoodAndMasteryPerDay_OnThePhone()
-		{
-			NewAccount("chat11@example.com");
-			const string row = "[Label] 09:00\n[Entry]\n[Label] {0}\n[Label] {1}\n";
-			string data;
-			using (var phone = LogIn("chat11@example.com")) {
-				data = phone.DataFolder;
-				phone.Do("tap MenuButton", "tap Activity charts");
-				phone.See("SubPage: ActivityChartsSubPageAndroid", "[Label CurrentDateLabel] Today", string.Format(row, 0, 0));
-				// A slider stops on whole steps.
-				phone.Do("tap 09:00", "type DepressionValueSlider 6.6", "type MasteryValueSlider 3.4");
-				phone.See(string.Format(row, 7, 3), "[Slider DepressionValueSlider] 7", "[Slider MasteryValueSlider] 3");
-			}
-			using (var phone = new Phone(server, data)) {
-				phone.See("SubPage: ProgramOverviewSubPage");
-				phone.Do("tap MenuButton", "tap Activity charts");
-				phone.See("SubPage: ActivityChartsSubPageAndroid", string.Format(row, 7, 3));
-			}
-		}
-
-		[Fact]
-		public void FinishingASession_SchedulesTheReminder_AndAddsTheCalendarEntry()
-		{
-			var token = NewAccount("chat13@example.com");
-			var planned = DateTime.Now.AddSeconds(50);
-			planned = planned.AddTicks(-(planned.Ticks % TimeSpan.TicksPerSecond));
-			WelcomeAnsweredUpToTheEnd(token, planned);
-			using var phone = LogIn("chat13@example.com");
-			phone.Do("tap Welcome");
-			phone.See("== Sheet: You started this session before.");
-			phone.Do("answer Continue");
-			phone.See("SubPage: ChatSubPage", "[ChatBubbleView] Got it");
-			phone.Do("tap Got it");
-			phone.See("== Dialog: Add to calendar");
-			phone.Do("answer Yes, add them");
-			phone.See("SubPage: FinishedSessionSubPage");
-			var reminder = Kept(phone, "localnotifications.json").AsArray().Single();
-			Assert.Equal("Time for your next session", (string)reminder["Title"]);
-			Assert.Equal(planned, DateTime.Parse((string)reminder["Schedule"]["NotifyTime"]));
-			var entry = Kept(phone, "calendars.json")["Events"]["1"].AsArray().Single();
-			Assert.Equal("Your next chat session is waiting for you.", (string)entry["Description"]);
-			Assert.Equal(planned.AddMinutes(30), DateTime.Parse((string)entry["End"]));
-			phone.See(90, $"== Local notification {(int)reminder["NotificationId"]}: Time for your next session / Your next chat session is waiting for you.");
-		}
-
-		[Fact]
-		public void TappedNotifications_OpenTheAdherenceAlert_ThePaymentFailedPage_AndTheApp()
-		{
-			NewAccount("chat14@example.com");
-			using var phone = LogIn("chat14@example.com");
-			string Tap(string push, string title)
-			{
-				phone.Do("push " + push);
-				var id = Regex.Match(phone.See($": {title} / "), $@"== Notification (-?\d+): {title} /").Groups[1].Value;
-				phone.Do("notify tap " + id);
-				return id;
-			}
-			Tap("Keep going|You missed some stimulations|overview_item={\"type\":\"adherence-alert\"}", "Keep going");
-			phone.See("SubPage: AdherenceAlertSubPage");
-			phone.Do("home");
-			Tap("Payment failed|Please update your card|overview_item={\"type\":\"subscription-payment-failed\","
-				+ "\"meta\":{\"order_url\":\"https://shop.example/order/7\",\"cancellation_url\":\"https://shop.example/cancel/7\"}}", "Payment failed");
-			phone.See("SubPage: PaymentFailedSubPage", "[Button] Update payment details");
-			phone.Do("tap Update payment details");
-			phone.Line("[browser] https://shop.example/order/7");
-			phone.Do("home");
-			Tap("Mood check|Time for your weekly questions|overview_item={\"type\":\"madrs-questionnaire\"}", "Mood check");
-			var screen = phone.See("== Page: MainPage");
-			Assert.DoesNotContain("== Notification", screen);
 		}
 	}
 }
