@@ -35,9 +35,9 @@ namespace ElraVo.Host
 		/// <summary>Whether a tap on the item does something (so a button goes before a label of the same text).</summary>
 		public static bool CanTap(Item item) => item.Target is Element element && TapOf(element) != null;
 
-		// What a tap on the element does, or null: a control takes it; else the element's own tap recognizers, else
-		// those of what it holds, else up to what holds it: a view with recognizers, the row of a list, the item of a
-		// collection.
+		// What a tap on the element does, or null: a control takes it; else a tap target that lies over it, else the
+		// element's own tap recognizers, else those of what it holds, else up to what holds it: a view with recognizers,
+		// the row of a list, the item of a collection.
 		static Action TapOf(Element element)
 		{
 			switch (element) {
@@ -56,7 +56,7 @@ namespace ElraVo.Host
 				case InputView or DatePicker or TimePicker or Picker:
 					return () => Focus((VisualElement)element);
 			}
-			var tapped = Descendants(element).OfType<View>().FirstOrDefault(HasTaps);
+			var tapped = Screen.Cover(element) ?? Descendants(element).OfType<View>().FirstOrDefault(HasTaps);
 			for (var up = element; tapped == null && up != null; up = up.Parent) {
 				if (up is View view && HasTaps(view))
 					tapped = view;

@@ -181,16 +181,27 @@ namespace ElraVo.Host
 			var subPage = (element as SubPageContainer)?.CurrentSubPage;
 			if (subPage != null)
 				children.RemoveAll(c => c is BaseSubPage && c != subPage);
-			if (!IsTappable(element))
-				return WalkAll(children, items) ?? subPage;
-			// A tappable view that shows only texts is one line; else its name comes first, then what it holds.
+			if (!IsTappable(element)) {
+				var count = items.Count;
+				var found = WalkAll(children, items) ?? subPage;
+				// A named view with nothing to read that a tap target lies over (an icon under a clear touch area) shows its name.
+				if (items.Count == count && name != null && UnderUnnamedTap(element))
+					Add(element.GetType().Name, "");
+				return found;
+			}
+			// A tappable view that shows only texts is one line; else its name comes first, then what it holds. What a
+			// tap target of its own lies over (the close icon of a card) comes after it.
 			var inner = new List<Item>();
 			var innerSubPage = WalkAll(children, inner);
+			var covered = inner.Where(i => UnderUnnamedTap((Element)i.Target)).ToList();
+			inner.RemoveAll(covered.Contains);
 			if (inner.All(i => i.Kind == "Label")) {
 				var texts = inner.Select(i => i.Text).ToList();
+				// An icon with a tap shows the name of its command.
 				if (texts.Count == 0)
 					texts.Add(element.GetType().GetProperty("Header")?.GetValue(element) as string
-						?? element.GetType().GetProperty("Text")?.GetValue(element) as string);
+						?? element.GetType().GetProperty("Text")?.GetValue(element) as string
+						?? (children.Count > 0 ? CommandName(element) : null));
 				var text = string.Join(" / ", texts.Where(t => !string.IsNullOrEmpty(t)));
 				if (name != null || text != "")
 					Add(element.GetType().Name, text);
@@ -200,7 +211,30 @@ namespace ElraVo.Host
 					Add(element.GetType().Name, "");
 				items.AddRange(inner);
 			}
+			items.AddRange(covered);
 			return innerSubPage ?? subPage;
+		}
+
+		/// <summary>The tap target that lies over the element: the topmost later view of its grid in the same cells that takes taps.</summary>
+		public static View Cover(Element element)
+		{
+			if (!(element is View view && view.Parent is Grid grid))
+				return null;
+			bool Over(View v) => Grid.GetRow(v) <= Grid.GetRow(view) && Grid.GetRow(view) < Grid.GetRow(v) + Grid.GetRowSpan(v)
+				&& Grid.GetColumn(v) <= Grid.GetColumn(view) && Grid.GetColumn(view) < Grid.GetColumn(v) + Grid.GetColumnSpan(v);
+			return grid.Children.Skip(grid.Children.IndexOf(view) + 1)
+				.LastOrDefault(v => v.IsVisible && v.IsEnabled && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && Over(v));
+		}
+
+		// A tap target without a name of its own lies over the element: a tap is aimed at the element.
+		bool UnderUnnamedTap(Element element) => Cover(element) is View cover && !names.ContainsKey(cover);
+
+		// The name of the view model's command that the element's tap runs.
+		static string CommandName(Element element)
+		{
+			var command = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault()?.Command;
+			return command == null ? null : element.BindingContext?.GetType().GetProperties()
+				.FirstOrDefault(p => typeof(System.Windows.Input.ICommand).IsAssignableFrom(p.PropertyType) && p.GetValue(element.BindingContext) == command)?.Name;
 		}
 
 		// A list's rows with its header and footer, where they are views.
