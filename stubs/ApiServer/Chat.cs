@@ -108,7 +108,8 @@ public partial class Api
 			recommended_items = recommended,
 			stimulation_items = new[] { Item(items["activation-progress"]!, "activation-progress", meta: activation) },
 			alert_items = alerts,
-			ask_to_rate_app = false,
+			// The vendor's own rule for asking is not known: a setting of the server decides (default no).
+			ask_to_rate_app = cli["ask-to-rate"] == "true",
 			has_clinic_invitation = u.Clinics.Any(c => c.Status == "pending"),
 			earliest_stimulation = Earliest(u),
 			web_browsing_permission = "allow-app-in-background",

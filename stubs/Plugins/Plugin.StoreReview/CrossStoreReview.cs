@@ -1,4 +1,4 @@
-// Stand-in for Plugin.StoreReview: no app store is reachable here, so a review request opens nothing and nothing is ever reviewed.
+// Stand-in for Plugin.StoreReview: no app store is reachable here, so a review request only prints "[store] review requested" and nothing is ever reviewed.
 namespace Plugin.StoreReview
 {
     public static class CrossStoreReview
@@ -9,6 +9,7 @@ namespace Plugin.StoreReview
         {
             public Task RequestReview(bool testMode)
             {
+                Console.WriteLine("[store] review requested");
                 return Task.CompletedTask;
             }
         }
