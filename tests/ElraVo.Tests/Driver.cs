@@ -123,11 +123,14 @@ namespace ElraVo.Tests
 		public string DataFolder { get; }
 		readonly HttpClient http = new HttpClient();
 
-		public Server() : this(Paths.NewDataFolder())
+		public Server() : this(Paths.NewDataFolder(), "")
 		{
 		}
 
-		Server(string dataFolder) : base(Paths.Program("ApiServer", "ApiServer.dll"), "--port 0", dataFolder)
+		/// <summary>A server with more of its settings on the command line (such as "--latest-build 5").</summary>
+		public static Server With(string settings) => new Server(Paths.NewDataFolder(), settings);
+
+		Server(string dataFolder, string settings) : base(Paths.Program("ApiServer", "ApiServer.dll"), "--port 0 " + settings, dataFolder)
 		{
 			DataFolder = dataFolder;
 			var line = WaitLine(l => l.StartsWith("[apiserver] listening on "), 60, "the server to listen");

@@ -1,0 +1,306 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Threading;
+using Xunit;
+
+namespace ElraVo.Tests
+{
+	// Jobs 7, 12, 20 and 21: the program overview, the profile, the clinic and the research community, the settings;
+	// through the start program and the server stand-in.
+	public class ProgramJobTests : IClassFixture<Server>
+	{
+		const string Password = "Quiet-River-77";
+		static readonly HttpClient http = new HttpClient();
+		readonly Server server;
+
+		public ProgramJobTests(Server server)
+		{
+			this.server = server;
+		}
+
+		[Fact]
+		public void ProgramOverview_ShowsItsParts_AnAlert_AndADismissedItemIsGoneAndKept()
+		{
+			var token = Account(server, "job7@example.com");
+			FinishIntro(server, token);
+			Stimulated(server, token, 10);
+			using var phone = LogIn(server, "job7@example.com");
+			phone.See("SubPage: StimulationResetAvailablePopup", "[Button SkipButton]");
+			phone.Do("tap SkipButton");
+			phone.See("SubPage: ProgramOverviewSubPage", "Activation phase / 1/15", "Up next", "Weekly check-in", "Mood check",
+				"Join the user panel", "[SvgCachedImage CloseButton]", "Courses", "[RoundedShadowFrame] Foundations");
+			Assert.NotNull(server.User("job7@example.com")["dismissed"]["stimulation-reset-available-alert"]);
+			phone.Do("tap CloseButton");
+			Gone(phone, "Join the user panel");
+			Assert.Contains("Mood check", phone.Screen);
+			Assert.NotNull(server.User("job7@example.com")["dismissed"]["invite-flownauts"]);
+		}
+
+		[Fact]
+		public void ProgramOverview_WithAMandatoryItem_OnlyThatItemOpens_AndNothingIsDismissed()
+		{
+			Account(server, "mandatory@example.com");
+			using var phone = LogIn(server, "mandatory@example.com");
+			phone.See("Welcome", "Join the user panel", "[SvgCachedImage CloseButton]");
+			phone.Do("tap CloseButton", "tap Mood check", "wait 1");
+			phone.See("SubPage: ProgramOverviewSubPage", "Join the user panel");
+			Assert.Null(server.User("mandatory@example.com")["dismissed"]["invite-flownauts"]);
+			phone.Do("tap Welcome");
+			phone.See("SubPage: ChatSubPage");
+		}
+
+		[Fact]
+		public void ProgramOverview_AStimulationDoneToday_PutsTheNextOneLast_WhichOpensTheSchedule()
+		{
+			var token = Account(server, "tomorrow@example.com");
+			FinishIntro(server, token);
+			Stimulated(server, token, 0);
+			using var phone = LogIn(server, "tomorrow@example.com");
+			var screen = phone.See("SubPage: ProgramOverviewSubPage", "Join the user panel", "[RoundedShadowFrame] Tomorrow / Stimulation");
+			Assert.True(screen.IndexOf("Tomorrow / Stimulation") > screen.IndexOf("Join the user panel"), screen);
+			phone.Do("tap Tomorrow / Stimulation");
+			phone.See("SubPage: StimulationScheduleSubPage");
+		}
+
+		[Fact]
+		public void Profile_ShowsTheServersStats_TheMadrsGraphRanges_AndItsHelp()
+		{
+			var token = Account(server, "job12@example.com");
+			Call(server, "POST", "form/madrs", new { scores = new[] { 4, 4, 2, 2, 4, 2, 2, 2, 2 }, seconds_spent = 60 }, token);
+			Stimulated(server, token, 2);
+			using var phone = LogIn(server, "job12@example.com");
+			phone.Do("tap MenuButton");
+			var menu = phone.See("[Label] Profile");
+			Assert.DoesNotContain("Your clinic", menu);
+			phone.Do("tap Profile");
+			var profile = phone.See("SubPage: ProfileSubPage", "Completed stimulations: 1", "[Label] 1 month");
+			Assert.DoesNotContain("Get your headset", profile);
+			Assert.Equal(2, Count(profile, "[Label] All\n"));
+			phone.Do("tap 1 month");
+			Wait(() => Count(phone.Screen, "[Label] 1 month\n") == 2 && Count(phone.Screen, "[Label] All\n") == 1, phone);
+			phone.Do("tap Help");
+			phone.See("SubPage: MadrsGraphHelpPopup", "Find a helpline");
+			phone.Do("tap Need help now? Find a helpline");
+			Assert.Equal("[browser] https://vendor.example/helplines", phone.Line("[browser]"));
+			phone.Do("tap Close");
+			phone.See("SubPage: ProfileSubPage");
+		}
+
+		[Fact]
+		public void ClinicInvitation_Declined_ThenAcceptedFromTheClinicPage_TheServerKeepsIt()
+		{
+			// Only the seeded demo user has an invitation: a server of its own keeps others' tests out of it.
+			using var own = new Server();
+			using var phone = LogIn(own, "demo@example.com", "Blue-Harbor-42");
+			phone.See("SubPage: ClinicInvitationPopup", "Example Clinic", "Dr Jane Doe");
+			phone.Do("tap DenyButton");
+			phone.See("SubPage: ClinicInvitationDeniedPopup");
+			Assert.Equal("dismissed", (string)own.User("demo@example.com")["clinics"][0]["status"]);
+			phone.Do("tap GoToProfileButton");
+			phone.See("SubPage: SettingsSubPage");
+			phone.Do("tap Clinic");
+			phone.See("SubPage: ClinicConnectionsSubPage", "Connected to Example Clinic", "[Button] Connect to a clinic");
+			phone.Do("tap Connect to a clinic");
+			phone.See("SubPage: ClinicInvitationPopup");
+			phone.Do("tap AcceptButton");
+			phone.See("SubPage: ClinicConnectionsSubPage", "Connected to Example Clinic");
+			Gone(phone, "Connect to a clinic");
+			Assert.Equal("active", (string)own.User("demo@example.com")["clinics"][0]["status"]);
+		}
+
+		[Fact]
+		public void Clinician_SeesTheClinicianPage()
+		{
+			using var phone = LogIn(server, "clinician@clinic.example", "Blue-Harbor-42");
+			phone.Do("tap MenuButton");
+			phone.See("[Label] Your clinic");
+			phone.Do("tap Your clinic");
+			phone.See("SubPage: ClinicianSubPage", "[RoundedShadowFrame DemoStimulationCard] Demo stimulation");
+		}
+
+		[Fact]
+		public void Flownauts_FromTheCard_IntroInvitationAccepted_ThenLeft_TheServerKeepsTheStatus()
+		{
+			FinishIntro(server, Account(server, "flownaut@example.com"));
+			using var phone = LogIn(server, "flownaut@example.com");
+			phone.Do("tap Join the user panel");
+			phone.See("SubPage: FlownautsIntroSubPage", "Join the research community", "[Button NextButton]");
+			phone.Do("tap NextButton", "tap NextButton", "tap NextButton", "tap NextButton");
+			phone.See("SubPage: FlownautsInvitationSubPage", "[Button AcceptButton]");
+			phone.Do("tap AcceptButton");
+			phone.See("SubPage: FlownautsAcceptedSubPage");
+			Assert.True((bool)server.User("flownaut@example.com")["flownauts"]);
+			phone.Do("tap OK");
+			phone.See("SubPage: ProgramOverviewSubPage", "Courses");
+			Gone(phone, "Join the user panel");
+			OpenSettings(phone);
+			phone.Do("tap Research community");
+			phone.See("SubPage: FlownautsStatusSubPage", "[Button LeaveButton]");
+			phone.Do("tap LeaveButton");
+			phone.See("SubPage: SettingsSubPage");
+			Assert.False((bool)server.User("flownaut@example.com")["flownauts"]);
+		}
+
+		[Fact]
+		public void Flownauts_TheIntroGoesBackPageByPage_Denied_KeepsNoAnswer_AndWithoutAClinicTheClinicPageOffersSharing()
+		{
+			Account(server, "denier@example.com");
+			using var phone = LogIn(server, "denier@example.com");
+			OpenSettings(phone);
+			Assert.DoesNotContain("FacebookItem", phone.Screen);
+			phone.Do("tap Clinic");
+			phone.See("SubPage: ClinicConnectionsSubPage", "[Button] Share with a clinic");
+			phone.Do("tap Share with a clinic");
+			Assert.Equal("[share] I am using this app to treat my depression at home. https://vendor.example/app", phone.Line("[share]"));
+			phone.Do("back", "tap Research community");
+			phone.See("SubPage: FlownautsStatusSubPage", "[Button] Learn more");
+			phone.Do("tap Learn more");
+			phone.See("SubPage: FlownautsIntroSubPage", "Join the research community");
+			phone.Do("tap NextButton");
+			phone.See("Your data stays anonymous");
+			phone.Do("tap BackButton");
+			phone.See("Join the research community");
+			phone.Do("tap BackButton");
+			phone.See("SubPage: SettingsSubPage");
+			phone.Do("tap Research community", "tap Learn more", "tap NextButton", "tap NextButton", "tap NextButton", "tap NextButton");
+			phone.See("SubPage: FlownautsInvitationSubPage", "[Button DenyButton]");
+			phone.Do("tap DenyButton");
+			phone.See("SubPage: FlownautsDeniedSubPage");
+			phone.Do("tap Go to settings");
+			phone.See("SubPage: SettingsSubPage");
+			Assert.Null(server.User("denier@example.com")["flownauts"]);
+		}
+
+		[Fact]
+		public void Settings_HelpLinesCertificationsWebPagesAndTheCommunityAfterAnHour_OpenWithoutAnExitWarning_TheReadingSpeedIsKept()
+		{
+			var token = Account(server, "job21@example.com");
+			Stimulated(server, token, 2);
+			Stimulated(server, token, 3);
+			string data;
+			using (var phone = LogIn(server, "job21@example.com")) {
+				OpenSettings(phone);
+				phone.Do("tap Helplines");
+				phone.See("SubPage: HelpLinesSubPage");
+				phone.Do("tap OpenLinkButton");
+				Assert.Equal("[browser] https://vendor.example/helplines", phone.Line("[browser]"));
+				phone.Do("back", "tap Certifications");
+				phone.See("SubPage: CertificationsSubPage", "[Label BasicUdi] 731458FL-APPYU", "[Label FullUdi] (01) 07314588000011 (8031) 1.0.0");
+				phone.Do("back", "tap Privacy policy");
+				var privacy = phone.Line("[browser]").Substring("[browser] ".Length);
+				Assert.StartsWith(server.Url + "app/sign_up/privacy/", privacy);
+				Assert.Contains("<title>I accept the privacy policy</title>", server.Get(privacy));
+				phone.Do("tap FacebookItem");
+				Assert.Equal("[browser] https://www.facebook.com/groups/examplecommunity/", phone.Line("[browser]"));
+				phone.Do("tap Sources");
+				Assert.Contains("&u=job21@example.com&", phone.Line("[browser] https://vendor.example/sources?"));
+				Assert.Empty(phone.Screen.Split('\n').Where(l => l.StartsWith("== Dialog")));
+				phone.Do("type ReadingSpeedSlider 1.1", "tap MenuButton", "tap Profile");
+				phone.See("SubPage: ProfileSubPage");
+				data = phone.DataFolder;
+			}
+			using (var phone = new Phone(server, data)) {
+				phone.See("SubPage: ProgramOverviewSubPage");
+				OpenSettings(phone);
+				phone.See("[Slider ReadingSpeedSlider] 1.1\n");
+			}
+		}
+
+		[Fact]
+		public void AppRating_TheServerAsks_TheStoreIsAskedOnce_NotAgainWithin90Days()
+		{
+			using var own = Server.With("--ask-to-rate true");
+			Account(own, "rating@example.com");
+			string data;
+			using (var phone = LogIn(own, "rating@example.com")) {
+				phone.See("SubPage: ProgramOverviewSubPage", "Foundations");
+				phone.Line("[store] review requested");
+				data = phone.DataFolder;
+			}
+			using (var phone = new Phone(own, data)) {
+				phone.See("SubPage: ProgramOverviewSubPage", "Foundations");
+				phone.Do("wait 2");
+				Assert.DoesNotContain(phone.Lines, l => l.StartsWith("[store]"));
+			}
+		}
+
+		// Setup through the server's HTTP API, as the app itself sends it.
+
+		static JsonNode Call(Server server, string method, string path, object body, string token = null)
+		{
+			var request = new HttpRequestMessage(new HttpMethod(method), server.Url + "api/v2/" + path);
+			if (body != null)
+				request.Content = new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json");
+			if (token != null)
+				request.Headers.Authorization = new AuthenticationHeaderValue("Token", token);
+			using var response = http.Send(request);
+			var text = response.Content.ReadAsStringAsync().Result;
+			Assert.True(response.IsSuccessStatusCode, $"{method} {path}: {text}");
+			return JsonNode.Parse(text);
+		}
+
+		// A confirmed account that has agreed to the privacy policy and the terms; returns its token.
+		static string Account(Server server, string email)
+		{
+			Call(server, "POST", "register", new { email, password = Password });
+			server.Get(server.MailLink(email));
+			var token = (string)Call(server, "POST", "auth", new { username = email, password = Password })["token"];
+			Call(server, "POST", "agreements", new { privacy = true, terms_of_use = true }, token);
+			return token;
+		}
+
+		// Finishes the intro session (the mandatory item), answering each question with its first choice.
+		static void FinishIntro(Server server, string token)
+		{
+			var answer = Call(server, "POST", "treatment_session", new { session_id = "ses-intro" }, token);
+			var id = (string)answer["user_session"]["id"];
+			while (true) {
+				var message = answer["messages"].AsArray().Last();
+				var type = (string)message["response_type"] ?? "default-options";
+				var options = message["options"].AsArray();
+				if (type == "default-options" && options.Count == 0)
+					return;
+				var path = $"treatment_session/{id}/{message["id"]}/response";
+				object body = type == "free-text" ? new { free_text = "Fine" } : type == "datetime" ? new { datetime = DateTimeOffset.UtcNow.AddDays(1) } : null;
+				answer = Call(server, "PUT", body == null ? path + "/" + options[0]["key"] : path, body, token);
+			}
+		}
+
+		// A whole day's stimulation some days ago, as the app reports it.
+		static void Stimulated(Server server, string token, int daysAgo) =>
+			Call(server, "PUT", "events", new[] { new {
+				event_id = Guid.NewGuid().ToString(), type = "stimulation", device = "000000",
+				date_logged = DateTimeOffset.UtcNow.AddDays(-daysAgo), value = 1800,
+			} }, token);
+
+		static Phone LogIn(Server server, string email, string password = Password)
+		{
+			var phone = new Phone(server);
+			phone.See("== Page: StartPage");
+			phone.Do("tap LoginButton", $"type EmailEntry {email}", $"type PasswordEntry {password}", "tap LoginButton");
+			phone.See("== Page: MainPage");
+			return phone;
+		}
+
+		static void OpenSettings(Phone phone)
+		{
+			phone.Do("tap MenuButton", "tap Settings");
+			phone.See("SubPage: SettingsSubPage", "[Slider ReadingSpeedSlider]");
+		}
+
+		static int Count(string screen, string line) => screen.Split(line).Length - 1;
+
+		static void Wait(Func<bool> shown, Phone phone)
+		{
+			for (var until = DateTime.UtcNow.AddSeconds(30); !shown(); Thread.Sleep(200))
+				Assert.True(DateTime.UtcNow < until, "The screen did not change as expected:\n" + phone.Screen);
+		}
+
+		static void Gone(Phone phone, string text) => Wait(() => !phone.Screen.Contains(text), phone);
+	}
+}
