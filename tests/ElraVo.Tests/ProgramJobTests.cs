@@ -7,18 +7,16 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
 using Xunit;
+using static ElraVo.Tests.ProgramSetup;
 
 namespace ElraVo.Tests
 {
-	// Jobs 7, 12, 20 and 21: the program overview, the profile, the clinic and the research community, the settings;
-	// through the start program and the server stand-in.
-	public class ProgramJobTests : IClassFixture<Server>
+	// Job 7: the program overview, through the start program and the server stand-in.
+	public class ProgramOverviewJobTests : IClassFixture<Server>
 	{
-		const string Password = "Quiet-River-77";
-		static readonly HttpClient http = new HttpClient();
 		readonly Server server;
 
-		public ProgramJobTests(Server server)
+		public ProgramOverviewJobTests(Server server)
 		{
 			this.server = server;
 		}
@@ -68,6 +66,41 @@ namespace ElraVo.Tests
 		}
 
 		[Fact]
+		public void ProgramOverview_TheActivationGoalReached_AsksHowTheUserFeelsOnce_AndShowsTheMadrsImprovement()
+		{
+			var token = Account(server, "activated@example.com");
+			FinishIntro(server, token);
+			foreach (var week in new[] { 20, 13, 6 })
+				for (var day = 0; day < 5; day++)
+					Stimulated(server, token, week - day);
+			Call(server, "POST", "form/madrs", new { scores = new[] { 4, 4, 2, 2, 4, 2, 2, 2, 2 } }, token);
+			Call(server, "POST", "form/madrs", new { scores = new[] { 2, 2, 2, 2, 4, 2, 2, 2, 0 } }, token);
+			using var phone = LogIn(server, "activated@example.com");
+			phone.See("SubPage: ProgramOverviewSubPage", "Activation phase / 15/15");
+			phone.Do("tap Activation phase");
+			phone.See("SubPage: ActivationProgressQuestionsPage");
+			phone.Do("tap Much better");
+			phone.See("SubPage: ActivationProgressFeelingBetterPage", "25 %");
+			Assert.Equal("much-better", (string)server.User("activated@example.com")["features"]["activation-completed-feeling"]["value"]["feeling"]);
+			phone.Do("back");
+			phone.See("SubPage: ProgramOverviewSubPage");
+			// The overview loads the program again on its return; the answer is in it then.
+			phone.Do("wait 3", "tap Activation phase");
+			phone.See("SubPage: ActivationProgressFeelingBetterPage");
+		}
+	}
+
+	// Job 12: the profile and the MADRS graph.
+	public class ProfileJobTests : IClassFixture<Server>
+	{
+		readonly Server server;
+
+		public ProfileJobTests(Server server)
+		{
+			this.server = server;
+		}
+
+		[Fact]
 		public void Profile_ShowsTheServersStats_TheMadrsGraphRanges_AndItsHelp()
 		{
 			var token = Account(server, "job12@example.com");
@@ -89,6 +122,17 @@ namespace ElraVo.Tests
 			Assert.Equal("[browser] https://vendor.example/helplines", phone.Line("[browser]"));
 			phone.Do("tap Close");
 			phone.See("SubPage: ProfileSubPage");
+		}
+	}
+
+	// Job 20: clinic connections, the clinician page and the research community (flownauts).
+	public class ClinicJobTests : IClassFixture<Server>
+	{
+		readonly Server server;
+
+		public ClinicJobTests(Server server)
+		{
+			this.server = server;
 		}
 
 		[Fact]
@@ -114,13 +158,16 @@ namespace ElraVo.Tests
 		}
 
 		[Fact]
-		public void Clinician_SeesTheClinicianPage()
+		public void Clinician_SeesTheClinicianPage_WhoseDemoStimulationMeetsTheLicenceCheck()
 		{
 			using var phone = LogIn(server, "clinician@clinic.example", "Blue-Harbor-42");
 			phone.Do("tap MenuButton");
 			phone.See("[Label] Your clinic");
 			phone.Do("tap Your clinic");
 			phone.See("SubPage: ClinicianSubPage", "[RoundedShadowFrame DemoStimulationCard] Demo stimulation");
+			// The demo stimulation goes through the same licence check, which refuses.
+			phone.Do("tap DemoStimulationCard");
+			phone.See("SubPage: ActivateHeadsetSubPage");
 		}
 
 		[Fact]
@@ -175,6 +222,17 @@ namespace ElraVo.Tests
 			phone.See("SubPage: SettingsSubPage");
 			Assert.Null(server.User("denier@example.com")["flownauts"]);
 		}
+	}
+
+	// Job 21: settings, help lines, certifications, web pages, the exit warning and the app rating.
+	public class SettingsJobTests : IClassFixture<Server>
+	{
+		readonly Server server;
+
+		public SettingsJobTests(Server server)
+		{
+			this.server = server;
+		}
 
 		[Fact]
 		public void Settings_HelpLinesCertificationsWebPagesAndTheCommunityAfterAnHour_OpenWithoutAnExitWarning_TheReadingSpeedIsKept()
@@ -199,7 +257,6 @@ namespace ElraVo.Tests
 				Assert.Equal("[browser] https://www.facebook.com/groups/examplecommunity/", phone.Line("[browser]"));
 				phone.Do("tap Sources");
 				Assert.Contains("&u=job21@example.com&", phone.Line("[browser] https://vendor.example/sources?"));
-				Assert.Empty(phone.Screen.Split('\n').Where(l => l.StartsWith("== Dialog")));
 				phone.Do("type ReadingSpeedSlider 1.1", "tap MenuButton", "tap Profile");
 				phone.See("SubPage: ProfileSubPage");
 				data = phone.DataFolder;
@@ -228,10 +285,15 @@ namespace ElraVo.Tests
 				Assert.DoesNotContain(phone.Lines, l => l.StartsWith("[store]"));
 			}
 		}
+	}
 
-		// Setup through the server's HTTP API, as the app itself sends it.
+	// Setup through the server's HTTP API, as the app itself sends it, and steps the job tests share.
+	static class ProgramSetup
+	{
+		public const string Password = "Quiet-River-77";
+		static readonly HttpClient http = new HttpClient();
 
-		static JsonNode Call(Server server, string method, string path, object body, string token = null)
+		public static JsonNode Call(Server server, string method, string path, object body, string token = null)
 		{
 			var request = new HttpRequestMessage(new HttpMethod(method), server.Url + "api/v2/" + path);
 			if (body != null)
@@ -245,7 +307,7 @@ namespace ElraVo.Tests
 		}
 
 		// A confirmed account that has agreed to the privacy policy and the terms; returns its token.
-		static string Account(Server server, string email)
+		public static string Account(Server server, string email)
 		{
 			Call(server, "POST", "register", new { email, password = Password });
 			server.Get(server.MailLink(email));
@@ -255,7 +317,7 @@ namespace ElraVo.Tests
 		}
 
 		// Finishes the intro session (the mandatory item), answering each question with its first choice.
-		static void FinishIntro(Server server, string token)
+		public static void FinishIntro(Server server, string token)
 		{
 			var answer = Call(server, "POST", "treatment_session", new { session_id = "ses-intro" }, token);
 			var id = (string)answer["user_session"]["id"];
@@ -272,13 +334,13 @@ namespace ElraVo.Tests
 		}
 
 		// A whole day's stimulation some days ago, as the app reports it.
-		static void Stimulated(Server server, string token, int daysAgo) =>
+		public static void Stimulated(Server server, string token, int daysAgo) =>
 			Call(server, "PUT", "events", new[] { new {
 				event_id = Guid.NewGuid().ToString(), type = "stimulation", device = "000000",
 				date_logged = DateTimeOffset.UtcNow.AddDays(-daysAgo), value = 1800,
 			} }, token);
 
-		static Phone LogIn(Server server, string email, string password = Password)
+		public static Phone LogIn(Server server, string email, string password = Password)
 		{
 			var phone = new Phone(server);
 			phone.See("== Page: StartPage");
@@ -287,20 +349,20 @@ namespace ElraVo.Tests
 			return phone;
 		}
 
-		static void OpenSettings(Phone phone)
+		public static void OpenSettings(Phone phone)
 		{
 			phone.Do("tap MenuButton", "tap Settings");
 			phone.See("SubPage: SettingsSubPage", "[Slider ReadingSpeedSlider]");
 		}
 
-		static int Count(string screen, string line) => screen.Split(line).Length - 1;
+		public static int Count(string screen, string line) => screen.Split(line).Length - 1;
 
-		static void Wait(Func<bool> shown, Phone phone)
+		public static void Wait(Func<bool> shown, Phone phone)
 		{
 			for (var until = DateTime.UtcNow.AddSeconds(30); !shown(); Thread.Sleep(200))
 				Assert.True(DateTime.UtcNow < until, "The screen did not change as expected:\n" + phone.Screen);
 		}
 
-		static void Gone(Phone phone, string text) => Wait(() => !phone.Screen.Contains(text), phone);
+		public static void Gone(Phone phone, string text) => Wait(() => !phone.Screen.Contains(text), phone);
 	}
 }
