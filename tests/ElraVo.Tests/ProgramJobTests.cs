@@ -113,7 +113,8 @@ namespace ElraVo.Tests
 			phone.Do("tap Profile");
 			var profile = phone.See("SubPage: ProfileSubPage", "Completed stimulations: 1", "[Label] 1 month");
 			Assert.DoesNotContain("Get your headset", profile);
-			Assert.Equal(2, Count(profile, "[Label] All\n"));
+			// The graph comes with the profile, the count with the schedule: whichever loads last.
+			Wait(() => Count(phone.Screen, "[Label] All\n") == 2, phone);
 			phone.Do("tap 1 month");
 			Wait(() => Count(phone.Screen, "[Label] 1 month\n") == 2 && Count(phone.Screen, "[Label] All\n") == 1, phone);
 			phone.Do("tap Help");
