@@ -127,10 +127,10 @@ namespace ElraVo.Tests
 		{
 		}
 
-		/// <summary>A server with more of its settings on the command line (such as "--latest-build 5").</summary>
-		public static Server With(string settings) => new Server(Paths.NewDataFolder(), settings);
+		/// <summary>A server started with more arguments after "--port 0" (such as "--latest-build 5").</summary>
+		public static Server With(string arguments) => new Server(Paths.NewDataFolder(), arguments);
 
-		Server(string dataFolder, string settings) : base(Paths.Program("ApiServer", "ApiServer.dll"), "--port 0 " + settings, dataFolder)
+		Server(string dataFolder, string arguments) : base(Paths.Program("ApiServer", "ApiServer.dll"), "--port 0 " + arguments, dataFolder)
 		{
 			DataFolder = dataFolder;
 			var line = WaitLine(l => l.StartsWith("[apiserver] listening on "), 60, "the server to listen");
