@@ -172,9 +172,7 @@ namespace ElraVo {
 						continue;
 					}
 
-					// The short-circuit means UpdateReminder stops being called once one call
-					// returns true, so later open items get no reminder in this pass.
-					anyReminders = anyReminders || await UpdateReminder(scheduleItem);
+					anyReminders = await UpdateReminder(scheduleItem) || anyReminders;
 				}
 			}
 
