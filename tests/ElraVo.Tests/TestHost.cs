@@ -1,10 +1,6 @@
-// Test helpers: the replacement server as a child process, the app started on the Android stand-in as the launcher starts it, a data folder per test, and waits.
+// Test helpers for the rule tests: the replacement server as a child process (Driver's Server), the app started on the Android stand-in as the launcher starts it, a data folder per test, and waits.
 using System;
 using System.Diagnostics;
-using System.IO;
-using System.Linq;
-using System.Reflection;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Host;
@@ -23,10 +19,9 @@ namespace ElraVo.Tests
 	static class TestHost
 	{
 		public const string Password = "Correct-Horse-9";
-		static readonly string root = Path.Combine(Path.GetTempPath(), "elravo-tests-" + Guid.NewGuid().ToString("N")[..8]);
 		static readonly Lazy<Task> started = new Lazy<Task>(StartAsync);
 		static readonly TaskCompletionSource<bool> crashed = new TaskCompletionSource<bool>();
-		static Process server;
+		static Server server;
 		static int users;
 
 		public static string ApiUrl { get; private set; }
@@ -37,52 +32,19 @@ namespace ElraVo.Tests
 		public static async Task Start()
 		{
 			await started.Value;
-			Environment.SetEnvironmentVariable("ELRAVO_DATA", NewFolder());
+			Environment.SetEnvironmentVariable("ELRAVO_DATA", Paths.NewDataFolder());
 		}
 
 		static async Task StartAsync()
 		{
-			Environment.SetEnvironmentVariable("ELRAVO_DATA", NewFolder());
-			AppDomain.CurrentDomain.ProcessExit += (sender, e) => {
-				server?.Kill();
-				try {
-					Directory.Delete(root, true);
-				}
-				catch (IOException) {
-				}
-			};
-			ApiUrl = StartServer();
+			Environment.SetEnvironmentVariable("ELRAVO_DATA", Paths.NewDataFolder());
+			AppDomain.CurrentDomain.ProcessExit += (sender, e) => server?.Dispose();
+			server = new Server();
+			ApiUrl = server.Url;
 			Config.MainApiUrl = Config.TicketApiUrl = ApiUrl;
 			AndroidHost.Start(e => crashed.TrySetException(e));
 			AndroidHost.Launch(new Intent(Android.App.Application.Context, typeof(SplashScreenActivity)));
 			await Until(() => App.AppManager != null && App.PageController != null, 60);
-		}
-
-		static string StartServer()
-		{
-			var path = typeof(TestHost).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "ApiServer").Value;
-			var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
-			start.ArgumentList.Add(path);
-			start.ArgumentList.Add("--port");
-			start.ArgumentList.Add("0");
-			start.Environment["ELRAVO_DATA"] = NewFolder();
-			server = Process.Start(start);
-			string line;
-			while ((line = server.StandardOutput.ReadLine()) != null) {
-				var url = Regex.Match(line, @"listening on (\S+)");
-				if (url.Success) {
-					_ = server.StandardOutput.ReadToEndAsync();
-					return url.Groups[1].Value;
-				}
-			}
-			throw new InvalidOperationException("The replacement server did not start.");
-		}
-
-		static string NewFolder()
-		{
-			var folder = Path.Combine(root, Guid.NewGuid().ToString("N")[..8]);
-			Directory.CreateDirectory(folder);
-			return folder;
 		}
 
 		/// <summary>A client as AppManager makes one, logged in as the given account when a password is given.</summary>
