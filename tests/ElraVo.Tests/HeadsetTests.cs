@@ -25,10 +25,10 @@ namespace ElraVo.Tests
 			return headset;
 		}
 
-		/// <summary>Walks a connected headset from its self-diagnostic to a detected user.</summary>
+		/// <summary>Starts the wait for electrodes on a connected headset, as the prepare page does, and waits for the user.</summary>
 		internal static async Task WalkToUser(BaseHeadset headset)
 		{
-			await OnMain(() => headset.WriteStimulationStatus(Status.SelfDiagnostic));
+			await OnMain(() => headset.StartWaitingForElectrodes());
 			await Until(() => headset.StimulationStatus == Status.UserDetected, 10);
 		}
 
@@ -46,7 +46,7 @@ namespace ElraVo.Tests
 		}
 
 		[Fact]
-		public async Task StatusNotifications_WalkFromSelfDiagnosticToUserDetected()
+		public async Task WaitingForElectrodes_RunsTheSelfDiagnosticThenWalksToTheUser()
 		{
 			var headset = await Connected();
 			var seen = new List<Status>();
