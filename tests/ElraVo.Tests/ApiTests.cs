@@ -1,6 +1,7 @@
 // The API client's error mapping against the replacement server, UserManager's result mapping on top of it, and ResponseCacher's cache rules.
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Threading.Tasks;
 using ElraVo.Api;
 using ElraVo.Api.V2;
@@ -51,6 +52,32 @@ namespace ElraVo.Tests
 
 			await Assert.ThrowsAsync<NetworkException>(() => client.GetSchedule());
 			Assert.False(raised);
+		}
+
+		[Fact]
+		public async Task ThrottledFailingOrInMaintenance_GetTheirOwnExceptionsAndResults()
+		{
+			await Start();
+			var url = ClosedUrl();
+			using var server = new HttpListener();
+			server.Prefixes.Add(url);
+			server.Start();
+			var status = HttpStatusCode.TooManyRequests;
+			_ = Task.Run(async () => {
+				while (server.IsListening) {
+					var context = await server.GetContextAsync();
+					context.Response.StatusCode = (int)status;
+					context.Response.Close();
+				}
+			});
+			var users = NewUserManager(url);
+
+			Assert.Equal(LoginUserResult.TooManyRequestsError, await users.LoginUser("someone@example.com", Password));
+			status = HttpStatusCode.InternalServerError;
+			Assert.Equal(RegisterUserResult.ServerFailure, await users.RegisterUser("someone@example.com", Password));
+			status = HttpStatusCode.ServiceUnavailable;
+			Assert.Equal(LoginUserResult.MaintenanceMode, await users.LoginUser("someone@example.com", Password));
+			await Assert.ThrowsAsync<MaintenanceModeException>(() => new MainApiClient(url + "api/").GetSchedule());
 		}
 
 		[Fact]
@@ -208,7 +235,7 @@ namespace ElraVo.Tests
 		}
 
 		[Fact]
-		public async Task ResponseCacher_DropsTheUsersCopyAtLogout()
+		public async Task ResponseCacher_DropsTheUsersCopyAtLogoutAndAfterAnAppUpdate()
 		{
 			var email = await NewUser();
 			var cacher = App.AppManager.ScheduleManager.Cacher;
@@ -219,7 +246,11 @@ namespace ElraVo.Tests
 				Users.LogoutUser();
 				await Users.LoginUser(email, Password);
 			});
+			await Until(async () => await cacher.LoadCachedResponse() == null, 2);
 
+			await OnMain(() => cacher.LoadResponse());
+			Assert.NotNull(await cacher.LoadCachedResponse());
+			await OnMain(async () => App.AppManager.OnAppStarted(Xamarin.Forms.Device.Android, "app", "2", "1.0"));
 			await Until(async () => await cacher.LoadCachedResponse() == null, 2);
 		}
 	}

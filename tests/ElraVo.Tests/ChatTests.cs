@@ -16,7 +16,7 @@ namespace ElraVo.Tests
 	{
 		static Managers.ChatSessionManager Chats => App.AppManager.ChatSessionManager;
 
-		static async Task<ChatSessionController> NewChat()
+		internal static async Task<ChatSessionController> NewChat()
 		{
 			await NewUser();
 			App.AppManager.UserManager.CurrentUserSettings.HasAskedAboutCalendar = true;
@@ -26,7 +26,7 @@ namespace ElraVo.Tests
 		static string[] Ids(IEnumerable<UserMessageModel> messages) => messages.Select(m => m.Id).ToArray();
 
 		/// <summary>Answers the last message as a person does on its input, and gives the ids of the messages that came.</summary>
-		static async Task<string[]> Answer(ChatSessionController chat, object value, params string[] keys)
+		internal static async Task<string[]> Answer(ChatSessionController chat, object value, params string[] keys)
 		{
 			var message = chat.Messages.Last();
 			message.SelectedOptions = keys.Select(key => message.Options.Single(option => option.key == key)).ToList();

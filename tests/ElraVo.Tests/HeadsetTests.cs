@@ -88,6 +88,23 @@ namespace ElraVo.Tests
 		}
 
 		[Fact]
+		public async Task ShamMode_WritesItsOwnCurrentAndReportsAFakeRampOverTheRealOne()
+		{
+			var headset = await Connected();
+			await WalkToUser(headset);
+			var real = new List<short>();
+			headset.CurrentChanged += (reported, actual) => real.Add(actual);
+
+			await OnMain(() => headset.SetStimulationMode(HeadsetStimulationModes.Sham));
+			Assert.Equal(ShamStimulationMode.SHAM_MAX_CURRENT, await OnMain(() => headset.ReadSetting(HeadsetSetting.TargetCurrent)));
+			await OnMain(() => headset.RampUp());
+			await Until(() => headset.MeasuredCurrent >= 32, 6);
+
+			Assert.All(real, current => Assert.Equal(0, current));
+			await OnMain(() => headset.Disconnect());
+		}
+
+		[Fact]
 		public async Task Disconnect_DropsTheLinkAndLaterReadsReportAFailure()
 		{
 			var headset = await Connected();

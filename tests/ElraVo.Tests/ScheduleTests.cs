@@ -1,8 +1,9 @@
-// ScheduleManager's reminders: the app turns each open schedule item that asks for a reminder into a scheduled local notification.
+// The schedule's reminders (each open item that asks for one becomes a scheduled local notification) and calendar entries.
 using System;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using Plugin.Calendars;
 using Plugin.LocalNotification;
 using Xunit;
 using static ElraVo.Tests.TestHost;
@@ -32,6 +33,35 @@ namespace ElraVo.Tests
 			Assert.Equal(BitConverter.ToInt32(Encoding.ASCII.GetBytes(item.id), 0), reminder.NotificationId);
 			Assert.Equal(item.Title, reminder.Title);
 			Assert.Equal(when.LocalDateTime, reminder.Schedule.NotifyTime.Value, TimeSpan.FromSeconds(1));
+		}
+
+		[Fact]
+		public async Task Calendar_GetsEachOpenItemOnce()
+		{
+			await NewUser();
+			var settings = App.AppManager.UserManager.CurrentUserSettings;
+			settings.HasAskedAboutCalendar = true;
+			var schedule = App.AppManager.ScheduleManager;
+			var events = App.AppManager.StimulationEventsManager;
+			await OnMain(() => schedule.SaveNextStimulationScheduleItem(DateTimeOffset.Now, false));
+			settings.CurrentStimulationEventBackup = events.CreateStimulationEvent(1500);
+			await OnMain(() => events.HandleUnsavedStimulation());
+			await Until(async () => {
+				events.SyncEvents();
+				await OnMain(() => schedule.Cacher.LoadResponse());
+				return (await schedule.Cacher.LoadCachedResponse()).ScheduleItems.Single().Completed;
+			}, 5);
+			await OnMain(() => schedule.SaveNextStimulationScheduleItem(DateTimeOffset.Now.AddDays(1), false));
+			var loaded = await schedule.Cacher.LoadCachedResponse();
+
+			await OnMain(() => App.AppManager.CalendarManager.UpdateCalendar(loaded));
+			await OnMain(() => App.AppManager.CalendarManager.UpdateCalendar(loaded));
+
+			var calendar = (await CrossCalendars.Current.GetCalendarsAsync()).Single();
+			var entry = Assert.Single(await CrossCalendars.Current.GetEventsAsync(calendar, DateTime.Today.AddDays(-1), DateTime.Today.AddDays(3)));
+			var open = loaded.ScheduleItems.Single(item => !item.Completed);
+			Assert.Equal(open.Title, entry.Name);
+			Assert.Equal(open.LocalDateScheduled.DateTime, entry.Start);
 		}
 	}
 }
