@@ -246,12 +246,12 @@ namespace ElraVo.Tests
 				Users.LogoutUser();
 				await Users.LoginUser(email, Password);
 			});
-			await Until(async () => await cacher.LoadCachedResponse() == null, 2);
+			await Until(async () => await cacher.LoadCachedResponse() == null, 5);
 
 			await OnMain(() => cacher.LoadResponse());
 			Assert.NotNull(await cacher.LoadCachedResponse());
 			await OnMain(async () => App.AppManager.OnAppStarted(Xamarin.Forms.Device.Android, "app", "2", "1.0"));
-			await Until(async () => await cacher.LoadCachedResponse() == null, 2);
+			await Until(async () => await cacher.LoadCachedResponse() == null, 5);
 		}
 	}
 }

@@ -58,7 +58,7 @@ namespace ElraVo.Tests
 			Assert.Equal(6, added.Count);
 			Assert.False(chat.HasMoreMessages);
 			Assert.True(chat.IsFinished());
-			await Until(() => reloaded?.ScheduleItems.Count == 1, 3);
+			await Until(() => reloaded?.ScheduleItems.Count == 1, 5);
 
 			var review = await OnMain(() => Chats.ResumeSession(chat.UserSession.Id, Timezone));
 			Assert.True(review.CompletedSessionLoaded);

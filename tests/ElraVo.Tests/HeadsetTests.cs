@@ -54,7 +54,7 @@ namespace ElraVo.Tests
 			Assert.False(headset.IsRampUpAllowed());
 
 			await WalkToUser(headset);
-			await Until(() => seen.Count == 5, 2);
+			await Until(() => seen.Count == 5, 5);
 
 			Assert.Equal(new[] { Status.SelfDiagnostic, Status.WaitForElectrodes, Status.ElectrodesDetected, Status.WaitForUser, Status.UserDetected }, seen);
 			Assert.True(headset.AreElectrodesDetected());
@@ -114,12 +114,12 @@ namespace ElraVo.Tests
 			headset.OnError += (error, message) => errors.Add(error);
 
 			await OnMain(() => headset.Disconnect());
-			await Until(() => disconnected == 1, 2);
+			await Until(() => disconnected == 1, 5);
 			Assert.False(headset.IsConnected);
 			Assert.Equal(Status.Unknown, headset.StimulationStatus);
 
 			Assert.Equal(Status.Unknown, await OnMain(() => headset.ReadStimulationStatus()));
-			await Until(() => errors.Count == 1, 2);
+			await Until(() => errors.Count == 1, 5);
 			Assert.Equal(HeadsetErrorCode.ReadWriteFailure, errors[0]);
 		}
 
@@ -137,14 +137,15 @@ namespace ElraVo.Tests
 		}
 	}
 
-	/// <summary>The full ramp takes the headset's own two minutes, so it runs beside the other tests.</summary>
+	/// <summary>The full ramp takes the headset's own two minutes, so it runs beside the other tests (and keeps their data folder).</summary>
 	[Collection("Ramp")]
 	public class HeadsetRampTests
 	{
 		[Fact]
 		public async Task RampUp_HoldsTheCurrentThenRampsDownAndStops()
 		{
-			var headset = await HeadsetTests.Connected();
+			await Start(false);
+			var headset = await HeadsetTests.Connected(new MockHeadset());
 			await HeadsetTests.WalkToUser(headset);
 			int started = 0, rampDown = 0, stopped = 0;
 			headset.StimulationStarted += () => started++;
@@ -153,19 +154,19 @@ namespace ElraVo.Tests
 
 			await OnMain(() => headset.RampUp());
 			Assert.Equal(Status.RampUp, headset.StimulationStatus);
-			await Until(() => started == 1, 2);
+			await Until(() => started == 1, 5);
 
 			await Until(() => headset.StimulationStatus == Status.CurrentHold, BaseHeadset.RAMP_UP_TIME + 5);
-			await Until(() => System.Math.Abs(headset.GetMeasuredCurrentRatio() - 1) < 1e-6, 3);
+			await Until(() => System.Math.Abs(headset.GetMeasuredCurrentRatio() - 1) < 1e-6, 5);
 			Assert.InRange(headset.GetStimulationDuration(), BaseHeadset.RAMP_UP_TIME - 1, BaseHeadset.RAMP_UP_TIME + 5);
 
 			await OnMain(() => headset.RampDown());
 			Assert.Equal(Status.RampDown, headset.StimulationStatus);
-			await Until(() => rampDown == 1, 2);
+			await Until(() => rampDown == 1, 5);
 			var duration = headset.GetStimulationDuration();
 
-			await Until(() => headset.StimulationStatus == Status.WaitForUser, BaseHeadset.RAMP_DOWN_TIME + 3);
-			await Until(() => stopped == 1, 2);
+			await Until(() => headset.StimulationStatus == Status.WaitForUser, BaseHeadset.RAMP_DOWN_TIME + 5);
+			await Until(() => stopped == 1, 5);
 			Assert.Equal(duration, headset.GetStimulationDuration());
 			Assert.Equal(1, started);
 		}

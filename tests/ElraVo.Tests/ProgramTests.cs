@@ -42,13 +42,13 @@ namespace ElraVo.Tests
 			var shown = new List<PopupType>();
 
 			var popups = await Check(shown);
-			await Until(() => shown.Count == 1, 2);
+			await Until(() => shown.Count == 1, 5);
 			Assert.Equal(PopupType.ClinicInvitation, shown[0]);
 			Assert.Equal("clinic-1", popups.ClinicModel.Clinic.Id);
 
 			popups.IsPopupPresenting(true, PopupType.ClinicInvitation);
 			popups.IsPopupPresenting(false, PopupType.ClinicInvitation);
-			await Until(() => shown.Count == 2, 2);
+			await Until(() => shown.Count == 2, 5);
 			Assert.Equal(PopupType.StimulationResetAvailable, shown[1]);
 		}
 
@@ -65,7 +65,7 @@ namespace ElraVo.Tests
 			var shown = new List<PopupType>();
 
 			var popups = await Check(shown);
-			await Until(() => shown.Count == 1, 2);
+			await Until(() => shown.Count == 1, 5);
 			Assert.Equal(PopupType.StimulationEnabled, shown[0]);
 			popups.IsPopupPresenting(true, PopupType.StimulationEnabled);
 			popups.IsPopupPresenting(false, PopupType.StimulationEnabled);

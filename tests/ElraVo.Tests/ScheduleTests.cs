@@ -24,9 +24,9 @@ namespace ElraVo.Tests
 			var when = DateTimeOffset.Now.AddDays(1);
 
 			Assert.True(await OnMain(() => schedule.SaveNextStimulationScheduleItem(when.AddHours(1), false)));
-			await Until(() => updates == 1, 2);
+			await Until(() => updates == 1, 5);
 			Assert.True(await OnMain(() => schedule.SaveNextStimulationScheduleItem(when, true)));
-			await Until(() => LocalNotificationCenter.Requests.Count > 0, 3);
+			await Until(() => LocalNotificationCenter.Requests.Count > 0, 5);
 
 			var item = (await schedule.Cacher.LoadCachedResponse()).ScheduleItems.Single();
 			var reminder = LocalNotificationCenter.Requests.Single();

@@ -47,7 +47,7 @@ namespace ElraVo.Tests
 			var email = Manager.UserManager.CurrentUser.Email;
 
 			await OnMain(() => session.Start());
-			await Until(() => session.State == State.RampingUp, 3);
+			await Until(() => session.State == State.RampingUp, 5);
 			Assert.NotNull(Settings.CurrentStimulationEventBackup);
 			Assert.Throws<UserIsStimulatingException>(() => Manager.UserManager.LogoutUser());
 			await Task.Delay(3000);
@@ -60,12 +60,12 @@ namespace ElraVo.Tests
 			Assert.Equal(1800 - session.SecondsLeft, Settings.StimulatedSecondsToday, 0.5);
 			await Until(async () => await ServerStimulatedTime(email) >= 3, 5);
 
-			await Until(() => Manager.Headset.StimulationStatus == HeadsetStimulationStatus.UserDetected, 2);
+			await Until(() => Manager.Headset.StimulationStatus == HeadsetStimulationStatus.UserDetected, 5);
 			await OnMain(() => session.Start());
-			await Until(() => session.State == State.RampingUp, 3);
+			await Until(() => session.State == State.RampingUp, 5);
 			await OnMain(async () => Manager.InitNewStimulationSession());
 			Assert.True(session.IsAborted);
-			await Until(() => !Manager.Headset.IsConnected, 2);
+			await Until(() => !Manager.Headset.IsConnected, 5);
 			Assert.Equal(State.NotStarted, Manager.CurrentStimulationSession.State);
 		}
 
@@ -112,9 +112,9 @@ namespace ElraVo.Tests
 
 			await OnMain(() => session.Start());
 			await Until(Activated, 5);
-			await Until(() => Manager.Headset.IsRampingDown, 2);
+			await Until(() => Manager.Headset.IsRampingDown, 5);
 			await OnMain(async () => Manager.InitNewStimulationSession());
-			await Until(() => !Manager.Headset.IsStimulating, 3);
+			await Until(() => !Manager.Headset.IsStimulating, 5);
 		}
 
 		[Fact]

@@ -28,11 +28,12 @@ namespace ElraVo.Tests
 
 		public static string Timezone => TimeZoneInfo.Local.DisplayName;
 
-		/// <summary>Starts the server and the app once; each call gives the caller a data folder of its own.</summary>
-		public static async Task Start()
+		/// <summary>Starts the server and the app once; each call in the App collection gives its test a data folder of its own.</summary>
+		public static async Task Start(bool newDataFolder = true)
 		{
 			await started.Value;
-			Environment.SetEnvironmentVariable("ELRAVO_DATA", Paths.NewDataFolder());
+			if (newDataFolder)
+				Environment.SetEnvironmentVariable("ELRAVO_DATA", Paths.NewDataFolder());
 		}
 
 		static async Task StartAsync()
@@ -47,7 +48,7 @@ namespace ElraVo.Tests
 			await Until(() => App.AppManager != null && App.PageController != null, 60);
 		}
 
-		/// <summary>A client as AppManager makes one, logged in as the given account when a password is given.</summary>
+		/// <summary>A client as AppManager makes one, logged in as the given account when there is one.</summary>
 		public static async Task<MainApiClient> Client(string email = null, string password = Password)
 		{
 			var client = new MainApiClient(ApiUrl + "api/");
