@@ -19,7 +19,7 @@ namespace ElraVo.Tests
 
 		static UserManager Users => App.AppManager.UserManager;
 
-		static async Task<MainApiClient> NewClient()
+		internal static async Task<MainApiClient> NewClient()
 		{
 			await Start();
 			var email = $"client-{Guid.NewGuid().ToString("N")[..8]}@example.com";

@@ -1,5 +1,7 @@
-// The headset rules: BaseHeadset's connection, status handling, settings protocol and errors, on the app's own MockHeadset.
+// The headset rules: BaseHeadset's connection, status handling, settings protocol and errors, on the app's own MockHeadset; the firmware download's check.
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading.Tasks;
 using ElraVo.Headset;
 using Xunit;
@@ -121,6 +123,22 @@ namespace ElraVo.Tests
 			Assert.Equal(Status.Unknown, await OnMain(() => headset.ReadStimulationStatus()));
 			await Until(() => errors.Count == 1, 5);
 			Assert.Equal(HeadsetErrorCode.ReadWriteFailure, errors[0]);
+		}
+
+		[Fact]
+		public async Task FirmwareDownload_IsKeptOnlyWhenItsChecksumMatches()
+		{
+			var client = await ApiTests.NewClient();
+			var firmware = (await client.GetRecoveryFirmware()).FirmwareUpdate;
+			var path = Path.Combine(Environment.GetEnvironmentVariable("ELRAVO_DATA"), "firmware.zip");
+
+			await new FirmwareDownloader(client.AuthToken).DownloadFirmware(firmware, path);
+			Assert.True(File.Exists(path));
+
+			File.Delete(path);
+			firmware.Checksum++;
+			await Assert.ThrowsAsync<FirmwareUpdateException>(() => new FirmwareDownloader(client.AuthToken).DownloadFirmware(firmware, path));
+			Assert.False(File.Exists(path));
 		}
 
 		[Fact]
