@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using ElraVo.Headset;
 using ElraVo.Managers;
+using Plugin.LocalNotification;
 using Xunit;
 using static ElraVo.Tests.TestHost;
 using State = ElraVo.StimulationSessionState;
@@ -22,10 +23,12 @@ namespace ElraVo.Tests
 		{
 			await Start();
 			var headset = (MockHeadset)Manager.Headset;
-			await OnMain(async () => {
-				Manager.InitNewStimulationSession();
-				await headset.Disconnect();
-			});
+			if (Manager.CurrentStimulationSession?.IsRunning == true) {
+				// An aborted session disconnects the headset once it is taken off, up to 1.5 s later.
+				await OnMain(async () => Manager.InitNewStimulationSession());
+				await Task.Delay(2000);
+			}
+			await OnMain(() => headset.Disconnect());
 			await NewUser();
 			Settings.LastStimulationDateTime = System.DateTimeOffset.Now;
 			Settings.StimulatedSecondsToday = stimulatedToday;
@@ -67,6 +70,23 @@ namespace ElraVo.Tests
 			Assert.True(session.IsAborted);
 			await Until(() => !Manager.Headset.IsConnected, 5);
 			Assert.Equal(State.NotStarted, Manager.CurrentStimulationSession.State);
+		}
+
+		[Fact]
+		public async Task AppClosed_RampsTheStimulationDown_AndTellsOfThePauseUntilTheAppIsBack()
+		{
+			var (session, _) = await NewSession();
+			await OnMain(() => session.Start());
+			await Until(() => session.State == State.RampingUp, 5);
+
+			await OnMain(() => Manager.OnAppClosed());
+			await Until(() => session.State == State.Paused, BaseHeadset.RAMP_DOWN_TIME + 5);
+			await Until(() => LocalNotificationCenter.Requests.Count == 1, 5);
+			Assert.Equal(Localization.Lang.StimulationPausedNotification_Title, LocalNotificationCenter.Requests[0].Title);
+
+			await OnMain(() => Manager.OnAppResumed(Xamarin.Forms.Device.Android, "app", "1", "1.0"));
+			Assert.Empty(LocalNotificationCenter.Requests);
+			Assert.False(Manager.RunningInBackground);
 		}
 
 		[Fact]
