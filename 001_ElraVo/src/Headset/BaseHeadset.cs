@@ -629,6 +629,9 @@ namespace ElraVo.Headset {
 
       var bytes = new byte[] { (byte)setting };
 
+      // The completion exists before the request is written, so a reply that arrives before the
+      // write returns is not lost.
+      waitForSettingReadCompletions[setting] = new TaskCompletionSource<float>();
       var written = false;
       try {
         written = await WriteCharacteristicValue(C[HeadsetCharacteristic.Settings], bytes);
@@ -638,7 +641,6 @@ namespace ElraVo.Headset {
       }
 
       if (written) {
-        waitForSettingReadCompletions[setting] = new TaskCompletionSource<float>();
         var waitForCompletionTask = waitForSettingReadCompletions[setting].Task;
         await waitForCompletionTask;
         value = waitForCompletionTask.Result;
