@@ -28,16 +28,16 @@ namespace ElraVo.Tests
 		}
 
 		/// <summary>
-		/// A confirmed account that has accepted the privacy policy and answered the mandatory first chat session
-		/// (the first option of each message), so that stimulation is open to it; the stimulations it has already
-		/// logged are given as days ago.
+		/// A confirmed account that has accepted the privacy policy and the terms and answered the mandatory first
+		/// chat session (the first option of each message), so that stimulation is open to it; the stimulations it
+		/// has already logged are given as days ago.
 		/// </summary>
 		public static string New(Server server, string email, params int[] stimulatedDaysAgo)
 		{
 			Call(server, "POST", "register/", new { email, password = Password });
 			server.Get(server.MailLink(email));
 			var token = (string)Call(server, "POST", "auth/", new { username = email, password = Password })["token"];
-			Call(server, "POST", "agreements/", new { privacy = true }, token);
+			Call(server, "POST", "agreements/", new { privacy = true, terms_of_use = true }, token);
 			var session = Call(server, "POST", "treatment_session/", new { session_id = "ses-intro" }, token);
 			var id = (string)session["user_session"]["id"];
 			var messages = session["messages"].AsArray();
@@ -79,26 +79,25 @@ namespace ElraVo.Tests
 		}
 
 		[Fact]
-		public void StimulationButton_AfterTheAgreements_ConnectsTheMockHeadset_AndTheLicenceRefusalOpensActivateHeadset()
+		public void StimulationButton_AfterTheIntro_ConnectsTheMockHeadset_AndTheLicenceRefusalOpensActivateHeadset()
 		{
 			var email = Accounts.New(server, "job15@example.com");
 			using var phone = new Phone(server).LoggedIn(email);
 			phone.See("SubPage: StimulationEnabledPopup", "You can stimulate now");
 			phone.Do("tap OK");
 			phone.See("SubPage: ProgramOverviewSubPage");
+			phone.Do("tap Getting started with stimulation");
+			phone.See("SubPage: StimulationIntroSubPage1");
+			phone.Do("tap Start", "tap Next", "tap Next");
+			phone.See("SubPage: StimulationIntroSubPage6");
+			phone.Do("tap Done");
+			phone.See("SubPage: ProgramOverviewSubPage");
 			phone.Do("tap TouchArea");
-			phone.See("SubPage: HeadsetInformationBeforeStimulationSubPage");
-			phone.Do("tap Start stimulating");
-			phone.See("SubPage: PrecautionsAgreementSubPage", "[Button NextButton] Continue (disabled)");
-			phone.Do("tap AcceptPolicyCheckBox", "tap NextButton");
-			phone.See("SubPage: WarningsAgreementSubPage");
-			phone.Do("tap AcceptPolicyCheckBox", "tap NextButton");
 			phone.See("SubPage: PrepareHeadsetChatActivitySubPage");
 			phone.Do("tap NextButton", "tap NextButton");
 			phone.See("[Button NextButton] Connect");
 			phone.Do("tap NextButton");
 			phone.See("SubPage: ActivateHeadsetSubPage", "[Entry ActivationCodeEntry]");
-			Assert.True((bool)server.User(email)["terms_of_use_approved"]);
 		}
 
 		[Fact]
@@ -119,6 +118,19 @@ namespace ElraVo.Tests
 			phone.Do("answer 1");
 			phone.See("== Dialog:", "buttons: Close");
 			Assert.Single(server.User(email)["resets"].AsArray());
+		}
+
+		[Fact]
+		public void ResetAvailable_PopupReset_ResetsTheScheduleOnTheServer()
+		{
+			var email = Accounts.New(server, "job15reset@example.com", 9);
+			using var phone = new Phone(server).LoggedIn(email);
+			phone.See("SubPage: StimulationResetAvailablePopup");
+			phone.Do("tap ResetButton");
+			phone.See("SubPage: StimulationResetAvailableAcceptedPopup");
+			Assert.Single(server.User(email)["resets"].AsArray());
+			phone.Do("tap OK");
+			phone.See("SubPage: ProgramOverviewSubPage");
 		}
 
 		[Fact]
