@@ -629,9 +629,11 @@ namespace ElraVo.Headset {
 
       var bytes = new byte[] { (byte)setting };
 
-      // The completion exists before the request is written, so a reply that arrives before the
-      // write returns is not lost.
+      // The wait is set up before the request goes out: the reply can come before the write
+      // returns (MockHeadset sends it from inside the write).
       waitForSettingReadCompletions[setting] = new TaskCompletionSource<float>();
+      var waitForCompletionTask = waitForSettingReadCompletions[setting].Task;
+
       var written = false;
       try {
         written = await WriteCharacteristicValue(C[HeadsetCharacteristic.Settings], bytes);
@@ -641,7 +643,6 @@ namespace ElraVo.Headset {
       }
 
       if (written) {
-        var waitForCompletionTask = waitForSettingReadCompletions[setting].Task;
         await waitForCompletionTask;
         value = waitForCompletionTask.Result;
       }
