@@ -54,6 +54,29 @@ namespace ElraVo.Tests
 		}
 
 		[Fact]
+		public void StimulationButton_BeforeTheWelcomeSession_OrAfterTodaysStimulation_SaysWhyItCannot()
+		{
+			NewAccount("job15early@example.com");
+			using (var phone = LogIn("job15early@example.com")) {
+				phone.Do("tap TouchArea");
+				phone.See("== Dialog: Finish your session first");
+			}
+			using (var phone = LogIn(StimulationOpen("job15today@example.com", 0))) {
+				phone.Do("tap TouchArea");
+				phone.See("== Dialog: Can't stimulate now / Your next stimulation is planned for Tomorrow.");
+			}
+		}
+
+		[Fact]
+		public void StimulationButton_AfterThreeSessions_TheShortPreparationConnectsAtOnce_AndMeetsTheLicenceRefusal()
+		{
+			using var phone = LogIn(StimulationOpen("job15short@example.com", 1, 2, 3));
+			phone.Do("tap TouchArea");
+			phone.See("SubPage: PrepareHeadsetSimpleSubPage");
+			phone.See("SubPage: ActivateHeadsetSubPage");
+		}
+
+		[Fact]
 		public void ResetAvailable_PopupSkipped_ThenTheSchedulePageResetsTheSchedule()
 		{
 			var email = StimulationOpen("job17reset@example.com", 12);
