@@ -13,15 +13,18 @@ namespace ElraVo.Tests
 		{
 		}
 
-		/// <summary>A confirmed account with the agreements and the welcome session done, so that stimulation is open to it, and the stimulations it logged the given days ago.</summary>
-		protected string StimulationOpen(string email, params int[] stimulatedDaysAgo)
+		/// <summary>
+		/// A confirmed account with the agreements and the welcome session done, so that stimulation is open to it,
+		/// and the stimulations it logged: so many seconds, so many days ago.
+		/// </summary>
+		protected string StimulationOpen(string email, params (int DaysAgo, int Seconds)[] stimulations)
 		{
 			var token = NewAccount(email);
 			var id = WelcomeAnsweredUpToTheEnd(token, DateTime.Now.AddDays(1));
 			Call(token, HttpMethod.Put, $"treatment_session/{id}/m10/response/ok", null);
-			Call(token, HttpMethod.Put, "events", new JsonArray(stimulatedDaysAgo.Select(days => (JsonNode)new JsonObject {
-				["event_id"] = Guid.NewGuid().ToString(), ["type"] = "stimulation", ["device"] = "000000", ["value"] = 1800,
-				["date_logged"] = DateTimeOffset.UtcNow.AddDays(-days).ToString("O"),
+			Call(token, HttpMethod.Put, "events", new JsonArray(stimulations.Select(stimulation => (JsonNode)new JsonObject {
+				["event_id"] = Guid.NewGuid().ToString(), ["type"] = "stimulation", ["device"] = "000000", ["value"] = stimulation.Seconds,
+				["date_logged"] = DateTimeOffset.UtcNow.AddDays(-stimulation.DaysAgo).ToString("O"),
 			}).ToArray()));
 			return email;
 		}
@@ -61,7 +64,7 @@ namespace ElraVo.Tests
 				phone.Do("tap TouchArea");
 				phone.See("== Dialog: Finish your session first");
 			}
-			using (var phone = LogIn(StimulationOpen("job15today@example.com", 0))) {
+			using (var phone = LogIn(StimulationOpen("job15today@example.com", (0, 1800)))) {
 				phone.Do("tap TouchArea");
 				phone.See("== Dialog: Can't stimulate now / Your next stimulation is planned for Tomorrow.");
 			}
@@ -70,7 +73,7 @@ namespace ElraVo.Tests
 		[Fact]
 		public void StimulationButton_AfterThreeSessions_TheShortPreparationConnectsAtOnce_AndMeetsTheLicenceRefusal()
 		{
-			using var phone = LogIn(StimulationOpen("job15short@example.com", 1, 2, 3));
+			using var phone = LogIn(StimulationOpen("job15short@example.com", (1, 1800), (2, 1800), (3, 1800)));
 			phone.Do("tap TouchArea");
 			phone.See("SubPage: PrepareHeadsetSimpleSubPage");
 			phone.See("SubPage: ActivateHeadsetSubPage");
@@ -79,7 +82,7 @@ namespace ElraVo.Tests
 		[Fact]
 		public void ResetAvailable_PopupSkipped_ThenTheSchedulePageResetsTheSchedule()
 		{
-			var email = StimulationOpen("job17reset@example.com", 12);
+			var email = StimulationOpen("job17reset@example.com", (12, 1800));
 			using var phone = LogIn(email);
 			phone.See("SubPage: StimulationResetAvailablePopup");
 			phone.Do("tap SkipButton");
@@ -99,7 +102,7 @@ namespace ElraVo.Tests
 		[Fact]
 		public void ResetAvailable_PopupReset_ResetsTheScheduleOnTheServer()
 		{
-			var email = StimulationOpen("job15reset@example.com", 9);
+			var email = StimulationOpen("job15reset@example.com", (9, 1800));
 			using var phone = LogIn(email);
 			phone.See("SubPage: StimulationResetAvailablePopup");
 			phone.Do("tap ResetButton");
