@@ -1,10 +1,12 @@
-// The API client's error mapping against the replacement server, UserManager's result mapping on top of it, and ResponseCacher's cache rules.
+// The API client's error mapping against the replacement server, UserManager's result mapping on top of it, ResponseCacher's cache rules and the firmware download's check.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Threading.Tasks;
 using ElraVo.Api;
 using ElraVo.Api.V2;
+using ElraVo.Headset;
 using ElraVo.Managers;
 using ElraVo.Models;
 using Xunit;
@@ -12,14 +14,14 @@ using static ElraVo.Tests.TestHost;
 
 namespace ElraVo.Tests
 {
-	[Collection("App")]
+	[Collection("Rules")]
 	public class ApiTests
 	{
 		const string SeedPassword = "Blue-Harbor-42";
 
 		static UserManager Users => App.AppManager.UserManager;
 
-		internal static async Task<MainApiClient> NewClient()
+		static async Task<MainApiClient> NewClient()
 		{
 			await Start();
 			var email = $"client-{Guid.NewGuid().ToString("N")[..8]}@example.com";
@@ -252,6 +254,22 @@ namespace ElraVo.Tests
 			Assert.NotNull(await cacher.LoadCachedResponse());
 			await OnMain(async () => App.AppManager.OnAppStarted(Xamarin.Forms.Device.Android, "app", "2", "1.0"));
 			await Until(async () => await cacher.LoadCachedResponse() == null, 5);
+		}
+
+		[Fact]
+		public async Task FirmwareDownload_IsKeptOnlyWhenItsChecksumMatches()
+		{
+			var client = await NewClient();
+			var firmware = (await client.GetRecoveryFirmware()).FirmwareUpdate;
+			var path = Path.Combine(Environment.GetEnvironmentVariable("ELRAVO_DATA"), "firmware.zip");
+
+			await new FirmwareDownloader(client.AuthToken).DownloadFirmware(firmware, path);
+			Assert.True(File.Exists(path));
+
+			File.Delete(path);
+			firmware.Checksum++;
+			await Assert.ThrowsAsync<FirmwareUpdateException>(() => new FirmwareDownloader(client.AuthToken).DownloadFirmware(firmware, path));
+			Assert.False(File.Exists(path));
 		}
 	}
 }

@@ -11,7 +11,7 @@ using static ElraVo.Tests.TestHost;
 
 namespace ElraVo.Tests
 {
-	[Collection("App")]
+	[Collection("Rules")]
 	public class ChatTests
 	{
 		static Managers.ChatSessionManager Chats => App.AppManager.ChatSessionManager;

@@ -8,7 +8,7 @@ using static ElraVo.Tests.TestHost;
 
 namespace ElraVo.Tests
 {
-	[Collection("App")]
+	[Collection("Rules")]
 	public class GamesTests
 	{
 		static async Task<NBackGame> NewGame()

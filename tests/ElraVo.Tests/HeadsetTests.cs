@@ -1,7 +1,5 @@
-// The headset rules: BaseHeadset's connection, status handling, settings protocol and errors, on the app's own MockHeadset; the firmware download's check.
-using System;
+// The headset rules: BaseHeadset's connection, status handling, settings protocol, ramps and errors, on the app's own MockHeadset.
 using System.Collections.Generic;
-using System.IO;
 using System.Threading.Tasks;
 using ElraVo.Headset;
 using Xunit;
@@ -10,14 +8,15 @@ using Status = ElraVo.Headset.HeadsetStimulationStatus;
 
 namespace ElraVo.Tests
 {
-	[Collection("App")]
+	/// <summary>Each test has a MockHeadset of its own, so these run beside the Rules tests (keeping their data folder).</summary>
+	[Collection("Headset")]
 	public class HeadsetTests
 	{
 		/// <summary>A MockHeadset found by a scan and connected, as HeadsetConnectionHelper does it.</summary>
 		internal static async Task<MockHeadset> Connected(MockHeadset headset = null)
 		{
 			if (headset == null) {
-				await Start();
+				await Start(false);
 				headset = new MockHeadset();
 			}
 			await OnMain(async () => {
@@ -126,22 +125,6 @@ namespace ElraVo.Tests
 		}
 
 		[Fact]
-		public async Task FirmwareDownload_IsKeptOnlyWhenItsChecksumMatches()
-		{
-			var client = await ApiTests.NewClient();
-			var firmware = (await client.GetRecoveryFirmware()).FirmwareUpdate;
-			var path = Path.Combine(Environment.GetEnvironmentVariable("ELRAVO_DATA"), "firmware.zip");
-
-			await new FirmwareDownloader(client.AuthToken).DownloadFirmware(firmware, path);
-			Assert.True(File.Exists(path));
-
-			File.Delete(path);
-			firmware.Checksum++;
-			await Assert.ThrowsAsync<FirmwareUpdateException>(() => new FirmwareDownloader(client.AuthToken).DownloadFirmware(firmware, path));
-			Assert.False(File.Exists(path));
-		}
-
-		[Fact]
 		public async Task DisconnectWhenTakenOff_WaitsUntilTheUserTakesItOff()
 		{
 			var headset = await Connected();
@@ -153,18 +136,12 @@ namespace ElraVo.Tests
 			await OnMain(() => headset.WriteStimulationStatus(Status.WaitForUser));
 			Assert.False(headset.IsConnected);
 		}
-	}
 
-	/// <summary>The full ramp takes the headset's own two minutes, so it runs beside the other tests (and keeps their data folder).</summary>
-	[Collection("Ramp")]
-	public class HeadsetRampTests
-	{
 		[Fact]
 		public async Task RampUp_HoldsTheCurrentThenRampsDownAndStops()
 		{
-			await Start(false);
-			var headset = await HeadsetTests.Connected(new MockHeadset());
-			await HeadsetTests.WalkToUser(headset);
+			var headset = await Connected();
+			await WalkToUser(headset);
 			int started = 0, rampDown = 0, stopped = 0;
 			headset.StimulationStarted += () => started++;
 			headset.StimulationRampDown += () => rampDown++;

@@ -9,7 +9,7 @@ using static ElraVo.Tests.TestHost;
 
 namespace ElraVo.Tests
 {
-	[Collection("App")]
+	[Collection("Rules")]
 	public class ProgramTests
 	{
 		static UserManager Users => App.AppManager.UserManager;

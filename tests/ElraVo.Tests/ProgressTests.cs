@@ -10,7 +10,7 @@ using Severity = ElraVo.Models.MadrsResultModel.MadrsSeverity;
 
 namespace ElraVo.Tests
 {
-	[Collection("App")]
+	[Collection("Rules")]
 	public class ProgressTests
 	{
 		[Fact]

@@ -10,7 +10,7 @@ using static ElraVo.Tests.TestHost;
 
 namespace ElraVo.Tests
 {
-	[Collection("App")]
+	[Collection("Rules")]
 	public class ScheduleTests
 	{
 		[Fact]

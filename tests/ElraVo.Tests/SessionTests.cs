@@ -11,24 +11,34 @@ using State = ElraVo.StimulationSessionState;
 
 namespace ElraVo.Tests
 {
-	[Collection("App")]
-	public class SessionTests
+	[Collection("Rules")]
+	public class SessionTests : IAsyncLifetime
 	{
 		static AppManager Manager => App.AppManager;
 
 		static UserSettings Settings => Manager.UserManager.CurrentUserSettings;
 
-		/// <summary>A new user with the given seconds stimulated today, the app's headset connected and worn, and a new session.</summary>
-		static async Task<(StimulationSessionController, List<State>)> NewSession(double stimulatedToday = 0)
+		public Task InitializeAsync() => Task.CompletedTask;
+
+		/// <summary>The other tests in the app find no session running and the headset disconnected.</summary>
+		public Task DisposeAsync() => Settle();
+
+		static async Task Settle()
 		{
-			await Start();
-			var headset = (MockHeadset)Manager.Headset;
 			if (Manager.CurrentStimulationSession?.IsRunning == true) {
 				// An aborted session disconnects the headset once it is taken off, up to 1.5 s later.
 				await OnMain(async () => Manager.InitNewStimulationSession());
 				await Task.Delay(2000);
 			}
-			await OnMain(() => headset.Disconnect());
+			await OnMain(() => Manager.Headset.Disconnect());
+		}
+
+		/// <summary>A new user with the given seconds stimulated today, the app's headset connected and worn, and a new session.</summary>
+		static async Task<(StimulationSessionController, List<State>)> NewSession(double stimulatedToday = 0)
+		{
+			await Start();
+			await Settle();
+			var headset = (MockHeadset)Manager.Headset;
 			await NewUser();
 			Settings.LastStimulationDateTime = System.DateTimeOffset.Now;
 			Settings.StimulatedSecondsToday = stimulatedToday;
@@ -133,8 +143,6 @@ namespace ElraVo.Tests
 			await OnMain(() => session.Start());
 			await Until(Activated, 5);
 			await Until(() => Manager.Headset.IsRampingDown, 5);
-			await OnMain(async () => Manager.InitNewStimulationSession());
-			await Until(() => !Manager.Headset.IsStimulating, 5);
 		}
 
 		[Fact]

@@ -10,25 +10,24 @@ using Xunit;
 
 namespace ElraVo.Tests
 {
-	/// <summary>Tests that share the running app (and the data folder setting) run one after another.</summary>
-	[CollectionDefinition("App")]
-	public class AppCollection
-	{
-	}
-
 	static class TestHost
 	{
 		public const string Password = "Correct-Horse-9";
 		static readonly Lazy<Task> started = new Lazy<Task>(StartAsync);
 		static readonly TaskCompletionSource<bool> crashed = new TaskCompletionSource<bool>();
-		static Server server;
 		static int users;
 
-		public static string ApiUrl { get; private set; }
+		/// <summary>The one server of the app in this process.</summary>
+		public static Server Server { get; private set; }
+
+		public static string ApiUrl => Server.Url;
+
+		/// <summary>What ended the app's main thread, if it crashed.</summary>
+		public static Exception Crash => crashed.Task.Exception?.InnerException;
 
 		public static string Timezone => TimeZoneInfo.Local.DisplayName;
 
-		/// <summary>Starts the server and the app once; each call in the App collection gives its test a data folder of its own.</summary>
+		/// <summary>Starts the server and the app in this process once (for the App collection's InProcessApp too); each call in the App collection gives its test a data folder of its own.</summary>
 		public static async Task Start(bool newDataFolder = true)
 		{
 			await started.Value;
@@ -39,9 +38,8 @@ namespace ElraVo.Tests
 		static async Task StartAsync()
 		{
 			Environment.SetEnvironmentVariable("ELRAVO_DATA", Paths.NewDataFolder());
-			AppDomain.CurrentDomain.ProcessExit += (sender, e) => server?.Dispose();
-			server = new Server();
-			ApiUrl = server.Url;
+			AppDomain.CurrentDomain.ProcessExit += (sender, e) => Server?.Dispose();
+			Server = new Server();
 			Config.MainApiUrl = Config.TicketApiUrl = ApiUrl;
 			AndroidHost.Start(e => crashed.TrySetException(e));
 			AndroidHost.Launch(new Intent(Android.App.Application.Context, typeof(SplashScreenActivity)));
