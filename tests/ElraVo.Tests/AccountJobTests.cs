@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Text;
-using System.Text.Json.Nodes;
 using System.Threading;
 using Xunit;
+using static ElraVo.Tests.AccountSetup;
 
 namespace ElraVo.Tests
 {
@@ -42,7 +41,7 @@ namespace ElraVo.Tests
 			phone.Do("type EmailEntry " + email, "type PasswordEntry Quiet-River-77", "tap SignUpButton");
 			phone.See("== Page: ConfirmEmailPage");
 			// The program's mandatory first session keeps the stimulation button shut: it is done here as setup.
-			FinishWelcomeSession((string)server.User(email)["token"]);
+			FinishWelcomeSession(server, (string)server.User(email)["token"]);
 
 			server.Get(server.MailLink(email));
 			phone.See("== Page: PrivacyAgreementPage", "[Label CheckBoxLabel] I accept the privacy policy", "[Button NextButton] Next (disabled)");
@@ -67,9 +66,9 @@ namespace ElraVo.Tests
 		public void ConfirmEmail_ResendSendsAnotherMail_AndFollowingTheLinkMovesThePageOn()
 		{
 			const string email = "job4@example.com";
-			Register(email, "Quiet-River-77");
+			Call(server, "POST", "register", new { email, password = Password });
 			using var phone = new Phone(server);
-			LogIn(phone, email, "Quiet-River-77");
+			LogIn(phone, email, Password);
 			phone.See("== Page: ConfirmEmailPage", email);
 			phone.Do("tap ResendEmailButton");
 			phone.See("== Dialog: E-mail sent");
@@ -93,8 +92,10 @@ namespace ElraVo.Tests
 				phone.See("== Dialog: Reset password / We have sent a link to reset your password to " + email);
 				phone.Do("answer Close");
 
-				var set = Post(server.MailLink(email, "reset"), new FormUrlEncodedContent(new Dictionary<string, string> { ["password"] = "New-Garden-55" }));
-				Assert.Contains("Password changed", set);
+				using var set = new HttpClient().Send(new HttpRequestMessage(HttpMethod.Post, server.MailLink(email, "reset")) {
+					Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["password"] = "New-Garden-55" })
+				});
+				Assert.Contains("Password changed", new StreamReader(set.Content.ReadAsStream()).ReadToEnd());
 				phone.Do("type PasswordEntry New-Garden-55", "tap LoginButton");
 				phone.See("== Page: MainPage");
 
@@ -187,22 +188,6 @@ namespace ElraVo.Tests
 			phone.See("== Dialog: No connection");
 		}
 
-		void Register(string email, string password) =>
-			Post(server.Url + "api/v2/register", Json($"{{\"email\":\"{email}\",\"password\":\"{password}\"}}"));
-
-		// Answers every question of the content's first session ("ses-intro") through the server's API.
-		void FinishWelcomeSession(string token)
-		{
-			var api = server.Url + "api/v2/treatment_session";
-			var created = JsonNode.Parse(Send(HttpMethod.Post, api, "{\"session_id\":\"ses-intro\"}", token));
-			var id = (string)created!["user_session"]!["id"];
-			foreach (var (message, key, body) in new[] {
-				("m02", "yes", "{}"), ("m04", "sleep", "{}"), ("m05", "", "{\"free_text\":\"fine\"}"), ("m06", "sun", "{}"),
-				("m07", "", "{\"datetime\":\"2030-01-01T10:00:00Z\"}"), ("m10", "ok", "{}") })
-				Send(HttpMethod.Put, $"{api}/{id}/{message}/response/{key}", body, token);
-			Assert.Equal("finished", (string)JsonNode.Parse(Send(HttpMethod.Get, $"{api}/{id}", null, token))!["user_session"]!["status"]);
-		}
-
 		static void LogIn(Phone phone, string email, string password)
 		{
 			phone.See("== Page: StartPage");
@@ -218,28 +203,6 @@ namespace ElraVo.Tests
 			phone.See("SubPage: SettingsSubPage");
 			phone.Do("tap Delete account");
 			phone.See("SubPage: DeleteAccountSubPage", "[Button DeleteButton] Delete account (disabled)");
-		}
-
-		static StringContent Json(string json) => new StringContent(json, Encoding.UTF8, "application/json");
-
-		static string Post(string url, HttpContent content)
-		{
-			using var http = new HttpClient();
-			var response = http.PostAsync(url, content).Result;
-			var text = response.Content.ReadAsStringAsync().Result;
-			Assert.True(response.IsSuccessStatusCode, text);
-			return text;
-		}
-
-		static string Send(HttpMethod method, string url, string json, string token)
-		{
-			using var http = new HttpClient();
-			using var request = new HttpRequestMessage(method, url) { Content = json == null ? null : Json(json) };
-			request.Headers.Authorization = new AuthenticationHeaderValue("Token", token);
-			var response = http.SendAsync(request).Result;
-			var text = response.Content.ReadAsStringAsync().Result;
-			Assert.True(response.IsSuccessStatusCode, text);
-			return text;
 		}
 	}
 

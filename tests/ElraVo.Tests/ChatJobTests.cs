@@ -1,101 +1,29 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using System.Text.Json.Nodes;
 using Xunit;
+using static ElraVo.Tests.AccountSetup;
 
 namespace ElraVo.Tests
 {
-	// What the chat and schedule job tests set up: accounts through the server's API, a log-in through the screens.
-	public abstract class AccountSetup
-	{
-		protected const string Password = "Quiet-River-77";
-		static readonly HttpClient http = new HttpClient();
-		protected readonly Server server;
-
-		protected AccountSetup(Server server)
-		{
-			this.server = server;
-		}
-
-		// Setup through the server's API: a confirmed account that has agreed to the terms; returns its token.
-		protected string NewAccount(string email)
-		{
-			Call(null, HttpMethod.Post, "register", new JsonObject { ["email"] = email, ["password"] = Password });
-			server.Get(server.MailLink(email));
-			var token = (string)Call(null, HttpMethod.Post, "auth", new JsonObject { ["username"] = email, ["password"] = Password })["token"];
-			Call(token, HttpMethod.Post, "agreements", new JsonObject { ["privacy"] = true, ["terms_of_use"] = true });
-			return token;
-		}
-
-		// Setup through the server's API: the welcome session answered up to its last question ("Got it"), the next
-		// session planned at the given time; returns the user session's id.
-		protected string WelcomeAnsweredUpToTheEnd(string token, DateTime planned)
-		{
-			var id = (string)Call(token, HttpMethod.Post, "treatment_session", new JsonObject { ["session_id"] = "ses-intro" })["user_session"]["id"];
-			foreach (var (answer, body) in new[] { ("m02/response/yes", null), ("m04/response/sleep", null),
-				("m05/response", new JsonObject { ["free_text"] = "Fine" }), ("m06/response/sun", null),
-				("m07/response", new JsonObject { ["datetime"] = planned.ToUniversalTime().ToString("O") }) })
-				Call(token, HttpMethod.Put, $"treatment_session/{id}/{answer}", body);
-			return id;
-		}
-
-		protected JsonNode Call(string token, HttpMethod method, string path, JsonNode body)
-		{
-			var request = new HttpRequestMessage(method, server.Url + "api/v2/" + path) {
-				Content = new StringContent(body?.ToJsonString() ?? "", Encoding.UTF8, "application/json")
-			};
-			if (token != null)
-				request.Headers.Add("Authorization", "Token " + token);
-			var response = http.Send(request);
-			Assert.True(response.IsSuccessStatusCode, $"{path}: {response.StatusCode}");
-			return JsonNode.Parse(response.Content.ReadAsStringAsync().Result);
-		}
-
-		protected Phone LogIn(string email, Phone phone = null)
-		{
-			phone ??= new Phone(server);
-			phone.See("== Page: StartPage");
-			phone.Do("tap LoginButton", "type EmailEntry " + email, "type PasswordEntry " + Password, "tap LoginButton");
-			phone.See("SubPage: ProgramOverviewSubPage");
-			return phone;
-		}
-
-		// Other items wait until the welcome session is done; then stimulation is announced.
-		protected Phone LogInAfterWelcome(string email)
-		{
-			var token = NewAccount(email);
-			var id = WelcomeAnsweredUpToTheEnd(token, DateTime.Now.AddDays(1));
-			Call(token, HttpMethod.Put, $"treatment_session/{id}/m10/response/ok", null);
-			var phone = LogIn(email);
-			phone.See("SubPage: StimulationEnabledPopup");
-			phone.Do("tap OK");
-			phone.See("SubPage: ProgramOverviewSubPage", "/ Weekly check-in /");
-			return phone;
-		}
-
-		protected static JsonNode Kept(Phone phone, string file) => JsonNode.Parse(File.ReadAllText(Path.Combine(phone.DataFolder, file)));
-
-		protected static string Day(DateTime date) => date.ToString("yyyy-MM-dd");
-	}
-
 	// Jobs 8 to 10: chat sessions, course content and archive, the MADRS questionnaire; through the start program and
 	// the server stand-in.
-	public class ChatJobTests : AccountSetup, IClassFixture<Server>
+	public class ChatJobTests : IClassFixture<Server>
 	{
-		public ChatJobTests(Server server) : base(server)
+		readonly Server server;
+
+		public ChatJobTests(Server server)
 		{
+			this.server = server;
 		}
 
 		[Fact]
 		public void ChatSession_ShowsEveryMessageAndInputType_ResumesWhereItWas_AndResetsAnEarlierAnswer()
 		{
-			NewAccount("chat8@example.com");
+			NewAccount(server, "chat8@example.com");
 			var tomorrow = DateTime.Today.AddDays(1);
 			string data;
-			using (var phone = LogIn("chat8@example.com")) {
+			using (var phone = LogIn(server, "chat8@example.com")) {
 				data = phone.DataFolder;
 				phone.Do("tap Welcome");
 				phone.See("[ChatBubbleView] Shall we begin, or would you like to hear more first?", "[ChatBubbleView] Tell me more");
@@ -147,8 +75,8 @@ namespace ElraVo.Tests
 		[Fact]
 		public void LeavingAChat_AsksFirst_AndStartingItAgainBeginsANewUserSession()
 		{
-			NewAccount("chat8b@example.com");
-			using var phone = LogIn("chat8b@example.com");
+			NewAccount(server, "chat8b@example.com");
+			using var phone = LogIn(server, "chat8b@example.com");
 			phone.Do("tap Welcome");
 			phone.See("[ChatBubbleView] Tell me more");
 			phone.Do("back");
@@ -185,7 +113,7 @@ namespace ElraVo.Tests
 		[Fact]
 		public void CourseContent_StartsTheNextSession_WithItsMadrsActivity_AndTheArchiveReplaysFinishedSessionsAndVideos()
 		{
-			using var phone = LogInAfterWelcome("chat9@example.com");
+			using var phone = LogInAfterWelcome(server, "chat9@example.com");
 			phone.Do("tap Foundations");
 			phone.See("SubPage: CourseContentSubPage", "[Label] Welcome", "[Label] Weekly check-in", "[Button StartButton] Start");
 			phone.Do("tap StartButton");
@@ -215,7 +143,7 @@ namespace ElraVo.Tests
 		[Fact]
 		public void MadrsQuestionnaire_ShowsTheResultAndGraph_ThenSendsTheNetPromoterScore()
 		{
-			using var phone = LogInAfterWelcome("chat10@example.com");
+			using var phone = LogInAfterWelcome(server, "chat10@example.com");
 			phone.Do("tap Mood check");
 			phone.See("SubPage: MadrsIntroSubPage", "[Button] Start");
 			phone.Do("tap Start");

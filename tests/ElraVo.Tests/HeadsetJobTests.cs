@@ -1,47 +1,25 @@
 using System;
 using System.Linq;
-using System.Net.Http;
-using System.Text.Json.Nodes;
 using Xunit;
+using static ElraVo.Tests.AccountSetup;
 
 namespace ElraVo.Tests
 {
-	/// <summary>The account setup of the headset jobs, through the server's API.</summary>
-	public abstract class HeadsetAccountSetup : AccountSetup
-	{
-		protected HeadsetAccountSetup(Server server) : base(server)
-		{
-		}
-
-		/// <summary>
-		/// A confirmed account with the agreements and the welcome session done, so that stimulation is open to it,
-		/// and the stimulations it logged: so many seconds, so many days ago.
-		/// </summary>
-		protected string StimulationOpen(string email, params (int DaysAgo, int Seconds)[] stimulations)
-		{
-			var token = NewAccount(email);
-			var id = WelcomeAnsweredUpToTheEnd(token, DateTime.Now.AddDays(1));
-			Call(token, HttpMethod.Put, $"treatment_session/{id}/m10/response/ok", null);
-			Call(token, HttpMethod.Put, "events", new JsonArray(stimulations.Select(stimulation => (JsonNode)new JsonObject {
-				["event_id"] = Guid.NewGuid().ToString(), ["type"] = "stimulation", ["device"] = "000000", ["value"] = stimulation.Seconds,
-				["date_logged"] = DateTimeOffset.UtcNow.AddDays(-stimulation.DaysAgo).ToString("O"),
-			}).ToArray()));
-			return email;
-		}
-	}
-
 	// Jobs 15, 17, 18 (headset information), 19 and 23 through the start program and the server stand-in, whose
 	// licence part always refuses.
-	public class HeadsetJobTests : HeadsetAccountSetup, IClassFixture<Server>
+	public class HeadsetJobTests : IClassFixture<Server>
 	{
-		public HeadsetJobTests(Server server) : base(server)
+		readonly Server server;
+
+		public HeadsetJobTests(Server server)
 		{
+			this.server = server;
 		}
 
 		[Fact]
 		public void StimulationButton_AfterTheIntro_ConnectsTheMockHeadset_AndTheLicenceRefusalOpensActivateHeadset()
 		{
-			using var phone = LogInAfterWelcome("job15@example.com");
+			using var phone = LogInAfterWelcome(server, "job15@example.com");
 			phone.Do("tap Getting started with stimulation");
 			phone.See("SubPage: StimulationIntroSubPage1");
 			phone.Do("tap Start", "tap Next", "tap Next");
@@ -59,12 +37,12 @@ namespace ElraVo.Tests
 		[Fact]
 		public void StimulationButton_BeforeTheWelcomeSession_OrAfterTodaysStimulation_SaysWhyItCannot()
 		{
-			NewAccount("job15early@example.com");
-			using (var phone = LogIn("job15early@example.com")) {
+			NewAccount(server, "job15early@example.com");
+			using (var phone = LogIn(server, "job15early@example.com")) {
 				phone.Do("tap TouchArea");
 				phone.See("== Dialog: Finish your session first");
 			}
-			using (var phone = LogIn(StimulationOpen("job15today@example.com", (0, 1800)))) {
+			using (var phone = LogIn(server, StimulationOpen(server, "job15today@example.com", (0, 1800)))) {
 				phone.Do("tap TouchArea");
 				phone.See("== Dialog: Can't stimulate now / Your next stimulation is planned for Tomorrow.");
 			}
@@ -73,7 +51,7 @@ namespace ElraVo.Tests
 		[Fact]
 		public void StimulationButton_AfterThreeSessions_TheShortPreparationConnectsAtOnce_AndMeetsTheLicenceRefusal()
 		{
-			using var phone = LogIn(StimulationOpen("job15short@example.com", (1, 1800), (2, 1800), (3, 1800)));
+			using var phone = LogIn(server, StimulationOpen(server, "job15short@example.com", (1, 1800), (2, 1800), (3, 1800)));
 			phone.Do("tap TouchArea");
 			phone.See("SubPage: PrepareHeadsetSimpleSubPage");
 			phone.See("SubPage: ActivateHeadsetSubPage");
@@ -82,8 +60,8 @@ namespace ElraVo.Tests
 		[Fact]
 		public void ResetAvailable_PopupSkipped_ThenTheSchedulePageResetsTheSchedule()
 		{
-			var email = StimulationOpen("job17reset@example.com", (12, 1800));
-			using var phone = LogIn(email);
+			var email = StimulationOpen(server, "job17reset@example.com", (12, 1800));
+			using var phone = LogIn(server, email);
 			phone.See("SubPage: StimulationResetAvailablePopup");
 			phone.Do("tap SkipButton");
 			phone.See("SubPage: ProgramOverviewSubPage");
@@ -102,8 +80,8 @@ namespace ElraVo.Tests
 		[Fact]
 		public void ResetAvailable_PopupReset_ResetsTheScheduleOnTheServer()
 		{
-			var email = StimulationOpen("job15reset@example.com", (9, 1800));
-			using var phone = LogIn(email);
+			var email = StimulationOpen(server, "job15reset@example.com", (9, 1800));
+			using var phone = LogIn(server, email);
 			phone.See("SubPage: StimulationResetAvailablePopup");
 			phone.Do("tap ResetButton");
 			phone.See("SubPage: StimulationResetAvailableAcceptedPopup");
@@ -115,7 +93,7 @@ namespace ElraVo.Tests
 		[Fact]
 		public void StimulationSchedule_WithoutStimulations_ShowsHeadsetInformation_ThenTheWeeks()
 		{
-			using var phone = LogInAfterWelcome("job17@example.com");
+			using var phone = LogInAfterWelcome(server, "job17@example.com");
 			phone.Do("tap MenuButton", "tap Stimulation schedule");
 			phone.See("SubPage: HeadsetInformationSubPage");
 			phone.Do("tap Hear from our users");
@@ -130,7 +108,7 @@ namespace ElraVo.Tests
 		public void HeadsetAccount_RefusesTheActivationCode_AndResendsTheCode()
 		{
 			var email = "job19@example.com";
-			using var phone = LogInAfterWelcome(email);
+			using var phone = LogInAfterWelcome(server, email);
 			phone.Do("tap MenuButton", "tap Settings");
 			phone.See("SubPage: SettingsSubPage");
 			phone.Do("tap Headset account");
@@ -150,7 +128,7 @@ namespace ElraVo.Tests
 		public void ActivationCode_FifthRefusal_SaysTooManyAttempts_AndGoesHome()
 		{
 			var email = "job19attempts@example.com";
-			using var phone = LogInAfterWelcome(email);
+			using var phone = LogInAfterWelcome(server, email);
 			phone.Do("tap MenuButton", "tap Settings", "tap Headset account");
 			phone.See("SubPage: InactiveHeadsetAccountSubPage");
 			for (var i = 0; i < 4; i++)

@@ -1,13 +1,8 @@
 using System;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Text;
-using System.Text.Json;
 using System.Text.Json.Nodes;
-using System.Threading;
 using Xunit;
-using static ElraVo.Tests.ProgramSetup;
+using static ElraVo.Tests.AccountSetup;
 
 namespace ElraVo.Tests
 {
@@ -24,8 +19,8 @@ namespace ElraVo.Tests
 		[Fact]
 		public void ProgramOverview_ShowsItsParts_AnAlert_AndADismissedItemIsGoneAndKept()
 		{
-			var token = Account(server, "job7@example.com");
-			FinishIntro(server, token);
+			var token = NewAccount(server, "job7@example.com");
+			FinishWelcomeSession(server, token);
 			Stimulated(server, token, 10);
 			using var phone = LogIn(server, "job7@example.com");
 			phone.See("SubPage: StimulationResetAvailablePopup", "[Button SkipButton]");
@@ -42,7 +37,7 @@ namespace ElraVo.Tests
 		[Fact]
 		public void ProgramOverview_WithAMandatoryItem_OnlyThatItemOpens_AndNothingIsDismissed()
 		{
-			Account(server, "mandatory@example.com");
+			NewAccount(server, "mandatory@example.com");
 			using var phone = LogIn(server, "mandatory@example.com");
 			phone.See("Welcome", "Join the user panel", "[SvgCachedImage CloseButton]");
 			phone.Do("tap CloseButton", "tap Mood check", "wait 1");
@@ -55,8 +50,8 @@ namespace ElraVo.Tests
 		[Fact]
 		public void ProgramOverview_AStimulationDoneToday_PutsTheNextOneLast_WhichOpensTheSchedule()
 		{
-			var token = Account(server, "tomorrow@example.com");
-			FinishIntro(server, token);
+			var token = NewAccount(server, "tomorrow@example.com");
+			FinishWelcomeSession(server, token);
 			Stimulated(server, token, 0);
 			using var phone = LogIn(server, "tomorrow@example.com");
 			var screen = phone.See("SubPage: ProgramOverviewSubPage", "Join the user panel", "[RoundedShadowFrame] Tomorrow / Stimulation");
@@ -68,8 +63,8 @@ namespace ElraVo.Tests
 		[Fact]
 		public void ProgramOverview_TheActivationGoalReached_AsksHowTheUserFeelsOnce_AndShowsTheMadrsImprovement()
 		{
-			var token = Account(server, "activated@example.com");
-			FinishIntro(server, token);
+			var token = NewAccount(server, "activated@example.com");
+			FinishWelcomeSession(server, token);
 			foreach (var week in new[] { 20, 13, 6 })
 				for (var day = 0; day < 5; day++)
 					Stimulated(server, token, week - day);
@@ -103,7 +98,7 @@ namespace ElraVo.Tests
 		[Fact]
 		public void Profile_ShowsTheServersStats_TheMadrsGraphRanges_AndItsHelp()
 		{
-			var token = Account(server, "job12@example.com");
+			var token = NewAccount(server, "job12@example.com");
 			Call(server, "POST", "form/madrs", new { scores = new[] { 4, 4, 2, 2, 4, 2, 2, 2, 2 }, seconds_spent = 60 }, token);
 			Stimulated(server, token, 2);
 			using var phone = LogIn(server, "job12@example.com");
@@ -174,7 +169,7 @@ namespace ElraVo.Tests
 		[Fact]
 		public void Flownauts_FromTheCard_IntroInvitationAccepted_ThenLeft_TheServerKeepsTheStatus()
 		{
-			FinishIntro(server, Account(server, "flownaut@example.com"));
+			FinishWelcomeSession(server, NewAccount(server, "flownaut@example.com"));
 			using var phone = LogIn(server, "flownaut@example.com");
 			phone.Do("tap Join the user panel");
 			phone.See("SubPage: FlownautsIntroSubPage", "Join the research community", "[Button NextButton]");
@@ -197,7 +192,7 @@ namespace ElraVo.Tests
 		[Fact]
 		public void Flownauts_TheIntroGoesBackPageByPage_Denied_KeepsNoAnswer_AndWithoutAClinicTheClinicPageOffersSharing()
 		{
-			Account(server, "denier@example.com");
+			NewAccount(server, "denier@example.com");
 			using var phone = LogIn(server, "denier@example.com");
 			OpenSettings(phone);
 			Assert.DoesNotContain("FacebookItem", phone.Screen);
@@ -238,7 +233,7 @@ namespace ElraVo.Tests
 		[Fact]
 		public void Settings_HelpLinesCertificationsWebPagesAndTheCommunityAfterAnHour_OpenWithoutAnExitWarning_TheReadingSpeedIsKept()
 		{
-			var token = Account(server, "job21@example.com");
+			var token = NewAccount(server, "job21@example.com");
 			Stimulated(server, token, 2);
 			Stimulated(server, token, 3);
 			string data;
@@ -273,7 +268,7 @@ namespace ElraVo.Tests
 		public void AppRating_TheServerAsks_TheStoreIsAskedOnce_NotAgainWithin90Days()
 		{
 			using var own = Server.With("--ask-to-rate true");
-			Account(own, "rating@example.com");
+			NewAccount(own, "rating@example.com");
 			string data;
 			using (var phone = LogIn(own, "rating@example.com")) {
 				phone.See("SubPage: ProgramOverviewSubPage", "Foundations");
@@ -286,84 +281,5 @@ namespace ElraVo.Tests
 				Assert.DoesNotContain(phone.Lines, l => l.StartsWith("[store]"));
 			}
 		}
-	}
-
-	// Setup through the server's HTTP API, as the app itself sends it, and steps the job tests share.
-	static class ProgramSetup
-	{
-		public const string Password = "Quiet-River-77";
-		static readonly HttpClient http = new HttpClient();
-
-		public static JsonNode Call(Server server, string method, string path, object body, string token = null)
-		{
-			var request = new HttpRequestMessage(new HttpMethod(method), server.Url + "api/v2/" + path);
-			if (body != null)
-				request.Content = new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json");
-			if (token != null)
-				request.Headers.Authorization = new AuthenticationHeaderValue("Token", token);
-			using var response = http.Send(request);
-			var text = response.Content.ReadAsStringAsync().Result;
-			Assert.True(response.IsSuccessStatusCode, $"{method} {path}: {text}");
-			return JsonNode.Parse(text);
-		}
-
-		// A confirmed account that has agreed to the privacy policy and the terms; returns its token.
-		public static string Account(Server server, string email)
-		{
-			Call(server, "POST", "register", new { email, password = Password });
-			server.Get(server.MailLink(email));
-			var token = (string)Call(server, "POST", "auth", new { username = email, password = Password })["token"];
-			Call(server, "POST", "agreements", new { privacy = true, terms_of_use = true }, token);
-			return token;
-		}
-
-		// Finishes the intro session (the mandatory item), answering each question with its first choice.
-		public static void FinishIntro(Server server, string token)
-		{
-			var answer = Call(server, "POST", "treatment_session", new { session_id = "ses-intro" }, token);
-			var id = (string)answer["user_session"]["id"];
-			while (true) {
-				var message = answer["messages"].AsArray().Last();
-				var type = (string)message["response_type"] ?? "default-options";
-				var options = message["options"].AsArray();
-				if (type == "default-options" && options.Count == 0)
-					return;
-				var path = $"treatment_session/{id}/{message["id"]}/response";
-				object body = type == "free-text" ? new { free_text = "Fine" } : type == "datetime" ? new { datetime = DateTimeOffset.UtcNow.AddDays(1) } : null;
-				answer = Call(server, "PUT", body == null ? path + "/" + options[0]["key"] : path, body, token);
-			}
-		}
-
-		// A whole day's stimulation some days ago, as the app reports it.
-		public static void Stimulated(Server server, string token, int daysAgo) =>
-			Call(server, "PUT", "events", new[] { new {
-				event_id = Guid.NewGuid().ToString(), type = "stimulation", device = "000000",
-				date_logged = DateTimeOffset.UtcNow.AddDays(-daysAgo), value = 1800,
-			} }, token);
-
-		public static Phone LogIn(Server server, string email, string password = Password)
-		{
-			var phone = new Phone(server);
-			phone.See("== Page: StartPage");
-			phone.Do("tap LoginButton", $"type EmailEntry {email}", $"type PasswordEntry {password}", "tap LoginButton");
-			phone.See("== Page: MainPage");
-			return phone;
-		}
-
-		public static void OpenSettings(Phone phone)
-		{
-			phone.Do("tap MenuButton", "tap Settings");
-			phone.See("SubPage: SettingsSubPage", "[Slider ReadingSpeedSlider]");
-		}
-
-		public static int Count(string screen, string line) => screen.Split(line).Length - 1;
-
-		public static void Wait(Func<bool> shown, Phone phone)
-		{
-			for (var until = DateTime.UtcNow.AddSeconds(30); !shown(); Thread.Sleep(200))
-				Assert.True(DateTime.UtcNow < until, "The screen did not change as expected:\n" + phone.Screen);
-		}
-
-		public static void Gone(Phone phone, string text) => Wait(() => !phone.Screen.Contains(text), phone);
 	}
 }

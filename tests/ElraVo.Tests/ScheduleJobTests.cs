@@ -2,24 +2,28 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static ElraVo.Tests.AccountSetup;
 
 namespace ElraVo.Tests
 {
 	// Jobs 11, 13 and 14: activity charts, reminders and calendar entries, notifications; through the start program and
 	// the server stand-in.
-	public class ScheduleJobTests : AccountSetup, IClassFixture<Server>
+	public class ScheduleJobTests : IClassFixture<Server>
 	{
-		public ScheduleJobTests(Server server) : base(server)
+		readonly Server server;
+
+		public ScheduleJobTests(Server server)
 		{
+			this.server = server;
 		}
 
 		[Fact]
 		public void ActivityCharts_KeepMoodAndMasteryPerDay_OnThePhone()
 		{
-			NewAccount("chat11@example.com");
+			NewAccount(server, "chat11@example.com");
 			const string row = "[Label] 09:00\n[Entry]\n[Label] {0}\n[Label] {1}\n";
 			string data;
-			using (var phone = LogIn("chat11@example.com")) {
+			using (var phone = LogIn(server, "chat11@example.com")) {
 				data = phone.DataFolder;
 				phone.Do("tap MenuButton", "tap Activity charts");
 				phone.See("SubPage: ActivityChartsSubPageAndroid", "[Label CurrentDateLabel] Today", string.Format(row, 0, 0));
@@ -37,11 +41,11 @@ namespace ElraVo.Tests
 		[Fact]
 		public void FinishingASession_SchedulesTheReminder_AndAddsTheCalendarEntry()
 		{
-			var token = NewAccount("chat13@example.com");
+			var token = NewAccount(server, "chat13@example.com");
 			var planned = DateTime.Now.AddSeconds(20);
 			planned = planned.AddTicks(-(planned.Ticks % TimeSpan.TicksPerSecond));
-			WelcomeAnsweredUpToTheEnd(token, planned);
-			using var phone = LogIn("chat13@example.com");
+			WelcomeAnsweredUpToTheEnd(server, token, planned);
+			using var phone = LogIn(server, "chat13@example.com");
 			phone.Do("tap Welcome");
 			phone.See("== Sheet: You started this session before.");
 			phone.Do("answer Continue");
@@ -62,8 +66,8 @@ namespace ElraVo.Tests
 		[Fact]
 		public void TappedNotifications_OpenTheAdherenceAlert_ThePaymentFailedPage_AndTheApp()
 		{
-			NewAccount("chat14@example.com");
-			using var phone = LogIn("chat14@example.com");
+			NewAccount(server, "chat14@example.com");
+			using var phone = LogIn(server, "chat14@example.com");
 			string Tap(string push, string title)
 			{
 				phone.Do("push " + push);
