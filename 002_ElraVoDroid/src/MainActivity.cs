@@ -127,13 +127,13 @@ namespace ElraVo.Droid
             HandlePushNotification(Intent);
         }
         // Only RampingUp and RampingDown restart the animation, and the first argument is true for
-        // RampingDown. Every other state leaves the animation untouched.
+        // RampingUp. Every other state leaves the animation untouched.
         void UpdatePipAnimation(object sender, StimulationSessionState state)
         {
             bool shouldStart = state == StimulationSessionState.RampingUp;
             bool shouldStop = state == StimulationSessionState.RampingDown;
             if (shouldStart || shouldStop) {
-                pipStimulationAnimation?.StartAnimation(shouldStop, HeadsetRampTimeLeft, MeasuredCurrentRatio);
+                pipStimulationAnimation?.StartAnimation(shouldStart, HeadsetRampTimeLeft, MeasuredCurrentRatio);
             }
         }
 

@@ -34,7 +34,7 @@ public partial class Api
 	{
 		id = S(source, "id"), type, session_type = sessionType, title = S(source, "title") ?? "",
 		description = S(source, "description") ?? "", background_image_url = S(source, "background_image_url") ?? "",
-		is_dismissible = dismissible, always_enabled = false, duration = I(source, "duration") ?? 0,
+		is_dismissible = dismissible, always_enabled = B(source, "always_enabled") == true, duration = I(source, "duration") ?? 0,
 		duration_hint = S(source, "duration_hint") ?? "", icon = (string?)null, user_session = userSession,
 		color = S(source, "color"), date_scheduled = scheduled, meta,
 	};
@@ -61,6 +61,10 @@ public partial class Api
 			{
 				recommended.Add(Item(items[type]!, type, "", dismissible, null, null, meta));
 			}
+		}
+		if (!u.PrivacyApproved)
+		{
+			Recommend("privacy-policy");
 		}
 		if (!Stimulations(u).Any())
 		{
@@ -163,7 +167,7 @@ public partial class Api
 		for (var i = from; i < script.Count; i++)
 		{
 			var message = Render(u, script[i]);
-			us.Messages.Add(new Delivered { Message = message });
+			us.Messages.Add(new Delivered { Message = Rebased(message, baseUrl, "{base}") });
 			batch.Add((JsonObject)message.DeepClone());
 			if (NeedsResponse(message))
 			{
@@ -199,9 +203,13 @@ public partial class Api
 		return message;
 	}
 
-	static JsonObject Shown(Delivered d)
+	// A stored message keeps "{base}" in place of this run's address, so that each run serves it with its own.
+	static JsonObject Rebased(JsonNode message, string from, string to) =>
+		JsonNode.Parse(message.ToJsonString().Replace(from, to))!.AsObject();
+
+	JsonObject Shown(Delivered d)
 	{
-		var message = (JsonObject)d.Message.DeepClone();
+		var message = Rebased(d.Message, "{base}", baseUrl);
 		if (d.Keys is { Length: > 0 })
 		{
 			message["response_options"] = new JsonArray(d.Keys
@@ -266,7 +274,7 @@ public partial class Api
 			return Error(400, "not-resettable", "This message cannot be reset.");
 		}
 		Truncate(u, us, index);
-		return Ok(new { message = us.Messages[index].Message.DeepClone() });
+		return Ok(new { message = Rebased(us.Messages[index].Message, "{base}", baseUrl) });
 	}
 
 	// Removes the answer of the message at index and every later message, with what their answers made.

@@ -206,12 +206,12 @@ namespace ElraVo.Host
 			// (A picture in it, such as a card's background, is left out of that line, unless the view shows nothing else.)
 			if (inner.All(i => i.Kind == "Label" || i.Kind == "Image")) {
 				var texts = inner.Where(i => i.Kind == "Label").Select(i => i.Text).ToList();
-				// An icon with a tap shows the name of its command.
+				// An icon with a tap, or a clear tap target over an unnamed icon, shows the name of its command.
 				if (texts.Count == 0)
 					texts.Add(element.GetType().GetProperty("Header")?.GetValue(element) as string
 						?? element.GetType().GetProperty("Text")?.GetValue(element) as string
 						?? inner.FirstOrDefault()?.Text
-						?? (children.Count > 0 ? CommandName(element) : null));
+						?? (children.Count > 0 || OverUnnamedIcon(element) ? CommandName(element) : null));
 				var text = string.Join(" / ", texts.Where(t => !string.IsNullOrEmpty(t)));
 				if (name != null || text != "")
 					Add(element.GetType().Name, text);
@@ -238,6 +238,10 @@ namespace ElraVo.Host
 
 		// A tap target without a name of its own lies over the element: a tap is aimed at the element.
 		bool UnderUnnamedTap(Element element) => Cover(element) is View cover && !names.ContainsKey(cover);
+
+		// The element is the tap target over an icon without a name (the previous-day arrow of the activity charts).
+		bool OverUnnamedIcon(Element element) => element.Parent is Grid grid
+			&& grid.Children.Any(v => v is Image or FFImageLoading.Forms.CachedImage && !names.ContainsKey(v) && Cover(v) == element);
 
 		// The name of the view model's command that the element's tap runs.
 		static string CommandName(Element element)

@@ -27,14 +27,16 @@ namespace ElraVo.Tests
 				data = phone.DataFolder;
 				phone.Do("tap MenuButton", "tap Activity charts");
 				phone.See("SubPage: ActivityChartsSubPageAndroid", "[Label CurrentDateLabel] Today", string.Format(row, 0, 0));
-				// A slider stops on whole steps.
-				phone.Do("tap 09:00", "type DepressionValueSlider 6.6", "type MasteryValueSlider 3.4");
+				// A slider stops on whole steps; a whole number is kept as it is.
+				phone.Do("tap 09:00", "type DepressionValueSlider 6.6", "type MasteryValueSlider 3");
 				phone.See(string.Format(row, 7, 3), "[Slider DepressionValueSlider] 7", "[Slider MasteryValueSlider] 3");
 			}
 			using (var phone = new Phone(server, data)) {
 				phone.See("SubPage: ProgramOverviewSubPage");
 				phone.Do("tap MenuButton", "tap Activity charts");
 				phone.See("SubPage: ActivityChartsSubPageAndroid", string.Format(row, 7, 3));
+				phone.Do("tap PreviousDayCommand");
+				phone.See("[SvgCachedImage NextDayButton]", string.Format(row, 0, 0));
 			}
 		}
 

@@ -51,9 +51,9 @@ namespace ElraVo.SubPages
         private void AdjustSliderValueToStep(object sender, ValueChangedEventArgs e)
         {
             // Setting Value to the rounded number raises ValueChanged again, this time with no
-            // fraction. The 0.1 guard makes that second call do nothing, which stops the
+            // fraction. The 0.1 guard makes that second call skip the snapping, which stops the
             // recursion. It also means a value within 0.1 of a whole number (e.g. 3.05) is left
-            // unsnapped and unsaved.
+            // unsnapped.
             if (Math.Abs(e.NewValue % 1) > 0.1f) //We don't want unnecessary adjustments
             {
                 //Adjust to steps
@@ -61,11 +61,11 @@ namespace ElraVo.SubPages
                 // Math.Round rounds halves to even by default, so 3.6 gives 4 but 2.5 gives 2.
                 var roundedNewValue = Math.Round(e.NewValue);
                 value.Value = roundedNewValue;
-                
-                // This runs after the nested ValueChanged has returned, so the rounded score is
-                // what gets saved.
-                viewModel?.SaveDay();
             }
+
+            // For a snapped value this runs after the nested ValueChanged has returned, so the
+            // rounded score is what gets saved.
+            viewModel?.SaveDay();
         }
 
         private void SelectItemOnListView(object sender, FocusEventArgs e)
