@@ -20,7 +20,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ElraVo {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
+	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class App : Application {
 		public const string AndroidNotificationsChannelId = "flow-app-channel";
 
@@ -31,8 +31,8 @@ namespace ElraVo {
 		public App() {
 			Instance = this;
 
-            // Loads the resources declared in App.xaml; BulletList resolves its styles from them
-            // by key.
+			// Loads the resources declared in App.xaml; BulletList resolves its styles from them
+			// by key.
 			InitializeComponent();
 
 			// Init language

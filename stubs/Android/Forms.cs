@@ -341,11 +341,6 @@ namespace Xamarin.Forms.Platform.Android
 			Control = control;
 			AddView(control);
 		}
-
-		protected override void Dispose(bool disposing)
-		{
-			base.Dispose(disposing);
-		}
 	}
 
 	public class ButtonRenderer : ViewRenderer<Button, AButton>

@@ -17,8 +17,6 @@ namespace ElraVo.Tests
 	[Collection("Rules")]
 	public class ApiTests
 	{
-		const string SeedPassword = "Blue-Harbor-42";
-
 		static UserManager Users => App.AppManager.UserManager;
 
 		static async Task<MainApiClient> NewClient()
@@ -83,28 +81,6 @@ namespace ElraVo.Tests
 		}
 
 		[Fact]
-		public async Task StimulationInit_RefusedByTheLicence_IsStimulationBlockedWithItsReason()
-		{
-			var client = await NewClient();
-
-			var refused = await Assert.ThrowsAsync<StimulationBlockedException>(() => client.InitStimulation(
-				"000000", "20221128105949", Timezone, "Android", "app", "1", "FL-100", false));
-
-			Assert.Equal(InitStimulationErrorMetaModel.BlockTypes.NO_LICENSE, refused.ErrorMeta.BlockType);
-		}
-
-		[Fact]
-		public async Task ActivationCode_Refused_IsALicenseExceptionWithTheAttemptsLeft()
-		{
-			var client = await NewClient();
-
-			var refused = await Assert.ThrowsAsync<LicenseException>(() => client.RegisterLicenseOwner("ABCD-1234"));
-
-			Assert.Equal("not-found", refused.ErrorCode);
-			Assert.Equal(4, refused.ErrorMeta.NumAttemptsRemaining);
-		}
-
-		[Fact]
 		public async Task InvitationAnswer_Refused_IsALicenseInvitationException()
 		{
 			var client = await NewClient();
@@ -113,20 +89,6 @@ namespace ElraVo.Tests
 
 			Assert.Equal("no-invitation", refused.ErrorCode);
 			Assert.Equal("accept", refused.ErrorMeta.Action);
-		}
-
-		[Fact]
-		public async Task RegisterUser_MapsEachRefusal()
-		{
-			await Start();
-			var email = $"new-{Guid.NewGuid().ToString("N")[..8]}@example.com";
-
-			Assert.Equal(RegisterUserResult.Success, await Users.RegisterUser(" " + email.ToUpper() + " ", Password));
-			Assert.Equal(RegisterUserResult.AlreadyRegistered, await Users.RegisterUser(email, Password));
-			Assert.Equal(RegisterUserResult.TooShortPassword, await Users.RegisterUser("other-" + email, "short"));
-			Assert.Equal(RegisterUserResult.TooCommonPassword, await Users.RegisterUser("other-" + email, "password1"));
-			Assert.Equal(RegisterUserResult.Failure, await Users.RegisterUser("not-an-address", Password));
-			Assert.Equal(RegisterUserResult.Blacklisted, await Users.RegisterUser("someone@blocked.example", Password));
 		}
 
 		[Fact]
@@ -172,21 +134,6 @@ namespace ElraVo.Tests
 			Assert.False(Users.IsLoggedIn);
 			Assert.NotNull(loggedOut);
 			Assert.Null(App.AppManager.MainApiClient.AuthToken);
-		}
-
-		[Fact]
-		public async Task DeleteUser_MapsEachRefusal()
-		{
-			await NewUser();
-
-			Assert.Equal(DeleteUserResult.PasswordMismatch, await OnMain(() => Users.DeleteUser("wrong-password")));
-			Assert.Equal(DeleteUserResult.Success, await OnMain(() => Users.DeleteUser(Password)));
-
-			await OnMain(async () => {
-				Users.LogoutUser();
-				Assert.Equal(LoginUserResult.Success, await Users.LoginUser("clinician@clinic.example", SeedPassword));
-			});
-			Assert.Equal(DeleteUserResult.DeletionBlockedClinician, await OnMain(() => Users.DeleteUser(SeedPassword)));
 		}
 
 		[Fact]

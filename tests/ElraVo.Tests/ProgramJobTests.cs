@@ -169,8 +169,8 @@ namespace ElraVo.Tests
 		[Fact]
 		public void Flownauts_FromTheCard_IntroInvitationAccepted_ThenLeft_TheServerKeepsTheStatus()
 		{
-			FinishWelcomeSession(server, NewAccount(server, "flownaut@example.com"));
-			using var phone = LogIn(server, "flownaut@example.com");
+			// The stimulation popup that the finished welcome session brings comes first, whenever it comes.
+			using var phone = LogInAfterWelcome(server, "flownaut@example.com");
 			phone.Do("tap Join the user panel");
 			phone.See("SubPage: FlownautsIntroSubPage", "Join the research community", "[Button NextButton]");
 			phone.Do("tap NextButton", "tap NextButton", "tap NextButton", "tap NextButton");

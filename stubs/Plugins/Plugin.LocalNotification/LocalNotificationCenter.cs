@@ -1,4 +1,4 @@
-// Stand-in for Plugin.LocalNotification's LocalNotificationCenter: keeps the shown and scheduled requests in the data folder; the host reports deliveries and taps.
+// Stand-in for Plugin.LocalNotification's LocalNotificationCenter: keeps the shown and scheduled requests in the data folder; the host reports taps.
 using Plugin.LocalNotification.AndroidOption;
 using Plugin.LocalNotification.EventArgs;
 using Stubs;
@@ -37,19 +37,6 @@ namespace Plugin.LocalNotification
         /// Raised whenever a request is shown or cancelled.
         /// </summary>
         public static event Action RequestsChanged;
-
-        /// <summary>
-        /// The host reports that the notification with this id came up while the app runs; raises
-        /// NotificationReceived. False when no such request is kept.
-        /// </summary>
-        public static bool ReportReceived(int notificationId)
-        {
-            if (!Requests.Any(r => r.NotificationId == notificationId))
-                return false;
-
-            service.RaiseReceived(new NotificationEventArgs());
-            return true;
-        }
 
         /// <summary>
         /// The host reports a tap on the notification with this id, on the action button with this
@@ -106,11 +93,6 @@ namespace Plugin.LocalNotification
             public void RegisterCategoryList(HashSet<NotificationCategory> categoryList)
             {
                 categories = categoryList;
-            }
-
-            public void RaiseReceived(NotificationEventArgs e)
-            {
-                NotificationReceived?.Invoke(e);
             }
 
             public void RaiseTapped(NotificationActionEventArgs e)

@@ -12,7 +12,7 @@ namespace Segment
 
         public static void Initialize(string writeKey)
         {
-            Client = new SegmentClient(writeKey);
+            Client = new SegmentClient();
         }
     }
 
@@ -22,13 +22,6 @@ namespace Segment
     /// </summary>
     public class SegmentClient
     {
-        public SegmentClient(string writeKey)
-        {
-            WriteKey = writeKey;
-        }
-
-        public string WriteKey { get; }
-
         /// <summary>
         /// Every call, oldest first: Kind is track, identify or screen; Name the event or screen name;
         /// Data the properties or traits. Lock it while reading.
