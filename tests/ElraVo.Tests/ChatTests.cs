@@ -1,8 +1,6 @@
 // The chat session controller against the replacement server's program: stop; and the chat set-up that ProgramTests answers through.
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ElraVo.Models;
 using ElraVo.SessionControllers;
 using Xunit;
 using static ElraVo.Tests.TestHost;
@@ -21,17 +19,13 @@ namespace ElraVo.Tests
 			return await OnMain(() => Chats.CreateSession(Timezone, "ses-intro"));
 		}
 
-		static string[] Ids(IEnumerable<UserMessageModel> messages) => messages.Select(m => m.Id).ToArray();
-
-		/// <summary>Answers the last message as a person does on its input, and gives the ids of the messages that came.</summary>
-		internal static async Task<string[]> Answer(ChatSessionController chat, object value, params string[] keys)
+		/// <summary>Answers the last message as a person does on its input.</summary>
+		internal static Task Answer(ChatSessionController chat, object value, params string[] keys)
 		{
 			var message = chat.Messages.Last();
 			message.SelectedOptions = keys.Select(key => message.Options.Single(option => option.key == key)).ToList();
 			message.ResponseValue = value;
-			var count = chat.Messages.Count;
-			await OnMain(() => chat.RespondToMessage(message));
-			return Ids(chat.Messages.Skip(count));
+			return OnMain(() => chat.RespondToMessage(message));
 		}
 
 		[Fact]
