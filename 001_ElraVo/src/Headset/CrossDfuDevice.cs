@@ -69,6 +69,7 @@ namespace ElraVo.Headset
             // Wait for DFU Service to become discovered and store its address in deviceAddress variable
             if (!await dfuDiscoveredSemaphore.WaitAsync(dfuDiscoveryTimeout))
             {
+                CrossBluetoothLE.Current.Adapter.DeviceDiscovered -= Adapter_DeviceDiscovered;
                 throw new DfuDeviceNotDiscoveredException("Timeout while discovering Flow DFU device");
             }
         }
@@ -87,11 +88,17 @@ namespace ElraVo.Headset
 
         private void Adapter_DeviceDiscovered(object sender, DeviceEventArgs e)
         {
+            if (new BlePeripheral(e.Device).Rssi <= -90)
+                return;
+
             InitDevice(e.Device);
 
-            // Released on every discovery, even when InitDevice rejected the device for weak
-            // signal.
-            dfuDiscoveredSemaphore.Release();
+            // Released once for an accepted device; devices with weak signal are skipped.
+            lock (dfuDiscoveredSemaphore)
+            {
+                if (dfuDiscoveredSemaphore.CurrentCount == 0)
+                    dfuDiscoveredSemaphore.Release();
+            }
         }
 
         private void InitDevice(IDevice device)
