@@ -349,6 +349,16 @@ namespace ElraVo.Headset
                 {
                     DisconnectBle();
                 }
+                else
+                {
+                    foreach (var entry in characteristics)
+                    {
+                        entry.Value.ValueUpdated -= OnCharacteristicValueUpdated;
+                    }
+                    characteristics.Clear();
+                    if (bleDevice.State == DeviceState.Connected)
+                        Adapter.DisconnectDeviceAsync(bleDevice);
+                }
                 return false;
             }
             finally
