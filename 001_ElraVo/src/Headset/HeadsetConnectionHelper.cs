@@ -136,7 +136,10 @@ public class HeadsetConnectionHelper : IDisposable
             // Grab the completion task as local variable to avoid race condition with a fast dispose of the value while
             // the below await is running. This is ok because the task is cached already inside the async method.
             var bluetoothWaiting = bluetoothWaitingCompletion.Task;
-            await bluetoothWaiting;
+            if (!await bluetoothWaiting) {
+                ConnectionStateChanged?.Invoke(HeadsetConnectionState.Done, "");
+                return false;
+            }
         }
         
         ConnectionStateChanged?.Invoke(HeadsetConnectionState.Scanning, Lang.ConnectHeadset_ScanningHeadset);
