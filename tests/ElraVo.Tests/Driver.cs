@@ -68,6 +68,9 @@ namespace ElraVo.Tests
 
 		protected TextWriter Input => process.StandardInput;
 
+		/// <summary>Sends the process a signal ("STOP" holds it, so its answers wait; "CONT" lets it go on).</summary>
+		public void Signal(string name) => Process.Start("kill", $"-{name} {process.Id}")!.WaitForExit();
+
 		public string[] Lines
 		{
 			get { lock (lines) return lines.ToArray(); }

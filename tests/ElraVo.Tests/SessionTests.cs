@@ -161,5 +161,29 @@ namespace ElraVo.Tests
 				return await ServerStimulatedTime(email) == 300;
 			}, 5);
 		}
+
+		[Fact]
+		public async Task AnEventQueuedWhileAnUploadWaits_IsSentByTheNextUpload()
+		{
+			var email = await NewUser();
+			var events = Manager.StimulationEventsManager;
+			Settings.CurrentStimulationEventBackup = events.CreateStimulationEvent(300);
+			await OnMain(() => events.HandleUnsavedStimulation());
+			TestHost.Server.Signal("STOP");
+			try {
+				events.SyncEvents();
+				await Task.Delay(500);
+				Settings.CurrentStimulationEventBackup = events.CreateStimulationEvent(200);
+				await OnMain(() => events.HandleUnsavedStimulation());
+			}
+			finally {
+				TestHost.Server.Signal("CONT");
+			}
+
+			await Until(async () => {
+				events.SyncEvents();
+				return await ServerStimulatedTime(email) == 500;
+			}, 5);
+		}
 	}
 }

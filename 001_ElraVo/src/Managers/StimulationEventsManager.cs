@@ -334,13 +334,32 @@ namespace ElraVo.Managers
                 {
                     try
                     {
-                        // Sends every queued event in one call; the cache is cleared only after it
-                        // succeeds.
+                        // Sends every queued event in one call; sent events are removed from the
+                        // cache only after it succeeds.
                         await mainApiClient.PutEvents(events);
 
-                        // Events added between the read above and this call are removed without
-                        // being sent.
-                        await cache.Invalidate(cacheKey);
+                        // Events added between the read above and this point stay queued for the
+                        // next upload.
+                        List<EventModel> remaining;
+                        try
+                        {
+                            remaining = await cache.GetObject<List<EventModel>>(cacheKey);
+                        }
+                        catch (KeyNotFoundException)
+                        {
+                            remaining = null;
+                        }
+
+                        remaining?.RemoveAll(e => events.Exists(s => s.event_id == e.event_id));
+
+                        if (remaining == null || remaining.Count == 0)
+                        {
+                            await cache.Invalidate(cacheKey);
+                        }
+                        else
+                        {
+                            await cache.InsertObject(cacheKey, remaining);
+                        }
                     }
                     catch (Api.ApiClientException)
                     {
