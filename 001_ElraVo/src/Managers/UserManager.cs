@@ -313,16 +313,17 @@ public class UserManager
                 switch (agreementType)
                 {
                     case AgreementType.Privacy:
+                        await mainApiClient.SetAgreement(agreementType);
                         CurrentUser.PrivacyApproved = true;
                         break;
                     case AgreementType.TermsOfUse:
+                        await mainApiClient.SetAgreement(agreementType);
                         CurrentUser.TermsOfUseApproved = true;
                         break;
                     default:
                         throw new ArgumentOutOfRangeException(nameof(agreementType), agreementType, null);
                 }
 
-                await mainApiClient.SetAgreement(agreementType);
                 settingsStorage.SaveCurrentUser(CurrentUser);
             }
         }
