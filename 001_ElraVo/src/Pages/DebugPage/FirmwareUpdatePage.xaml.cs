@@ -217,11 +217,12 @@ namespace ElraVo.Pages.DebugPage
 				{
 					// Polls every 100 ms with no timeout; if the headset never reconnects this
 					// loop waits until the page is left or the app closes.
-					while (!headset.IsConnected)
+					while (!headset.IsConnected && isPageVisible)
 					{
 						UpdateStatusLabel.Text = "Waiting for headset to reconnect...";
 						await Task.Delay(100);
 					}
+					if (!isPageVisible) return;
 					
 					UpdateStatusLabel.Text = "Entering DFU mode...";
 					dfuDevice = await headset.EnterDfuMode();
