@@ -189,11 +189,13 @@ namespace ElraVo.SubPages
             }
             listItemTapped = true;
 
+            try
+            {
             switch (e.Item)
             {
                 // Only media flagged as tappable reacts. An unknown provider throws, and because
-                // this is an async void handler the exception is not caught here and
-                // listItemTapped stays true.
+                // this is an async void handler the exception is not caught here; the finally
+                // block still clears listItemTapped.
                 case ChatMediaMessageViewModel mediaMessageViewModel when mediaMessageViewModel.Media != null && mediaMessageViewModel.Media.IsTappable:
                     {
                         switch (mediaMessageViewModel.Media.Provider)
@@ -235,10 +237,13 @@ namespace ElraVo.SubPages
                         break;
                     }
             }
-
+            }
+            finally
+            {
             //HACK: wait for 0.35 sec before enabling taps again
             await Task.Delay(350);
             listItemTapped = false;
+            }
 
         }
 
