@@ -108,6 +108,7 @@ namespace ElraVo.SubPages.Headset
             else
             {
                 VideoPlayerAndroid.Pause();
+                ErrorMessageFrame.IsVisible = false;
             }
 
             if (cameraMirrorView == null)
