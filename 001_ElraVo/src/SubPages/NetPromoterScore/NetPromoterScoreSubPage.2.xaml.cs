@@ -260,6 +260,11 @@ namespace ElraVo.SubPages.NetPromoterScore
 
 			var backgroundView = this.FindByName<BoxView>("Score" + score);
 
+			for (var i = 0; i <= 10; i++)
+			{
+				this.FindByName<BoxView>("Score" + i).Color = Color.Default;
+			}
+
 			// background green has 3 settings, first for 0, 7-10, and from 1 to 6
 			if (score <= 6 && score != 0)
 			{
@@ -349,6 +354,8 @@ namespace ElraVo.SubPages.NetPromoterScore
 
 			FeedbackQuestion.FadeTo(1);
 
+			FeedbackInput.FadeTo(1);
+
 			// The rotation alternates between 0 and -0.5 on every call, so each tap changes the
 			// label slightly.
 			FeedbackQuestion.Rotation = FeedbackQuestion.Rotation == 0 ? -0.5 : 0;
@@ -370,6 +377,11 @@ namespace ElraVo.SubPages.NetPromoterScore
 				Label3.Opacity = 0;
 				Label4.Opacity = 0;
 				Label5.Opacity = 0;
+				Label6.Opacity = 0;
+				Label7.Opacity = 0;
+				Label8.Opacity = 0;
+				Label9.Opacity = 0;
+				Label10.Opacity = 0;
 
 				// show the ones based on the score
 				if (score >= 0)
