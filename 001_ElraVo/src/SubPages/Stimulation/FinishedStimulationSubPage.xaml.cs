@@ -233,10 +233,13 @@ namespace ElraVo.SubPages.Stimulation
 
         async void CloseButton_Clicked(object sender, EventArgs e)
         {
-            // The checkbox state is saved on every close, including when scheduling is hidden. It
+            // The checkbox state is saved on every close where scheduling is shown. It
             // then becomes the default next time.
-            App.AppManager.UserManager.CurrentUserSettings.StimulationReminderDefault = ScheduleNextStimulationCheckbox.IsChecked;
-            App.AppManager.UserManager.SaveUserSettings();
+            if (NextStimulationLabel.IsVisible)
+            {
+                App.AppManager.UserManager.CurrentUserSettings.StimulationReminderDefault = ScheduleNextStimulationCheckbox.IsChecked;
+                App.AppManager.UserManager.SaveUserSettings();
+            }
 
             if (IsSchedulingUiEnabled())
             {
