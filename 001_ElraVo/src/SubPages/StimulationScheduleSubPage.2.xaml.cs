@@ -571,8 +571,8 @@ namespace ElraVo.SubPages
                         break;
 
                     case 3:
-                        // With three entries and a leading pause, only two views are filled. The
-                        // third entry is not shown, and the third view is switched off.
+                        // With three entries and a leading pause, all three views are filled, each
+                        // mapped by type.
                         if (customScheduleList.ElementAt(0).scheduleType == ScheduleName.Pause)
                         {
                             CustomScheduleViewOne.CustomScheduleState = CustomScheduleView.State.Pause;
@@ -590,7 +590,13 @@ namespace ElraVo.SubPages
                                 CustomScheduleViewTwo.CustomScheduleState = CustomScheduleView.State.Strengthening;
                             }
                             CustomScheduleViewTwo.CustomData = customScheduleList.ElementAt(1);
-                            CustomScheduleViewThree.CustomScheduleState = CustomScheduleView.State.Off;
+                            if (customScheduleList.ElementAt(2).scheduleType == ScheduleName.Pause)
+                                CustomScheduleViewThree.CustomScheduleState = CustomScheduleView.State.Pause;
+                            else if (customScheduleList.ElementAt(2).scheduleType == ScheduleName.Activation)
+                                CustomScheduleViewThree.CustomScheduleState = CustomScheduleView.State.Activation;
+                            else
+                                CustomScheduleViewThree.CustomScheduleState = CustomScheduleView.State.Strengthening;
+                            CustomScheduleViewThree.CustomData = customScheduleList.ElementAt(2);
                         }
                         else
                         {
