@@ -186,6 +186,12 @@ namespace ElraVo.SubPages
 
                 FaqItem_12.IsVisible = false;
             }
+            else
+            {
+                StimulationGuide_Information.IsVisible = true;
+                StimulationGuide_Information_CustomSchedule.IsVisible = false;
+                FaqItem_12.IsVisible = true;
+            }
 
             // A reset blocked for an active patient swaps the reset explanation for the custom
             // schedule wording.
