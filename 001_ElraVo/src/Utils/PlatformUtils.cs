@@ -32,11 +32,11 @@ namespace ElraVo.Utils
 
         public static bool IsNewLetsEncryptHostCertAvailable()
         {
-            // iOS always passes; elsewhere 7.1.1 or newer. The minor and revision tests are
-            // independent, so 7.2.0 fails because revision 0 is below 1.
+            // iOS always passes; elsewhere 7.1.1 or newer. The minor and build tests are
+            // independent, so 7.2.0 fails because build 0 is below 1.
             return Device.RuntimePlatform == Device.iOS
                 || DeviceInfo.Version.Major > 7
-                || (DeviceInfo.Version.Major == 7 && DeviceInfo.Version.Minor >= 1 && DeviceInfo.Version.Revision >= 1);
+                || (DeviceInfo.Version.Major == 7 && DeviceInfo.Version.Minor >= 1 && DeviceInfo.Version.Build >= 1);
         }
     }
 }
