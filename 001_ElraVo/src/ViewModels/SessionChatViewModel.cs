@@ -316,14 +316,15 @@ namespace ElraVo.ViewModels
 			{
                 Observable
                             .Timer(TimeSpan.FromMilliseconds(GetLoadingIndicatorTimeout()))
-							.Subscribe((count) => {
+							.Subscribe((count) => Device.BeginInvokeOnMainThread(() => {
                                 // The indicator is added only if no new message arrived during the
-                                // wait. The timer callback can run off the UI thread.
+                                // wait. The timer callback can run off the UI thread, so the check
+                                // runs on the main thread.
                                 if (mostRecentMessageViewModel == MessageViewModels[MessageViewModels.Count - 1])
                                 {
                                     MessageViewModels.Add(loadingIndicatorViewModel);
                                 }
-							});
+							}));
 			}
         }
 
