@@ -128,6 +128,8 @@ namespace ElraVo.Views.ChatInputViews
 
         private void ConfirmButton_Clicked(object sender, EventArgs e)
         {
+            ConfirmButton.IsEnabled = false;
+            IsInputEnabled = false;
             NotifyOptionSelected(selectedOptions.ToArray(), null);
             NeededHeight = 0;
         }
