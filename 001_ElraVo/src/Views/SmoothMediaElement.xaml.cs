@@ -36,6 +36,8 @@ namespace ElraVo.Views
         /// </summary>
         protected override void OnBindingContextChanged()
         {
+            base.OnBindingContextChanged();
+
             Animation.HeightRequest = HeightRequest;
             Animation.WidthRequest = WidthRequest;
 
