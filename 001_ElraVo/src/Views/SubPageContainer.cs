@@ -126,6 +126,8 @@ namespace ElraVo.Views
 						break;
 				}
 
+				animationOutCompletion.TrySetResult(true);
+
 				// Removal happens after the animation so the page stays in the tree while it moves
 				// off screen.
 				RemoveSubPage(subPageToDismiss);
@@ -267,6 +269,7 @@ namespace ElraVo.Views
             switch (transition)
             {
 				case SubPageTransition.None:
+					animationOutCompletion.TrySetResult(true);
 					break;
 				case SubPageTransition.SlideHorizontal:
 					{
