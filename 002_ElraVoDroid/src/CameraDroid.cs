@@ -42,6 +42,7 @@ namespace ElraVo.Droid
 		private CameraManager _manager;
 		private string cameraId;
 		private Size[] supportedPreviewSizes;
+		private HandlerThread _previewThread;
 
 		public CameraDroid(Context context) : base(context)
 		{
@@ -69,8 +70,8 @@ namespace ElraVo.Droid
 		public void OnSurfaceTextureAvailable(SurfaceTexture surface, int width, int height)
 		{
 			_viewSurface = surface;
-			ConfigureTransform(width, height);
 			StartPreview();
+			ConfigureTransform(width, height);
 		}
 
 		/// <summary>
@@ -90,7 +91,7 @@ namespace ElraVo.Droid
 		{
 			if (_context == null) return;
 			// The options value is used as an index into the camera id list; ids beyond the list
-			// leave OpeningCamera true.
+			// clear OpeningCamera without opening a camera.
 			if (!options.HasValue) return;
 			if (OpeningCamera == true) return;
 
@@ -107,6 +108,10 @@ namespace ElraVo.Droid
 				_manager?.OpenCamera(cameraId, _mStateListener, null);
 				var mStreamConfigurationMap = (StreamConfigurationMap)_manager?.GetCameraCharacteristics(cameraId)?.Get(CameraCharacteristics.ScalerStreamConfigurationMap);
 				supportedPreviewSizes = mStreamConfigurationMap?.GetOutputSizes(Java.Lang.Class.FromType(typeof(SurfaceTexture)));
+			}
+			else
+			{
+				OpeningCamera = false;
 			}
 		}
 
@@ -195,9 +200,12 @@ namespace ElraVo.Droid
 					return;
 
 				_previewBuilder?.Set(CaptureRequest.ControlMode, new Java.Lang.Integer((int)ControlMode.Auto));
-				// Each call starts a new handler thread for the repeating preview request.
+				// Each call starts a new handler thread for the repeating preview request and quits
+				// the previous one.
 				HandlerThread thread = new HandlerThread("CameraPreview");
 				thread.Start();
+				_previewThread?.QuitSafely();
+				_previewThread = thread;
 
 				if (thread.Looper == null || _previewBuilder == null)
 					return;

@@ -578,6 +578,14 @@ namespace Android.OS
 		{
 			Looper = new Looper();
 		}
+
+		// A quit thread ends, and a thread that is not alive has no looper.
+		public bool QuitSafely()
+		{
+			var started = Looper != null;
+			Looper = null;
+			return started;
+		}
 	}
 }
 
