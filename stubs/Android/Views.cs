@@ -396,8 +396,11 @@ namespace Android.Widget
 		{
 		}
 
+		public Android.Text.InputTypes InputType { get; set; }
+
 		public void SetRawInputType(Android.Text.InputTypes type)
 		{
+			InputType = type;
 		}
 	}
 

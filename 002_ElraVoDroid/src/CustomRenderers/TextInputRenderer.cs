@@ -33,7 +33,7 @@ namespace ElraVo.Droid.CustomRenderers
 
 				// Raw input type changes the keyboard flags without touching the text
 				// transformation, so suggestions are switched off but other input behaviour stays.
-				Control.SetRawInputType(Android.Text.InputTypes.TextFlagNoSuggestions);
+				Control.SetRawInputType(Control.InputType | Android.Text.InputTypes.TextFlagNoSuggestions);
 				Control.SetHintTextColor(Android.Content.Res.ColorStateList.ValueOf(Android.Graphics.Color.Silver));
 			}
 		}
