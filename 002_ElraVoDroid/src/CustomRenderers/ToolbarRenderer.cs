@@ -27,7 +27,7 @@ namespace ElraVo.Droid.CustomRenderers
 				// Clipping is turned off; the white fill below applies only when the frame's
 				// background already is a GradientDrawable.
 				this.SetClipToOutline(false);
-				((GradientDrawable)Background)?.SetColor(Android.Graphics.Color.ParseColor("#FFFFFF"));
+				(Background as GradientDrawable)?.SetColor(Android.Graphics.Color.ParseColor("#FFFFFF"));
 			}
 		}
 	}
