@@ -26,12 +26,11 @@ namespace ElraVo.Droid.Messaging
 		const string Tag = "FlowFirebaseMsgService";
 		readonly AtomicInteger atomicInteger = new AtomicInteger(0);
 
-		// GetNotification is read without a null check, so this relies on each message carrying a
-		// notification payload.
+		// GetNotification is null for data-only messages, so the title and body may then be null.
 		public override void OnMessageReceived(RemoteMessage message)
 		{
-			var body = message.GetNotification().Body;
-			var title = message.GetNotification().Title;
+			var body = message.GetNotification()?.Body;
+			var title = message.GetNotification()?.Title;
 			Device.BeginInvokeOnMainThread(() => {
 				SendNotification(title, body, message.Data);
 			});
