@@ -9,8 +9,8 @@ using static ElraVo.Tests.AccountSetup;
 
 namespace ElraVo.Tests
 {
-	// Jobs 2, 4, 5 and 6 (onboarding and agreements, confirming the address, logging in and out, resetting the
-	// password, deleting the account) and the error paths they rest on, through the start and the server stand-in.
+	// Onboarding and agreements, confirming the address, logging in and out, resetting the password, deleting the
+	// account, and the error paths they rest on, through the start and the server stand-in.
 	// Each test has its own accounts: new ones, or a seed account that no other test here uses.
 	public class AccountJobTests : IClassFixture<Server>
 	{
@@ -140,7 +140,7 @@ namespace ElraVo.Tests
 			Assert.NotNull(server.User(email));
 		}
 
-		// Job 3's branches: what the page checks itself and each refusal of the server, each with its own message;
+		// Creating an account: what the page checks itself and each refusal of the server, each with its own message;
 		// none of them makes an account.
 		[Fact]
 		public void CreateAccount_WithAnEmptyOrInvalidFieldOrATakenAddress_TellsWhyAndMakesNoAccount()
@@ -206,7 +206,7 @@ namespace ElraVo.Tests
 		}
 	}
 
-	// Job 22: the app registers its instance with its push token at login, and the server's version check brings
+	// The app registers its instance with its push token at login, and the server's version check brings
 	// up the update dialog; a forced update keeps coming back.
 	public class AppVersionJobTests
 	{

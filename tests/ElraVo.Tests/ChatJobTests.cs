@@ -6,7 +6,7 @@ using static ElraVo.Tests.AccountSetup;
 
 namespace ElraVo.Tests
 {
-	// Jobs 8 to 10: chat sessions, course content and archive, the MADRS questionnaire; through the start program and
+	// Chat sessions, course content and archive, the MADRS questionnaire; through the start program and
 	// the server stand-in.
 	public class ChatJobTests : IClassFixture<Server>
 	{

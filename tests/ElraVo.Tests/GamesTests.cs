@@ -1,4 +1,4 @@
-// NBackGame's own calls (job 24 has no page): the level that follows a round, the judging of answers, and the round's end kept as progress.
+// NBackGame's own calls (no page uses them): the level that follows a round, the judging of answers, and the round's end kept as progress.
 using System;
 using System.Threading.Tasks;
 using ElraVo.Games;

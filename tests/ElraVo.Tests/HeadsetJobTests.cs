@@ -5,8 +5,8 @@ using static ElraVo.Tests.AccountSetup;
 
 namespace ElraVo.Tests
 {
-	// Jobs 15, 17, 18 (headset information), 19 and 23 through the start program and the server stand-in, whose
-	// licence part always refuses.
+	// The stimulation button, the stimulation schedule, headset information, the headset account and the debug menu,
+	// through the start program and the server stand-in, whose licence part always refuses.
 	public class HeadsetJobTests : IClassFixture<Server>
 	{
 		readonly Server server;

@@ -6,7 +6,7 @@ using static ElraVo.Tests.AccountSetup;
 
 namespace ElraVo.Tests
 {
-	// Job 7: the program overview, through the start program and the server stand-in.
+	// The program overview, through the start program and the server stand-in.
 	public class ProgramOverviewJobTests : IClassFixture<Server>
 	{
 		readonly Server server;
@@ -85,7 +85,7 @@ namespace ElraVo.Tests
 		}
 	}
 
-	// Job 12: the profile and the MADRS graph.
+	// The profile and the MADRS graph.
 	public class ProfileJobTests : IClassFixture<Server>
 	{
 		readonly Server server;
@@ -121,7 +121,7 @@ namespace ElraVo.Tests
 		}
 	}
 
-	// Job 20: clinic connections, the clinician page and the research community (flownauts).
+	// Clinic connections, the clinician page and the research community (flownauts).
 	public class ClinicJobTests : IClassFixture<Server>
 	{
 		readonly Server server;
@@ -220,7 +220,7 @@ namespace ElraVo.Tests
 		}
 	}
 
-	// Job 21: settings, help lines, certifications, web pages, the exit warning and the app rating.
+	// Settings, help lines, certifications, web pages, the exit warning and the app rating.
 	public class SettingsJobTests : IClassFixture<Server>
 	{
 		readonly Server server;

@@ -6,7 +6,7 @@ using static ElraVo.Tests.AccountSetup;
 
 namespace ElraVo.Tests
 {
-	// Jobs 11, 13 and 14: activity charts, reminders and calendar entries, notifications; through the start program and
+	// Activity charts, reminders and calendar entries, notifications; through the start program and
 	// the server stand-in.
 	public class ScheduleJobTests : IClassFixture<Server>
 	{

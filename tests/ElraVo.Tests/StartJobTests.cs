@@ -2,7 +2,7 @@ using Xunit;
 
 namespace ElraVo.Tests
 {
-	// Jobs 1 and 3: the start and creating an account, through the start program and the server stand-in.
+	// The start and creating an account, through the start program and the server stand-in.
 	public class StartJobTests : IClassFixture<Server>
 	{
 		readonly Server server;
