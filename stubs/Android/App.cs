@@ -1,4 +1,4 @@
-// Stand-in for the Mono.Android app model 002 uses (Android.App, Android.Content, Android.OS, Android.Provider and the rest): activities run by the stand-in's main loop.
+// Stand-in for the Mono.Android app model ElraVo.Droid uses (Android.App, Android.Content, Android.OS, Android.Provider and the rest): activities run by the stand-in's main loop.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Stand-in for the Mono.Android camera and media members 002 uses (Android.Hardware.Camera2, Android.Media): a phone with a rear camera "0" and a front camera "1" whose preview runs without pictures.
+// Stand-in for the Mono.Android camera and media members ElraVo.Droid uses (Android.Hardware.Camera2, Android.Media): a phone with a rear camera "0" and a front camera "1" whose preview runs without pictures.
 using System.Collections.Generic;
 using Android.Host;
 using Android.OS;

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Platform.Android: Forms.Init, FormsAppCompatActivity and the renderer and effect bases 002 derives from, on the stand-in's main thread.
+// Stand-in for Xamarin.Forms.Platform.Android: Forms.Init, FormsAppCompatActivity and the renderer and effect bases ElraVo.Droid derives from, on the stand-in's main thread.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Stand-in for the Java and runtime parts of Mono.Android (Java.*, Javax.*, Java.Interop, Android.Runtime) that 002 uses.
+// Stand-in for the Java and runtime parts of Mono.Android (Java.*, Javax.*, Java.Interop, Android.Runtime) that ElraVo.Droid uses.
 using System;
 using System.Globalization;
 using System.IO;

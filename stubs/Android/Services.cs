@@ -1,4 +1,4 @@
-// Stand-in for the Google Play, Firebase, AndroidX and Android-only package members that only 002 calls (Play services, FCM, ANRWatchDog, CurrentActivity, SkiaSharp.Views.Android, XCT's Android MediaElementRenderer).
+// Stand-in for the Google Play, Firebase, AndroidX and Android-only package members that only ElraVo.Droid calls (Play services, FCM, ANRWatchDog, CurrentActivity, SkiaSharp.Views.Android, XCT's Android MediaElementRenderer).
 using System;
 using System.Collections.Generic;
 using System.IO;

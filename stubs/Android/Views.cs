@@ -1,4 +1,4 @@
-// Stand-in for the Mono.Android views 002 uses (Android.Views, Android.Widget, Android.Graphics, Android.Util, Android.Text): a view tree with ids, and a layout inflater reading the app's layout files.
+// Stand-in for the Mono.Android views ElraVo.Droid uses (Android.Views, Android.Widget, Android.Graphics, Android.Util, Android.Text): a view tree with ids, and a layout inflater reading the app's layout files.
 using System;
 using System.Collections.Generic;
 using System.Linq;
