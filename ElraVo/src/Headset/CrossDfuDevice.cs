@@ -88,7 +88,7 @@ namespace ElraVo.Headset
 
         private void Adapter_DeviceDiscovered(object sender, DeviceEventArgs e)
         {
-            if (new BlePeripheral(e.Device).Rssi <= -90)
+            if (new BlePeripheral(e.Device).Rssi <= BaseHeadset.RSSI_LIMIT)
                 return;
 
             InitDevice(e.Device);
@@ -107,7 +107,7 @@ namespace ElraVo.Headset
 
             // Signals at -90 dBm or weaker are ignored, the same limit CrossHeadset uses for
             // connectable devices.
-            if (deviceInfo.Rssi > -90)
+            if (deviceInfo.Rssi > BaseHeadset.RSSI_LIMIT)
             {
                 // Not awaited; stopping the scan continues in the background.
                 CrossBluetoothLE.Current.Adapter.StopScanningForDevicesAsync();
@@ -119,8 +119,7 @@ namespace ElraVo.Headset
                     deviceAddress = deviceInfo.Device.Id.ToString();
                 else
                 {
-                    var deviceAdress = deviceInfo.Device.NativeDevice.GetType().GetProperty("Address")?.GetValue(deviceInfo.Device.NativeDevice, null) as string;
-                    deviceAddress = deviceAdress ?? "";
+                    deviceAddress = deviceInfo.Device.NativeDevice.GetType().GetProperty("Address")?.GetValue(deviceInfo.Device.NativeDevice, null) as string ?? "";
                 }
             }
         }

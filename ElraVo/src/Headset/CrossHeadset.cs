@@ -91,7 +91,7 @@ namespace ElraVo.Headset
             NotifyDeviceDiscovered(deviceInfo);
 
              //Ignore peripherals with too weak RSSI signal
-            if (!IsConnecting && deviceInfo.Rssi > -90)
+            if (!IsConnecting && deviceInfo.Rssi > RSSI_LIMIT)
             {
                 NotifyConnectableDeviceDiscovered(deviceInfo);
             }

@@ -66,7 +66,7 @@ namespace ElraVo.SubPages.ChatActivitySubPages
 
             // Builds seven options, scores 0 to 6. Each Space row carries its score in ClassId so
             // a tap anywhere on the row can find the matching checkbox.
-            for (int i = 0; i <= 6; i++)
+            for (int i = 0; i <= AnswerValuesNumber; i++)
             {
                 var chkbox = (CheckBox)FindByName("CheckBox" + i);
                 chkbox.Value = i;
