@@ -191,58 +191,58 @@ namespace ElraVo.SubPages
 
             try
             {
-            switch (e.Item)
-            {
-                // Only media flagged as tappable reacts. An unknown provider throws, and because
-                // this is an async void handler the exception is not caught here; the finally
-                // block still clears listItemTapped.
-                case ChatMediaMessageViewModel mediaMessageViewModel when mediaMessageViewModel.Media != null && mediaMessageViewModel.Media.IsTappable:
-                    {
-                        switch (mediaMessageViewModel.Media.Provider)
+                switch (e.Item)
+                {
+                    // Only media flagged as tappable reacts. An unknown provider throws, and because
+                    // this is an async void handler the exception is not caught here; the finally
+                    // block still clears listItemTapped.
+                    case ChatMediaMessageViewModel mediaMessageViewModel when mediaMessageViewModel.Media != null && mediaMessageViewModel.Media.IsTappable:
                         {
-                            case "link":
-                                await OpenLink(mediaMessageViewModel);
-                                break;
-                            case "image-store":
-                                if (ParentContainer != null)
-                                {
-                                    await ParentContainer.PresentSubPage(new ImageActivitySubPage(mediaMessageViewModel.Media?.Url ?? ""), SubPageTransition.SlideHorizontal);
-                                }
-                                break;
-                            case "youtube":
-                                // A video that is the latest message and offers an external-start
-                                // option is answered through that option instead of just being
-                                // played.
-                                if (AttemptSimulateResponseTap(mediaMessageViewModel))
-                                {
+                            switch (mediaMessageViewModel.Media.Provider)
+                            {
+                                case "link":
+                                    await OpenLink(mediaMessageViewModel);
                                     break;
-                                }
-                                await ShowVideo(mediaMessageViewModel);
-                                break;
-                            default:
-                                throw new NotSupportedException("Item does not perform any action when it is clicked.");
+                                case "image-store":
+                                    if (ParentContainer != null)
+                                    {
+                                        await ParentContainer.PresentSubPage(new ImageActivitySubPage(mediaMessageViewModel.Media?.Url ?? ""), SubPageTransition.SlideHorizontal);
+                                    }
+                                    break;
+                                case "youtube":
+                                    // A video that is the latest message and offers an external-start
+                                    // option is answered through that option instead of just being
+                                    // played.
+                                    if (AttemptSimulateResponseTap(mediaMessageViewModel))
+                                    {
+                                        break;
+                                    }
+                                    await ShowVideo(mediaMessageViewModel);
+                                    break;
+                                default:
+                                    throw new NotSupportedException("Item does not perform any action when it is clicked.");
+                            }
+                            break;
                         }
-                        break;
-                    }
-                case ChatLinkMessageViewModel linkMessageViewModel when linkMessageViewModel.Media?.Url != null:
-                    {
-                        await OpenLink(linkMessageViewModel);
-                        break;
-                    }
-                // Tapping one of the user's own earlier answers offers to rewind the session to
-                // that question.
-                case ChatResponseViewModel responseViewModel:
-                    {
-                        await AttemptChangeAnswer(responseViewModel.Message.Id); //to lets the user select a new answer for this question
-                        break;
-                    }
-            }
+                    case ChatLinkMessageViewModel linkMessageViewModel when linkMessageViewModel.Media?.Url != null:
+                        {
+                            await OpenLink(linkMessageViewModel);
+                            break;
+                        }
+                    // Tapping one of the user's own earlier answers offers to rewind the session to
+                    // that question.
+                    case ChatResponseViewModel responseViewModel:
+                        {
+                            await AttemptChangeAnswer(responseViewModel.Message.Id); //to lets the user select a new answer for this question
+                            break;
+                        }
+                }
             }
             finally
             {
-            //HACK: wait for 0.35 sec before enabling taps again
-            await Task.Delay(350);
-            listItemTapped = false;
+                //HACK: wait for 0.35 sec before enabling taps again
+                await Task.Delay(350);
+                listItemTapped = false;
             }
 
         }
