@@ -88,10 +88,8 @@ namespace ElraVo.Headset
 
         private void Adapter_DeviceDiscovered(object sender, DeviceEventArgs e)
         {
-            if (new BlePeripheral(e.Device).Rssi <= BaseHeadset.RSSI_LIMIT)
+            if (!InitDevice(e.Device))
                 return;
-
-            InitDevice(e.Device);
 
             // Released once for an accepted device; devices with weak signal are skipped.
             lock (dfuDiscoveredSemaphore)
@@ -101,7 +99,10 @@ namespace ElraVo.Headset
             }
         }
 
-        private void InitDevice(IDevice device)
+        /// <summary>
+        /// Returns false for a device whose signal is too weak, which is left alone.
+        /// </summary>
+        private bool InitDevice(IDevice device)
         {
             var deviceInfo = new BlePeripheral(device);
 
@@ -121,7 +122,9 @@ namespace ElraVo.Headset
                 {
                     deviceAddress = deviceInfo.Device.NativeDevice.GetType().GetProperty("Address")?.GetValue(deviceInfo.Device.NativeDevice, null) as string ?? "";
                 }
+                return true;
             }
+            return false;
         }
 
         /// <summary>

@@ -320,15 +320,7 @@ namespace ElraVo.Managers
             {
                 var cacheKey = GetEventLogCacheKey();
 
-                List<EventModel> events;
-                try
-                {
-                    events = await cache.GetObject<List<EventModel>>(cacheKey);
-                }
-                catch (KeyNotFoundException)
-                {
-                    events = null;
-                }
+                var events = await GetQueuedEvents(cacheKey);
 
                 if (events != null)
                 {
@@ -340,16 +332,7 @@ namespace ElraVo.Managers
 
                         // Events added between the read above and this point stay queued for the
                         // next upload.
-                        List<EventModel> remaining;
-                        try
-                        {
-                            remaining = await cache.GetObject<List<EventModel>>(cacheKey);
-                        }
-                        catch (KeyNotFoundException)
-                        {
-                            remaining = null;
-                        }
-
+                        var remaining = await GetQueuedEvents(cacheKey);
                         remaining?.RemoveAll(e => events.Exists(s => s.event_id == e.event_id));
 
                         if (remaining == null || remaining.Count == 0)
@@ -368,6 +351,21 @@ namespace ElraVo.Managers
 
                 isSyncing = false;
             });
+        }
+
+        /// <summary>
+        /// The queued events, or null when nothing is queued.
+        /// </summary>
+        private async Task<List<EventModel>> GetQueuedEvents(string cacheKey)
+        {
+            try
+            {
+                return await cache.GetObject<List<EventModel>>(cacheKey);
+            }
+            catch (KeyNotFoundException)
+            {
+                return null;
+            }
         }
 
         /// <summary>
