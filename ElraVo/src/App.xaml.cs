@@ -5,6 +5,7 @@ using ElraVo.Managers;
 using ElraVo.Models;
 using ElraVo.Pages;
 using ElraVo.Utils;
+using Force.Crc32;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
@@ -190,8 +191,8 @@ namespace ElraVo {
 			}
 
 			try {
-				// Plugin only accepts int as an id, hence the conversion. id should be enough information to produce an unique int
-				int idNumber = BitConverter.ToInt32(Encoding.ASCII.GetBytes(scheduleItem.id), 0);
+				// Plugin only accepts int as an id, hence the conversion. The CRC-32 of the whole id gives each item its own int, the same on every run
+				int idNumber = (int)Crc32Algorithm.Compute(Encoding.ASCII.GetBytes(scheduleItem.id));
 				var request = new NotificationRequest {
 					NotificationId = idNumber,
 					Title = scheduleItem.Title,

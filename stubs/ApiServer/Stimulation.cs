@@ -152,18 +152,11 @@ public partial class Api
 		return Ok(new { });
 	}
 
-	// Ids are random, and no two share their first four characters (the app's reminder slot).
 	static ScheduleItem AddScheduleItem(User u, string type, string? title, string? text, DateTimeOffset when, bool remind)
 	{
-		string id;
-		do
-		{
-			id = Store.NewId(8);
-		}
-		while (u.Schedule.Any(i => i.Id[..4] == id[..4]));
 		var item = new ScheduleItem
 		{
-			Id = id, ItemType = type, Title = title ?? "", Text = text ?? "", Remind = remind,
+			Id = Store.NewId(8), ItemType = type, Title = title ?? "", Text = text ?? "", Remind = remind,
 			DateScheduled = when.ToUniversalTime(), DateCreated = Now,
 		};
 		u.Schedule.Add(item);

@@ -124,6 +124,36 @@ namespace ElraVo.Tests
 			Assert.Equal(HeadsetErrorCode.ReadWriteFailure, errors[0]);
 		}
 
+		/// <summary>A MockHeadset whose link can drop, as a lost BLE connection drops it.</summary>
+		class DroppingHeadset : MockHeadset
+		{
+			public void Drop() => DisconnectBle();
+		}
+
+		[Fact]
+		public async Task ALinkDroppedWhileStimulating_StopsTheClockAndReportsOneStop()
+		{
+			await Start(false);
+			foreach (var rampDown in new[] { false, true }) {
+				var headset = new DroppingHeadset();
+				await Connected(headset);
+				await WalkToUser(headset);
+				var stopped = 0;
+				headset.StimulationStopped += () => stopped++;
+				await OnMain(() => headset.RampUp());
+				if (rampDown)
+					await OnMain(() => headset.RampDown());
+
+				await OnMain(() => { headset.Drop(); return Task.CompletedTask; });
+				await Until(() => stopped == 1, 5);
+				var duration = headset.GetStimulationDuration();
+				await Task.Delay(1000);
+
+				Assert.Equal(1, stopped);
+				Assert.Equal(duration, headset.GetStimulationDuration());
+			}
+		}
+
 		[Fact]
 		public async Task DisconnectWhenTakenOff_WaitsUntilTheUserTakesItOff()
 		{

@@ -1,9 +1,12 @@
-// PopupsManager's queue on the program overview: nothing before all three checks, invitations first, the next popup when one closes, the unlock popup once.
+// PopupsManager's queue on the program overview: nothing before all three checks, invitations first, the next popup when one closes, the unlock popup once; the sub-page stack the overview roots.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using ElraVo.Managers;
 using ElraVo.Models;
+using ElraVo.SubPages;
+using ElraVo.Views;
 using Xunit;
 using static ElraVo.Tests.TestHost;
 
@@ -25,6 +28,27 @@ namespace ElraVo.Tests
 				await popups.CheckForClinicInvitations();
 			});
 			return popups;
+		}
+
+		class BlankSubPage : BaseSubPage
+		{
+		}
+
+		[Fact]
+		public async Task DismissAllSubPages_GoesBackToTheFirstPage()
+		{
+			await Start(false);
+			var container = new SubPageContainer();
+			var pages = new[] { new BlankSubPage(), new BlankSubPage(), new BlankSubPage() };
+
+			await OnMain(async () => {
+				foreach (var page in pages)
+					await container.PresentSubPage(page, SubPageTransition.None);
+				await container.DismissAllSubPages(SubPageTransition.None);
+			});
+
+			Assert.Same(pages[0], container.CurrentSubPage);
+			Assert.Single(container.Children.OfType<BaseSubPage>());
 		}
 
 		[Fact]

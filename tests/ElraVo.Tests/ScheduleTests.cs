@@ -1,8 +1,12 @@
 // The schedule's reminders (each open item that asks for one becomes a scheduled local notification) and calendar entries.
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
+using ElraVo.Api.V2;
+using ElraVo.Models;
+using Force.Crc32;
 using Plugin.Calendars;
 using Plugin.LocalNotification;
 using Xunit;
@@ -30,9 +34,22 @@ namespace ElraVo.Tests
 
 			var item = (await schedule.Cacher.LoadCachedResponse()).ScheduleItems.Single();
 			var reminder = LocalNotificationCenter.Requests.Single();
-			Assert.Equal(BitConverter.ToInt32(Encoding.ASCII.GetBytes(item.id), 0), reminder.NotificationId);
+			Assert.Equal((int)Crc32Algorithm.Compute(Encoding.ASCII.GetBytes(item.id)), reminder.NotificationId);
 			Assert.Equal(item.Title, reminder.Title);
 			Assert.Equal(when.LocalDateTime, reminder.Schedule.NotifyTime.Value, TimeSpan.FromSeconds(1));
+		}
+
+		[Fact]
+		public async Task Reminders_OfItemsWhoseIdsShareTheirStartOrAreShort_AreEachKept()
+		{
+			await NewUser();
+			App.AppManager.UserManager.CurrentUserSettings.HasAskedAboutReminderNotifications = true;
+			var items = new[] { "5f3a01", "5f3a02", "7b" }.Select(id => new ScheduleItemModel { id = id, Remind = true, DateScheduled = DateTimeOffset.Now.AddDays(1) }).ToList();
+			var updateReminders = typeof(App).GetMethod("AttemptUpdateReminders", BindingFlags.Instance | BindingFlags.NonPublic);
+
+			await OnMain(() => (Task<bool>)updateReminders.Invoke(Xamarin.Forms.Application.Current, new object[] { new ScheduleResponseModel { ScheduleItems = items } }));
+
+			Assert.Equal(3, LocalNotificationCenter.Requests.Select(request => request.NotificationId).Distinct().Count());
 		}
 
 		[Fact]

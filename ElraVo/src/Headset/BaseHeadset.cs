@@ -457,7 +457,10 @@ namespace ElraVo.Headset {
       IsConnecting = false;
       IsConnected = false;
       disconnectWhenTakenOff = false;
-      if (IsStimulating) {
+      // A ramp down is ended by the Unknown status below, which stops the clocks and notifies.
+      if (IsStimulating && !IsRampingDown) {
+        StimulationStopwatch.Stop();
+        TingleStopwatch.Stop();
         NotifyStimulationStopped();
       }
       SetStimulationStatus(HeadsetStimulationStatus.Unknown);
@@ -833,10 +836,12 @@ namespace ElraVo.Headset {
         status = await ReadStimulationStatus();
         if (status == HeadsetStimulationStatus.Unknown || status == HeadsetStimulationStatus.Idle) {
           // An Unknown or Idle status is resolved by a self-diagnostic. The first change is expected to be
-          // SelfDiagnostic and the second its outcome, so two status changes are awaited.
+          // SelfDiagnostic and the second its outcome, so two status changes are awaited. The wait is
+          // armed before the write, so a change reported before the write returns is not missed.
+          var statusChange = WaitForStatusChange();
           await WriteStimulationStatus(HeadsetStimulationStatus.SelfDiagnostic);
 
-          status = await WaitForStatusChange();
+          status = await statusChange;
           if (status == HeadsetStimulationStatus.SelfDiagnostic) {
             status = await WaitForStatusChange();
             if (status == HeadsetStimulationStatus.Fault) {
@@ -881,8 +886,9 @@ namespace ElraVo.Headset {
         // Electrodes being detected is not enough; the headset must be told explicitly to start
         // waiting for the user.
         if (status == HeadsetStimulationStatus.ElectrodesDetected) {
+          var statusChange = WaitForStatusChange();
           await WriteStimulationStatus(HeadsetStimulationStatus.WaitForUser);
-          status = await WaitForStatusChange();
+          status = await statusChange;
         }
         else if (status == HeadsetStimulationStatus.Fault && LastError == HeadsetErrorCode.ChargerConnected) {
           throw new ChargerConnectedException("Charger connected while trying to wait for user.");
@@ -956,7 +962,7 @@ namespace ElraVo.Headset {
     }
 
     public async Task<int> ReadElectrodeResistance() {
-      return await ReadShortCharacteristicValue(C[HeadsetCharacteristic.Resistance]);
+      return await ReadIntCharacteristicValue(C[HeadsetCharacteristic.Resistance]);
     }
 
     public async Task<byte> ReadBatteryLevel() {

@@ -142,21 +142,22 @@ namespace ElraVo.Views
 		}
 
 		/// <summary>
-		/// Dismisses all subpages.
+		/// Dismisses all subpages above the first one.
 		/// </summary>
 		public async Task DismissAllSubPages(SubPageTransition transition = SubPageTransition.SlideHorizontal)
 		{
 			if (CurrentSubPage != null)
 			{
 				// ToList copies the matches first, because RemoveSubPage changes subPages while
-				// the loop runs.
+				// the loop runs. The first page stays, so the top page has one to be dismissed to.
 				subPages
+					.Skip(1)
 					.Where(subPage => subPage != CurrentSubPage)
 					.ToList()
 					.ForEach(this.RemoveSubPage);
 
-                // Only the top page is animated; the pages below it were removed without animation
-                // first.
+                // Only the top page is animated; the pages between it and the first were removed
+                // without animation first.
                 await DismissCurrentSubPage(transition);
 			}
 		}
